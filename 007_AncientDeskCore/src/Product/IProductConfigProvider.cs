@@ -1,0 +1,9 @@
+namespace AncientDesk.Core.Product;
+
+/// <summary>
+/// Product configuration source.
+/// </summary>
+public interface IProductConfigProvider
+{
+    ProductConfig Get();
+}
