@@ -10,5 +10,5 @@ public interface IImageBackgroundRemover
     /// Returns a path to a temporary image with the background removed;
     /// the caller owns cleanup.
     /// </summary>
-    string RemoveBackgroundToTemp(string sourcePath);
+    string? RemoveBackgroundToTemp(string sourcePath);
 }

@@ -10,5 +10,5 @@ public interface IImageCropper
     /// <summary>
     /// Returns a path to a temporary image; the caller owns cleanup.
     /// </summary>
-    string CropToTemp(string sourcePath, double relX, double relY, double relW, double relH);
+    string? CropToTemp(string sourcePath, double relX, double relY, double relW, double relH);
 }

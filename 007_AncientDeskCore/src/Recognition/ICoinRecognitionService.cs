@@ -15,8 +15,8 @@ public interface ICoinRecognitionService
     /// Two-sided match of an obverse and a reverse image against the catalogue.
     /// </summary>
     IReadOnlyList<CoinMatch> MatchTwoSided(
-        string obverseImagePath,
-        string reverseImagePath,
+        string? obverseImagePath,
+        string? reverseImagePath,
         IEnumerable<CoinSidedEntry> catalogue,
         int topN = 5);
 }

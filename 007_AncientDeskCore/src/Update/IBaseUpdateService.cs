@@ -7,10 +7,10 @@ namespace AncientDesk.Core.Update;
 public interface IBaseUpdateService
 {
     /// <summary>The base revision currently installed.</summary>
-    string InstalledVersion { get; }
+    string? InstalledVersion { get; }
 
     /// <summary>Fetches the channel manifest and decides applicability; does not download.</summary>
-    Task<BaseUpdateInfo> CheckAsync(CancellationToken ct = default);
+    Task<BaseUpdateInfo?> CheckAsync(CancellationToken ct = default);
 
     /// <summary>Downloads the artifact and stages it for the next launch.</summary>
     Task DownloadAndStageAsync(
