@@ -39,6 +39,8 @@ public static class AppDatabaseInitializer
             using var catalogDb = new CatalogDbContext(catalogOptions);
             catalogDb.Database.EnsureCreated();
         }
+        // The search's full-text table is created once the catalogue is in place, when it lacks one.
+        CatalogSearchIndex.EnsureCreated(paths.CatalogDatabase);
         using (var userDb = new UserDbContext(userOptions))
         {
             userDb.Database.EnsureCreated();

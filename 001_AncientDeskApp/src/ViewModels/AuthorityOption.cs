@@ -6,7 +6,7 @@ using AncientDesk.Core;
 /// culture and era.</summary>
 public record AuthorityOption(
     string Text,
-    bool IsHeader,
+    bool IsHeader = false,
     CoinCulture? CultureFilter = null,
     string? PeriodFilter = null,
     string? Value = null)

@@ -60,8 +60,8 @@ public partial class CatalogueViewModel : ViewModelBase
 
     private static readonly CoinCulture[] FilterCultures =
     [
-        CoinCulture.Roman, CoinCulture.Greek, CoinCulture.Gaulish,
-        CoinCulture.Byzantine, CoinCulture.NonRoman, CoinCulture.Celtic,
+        CoinCulture.RomanImperial, CoinCulture.RomanRepublican, CoinCulture.RomanProvincial,
+        CoinCulture.Greek, CoinCulture.Gaulish, CoinCulture.Byzantine,
     ];
 
     /// <summary>
@@ -605,7 +605,7 @@ public partial class CatalogueViewModel : ViewModelBase
     private void AddDetailToCollection()
     {
         if (_detailId is not { } id) return;
-        _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, typeId: id));
+        _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, fromCoinTypeId: id));
     }
 
     /// <summary>

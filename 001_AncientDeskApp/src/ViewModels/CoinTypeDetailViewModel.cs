@@ -202,7 +202,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
         var ownedInGroup = all.Count(c => SameGroup(c.CoinType, t));
         OwnedGroupText = ownedInGroup > 0 ? L.F("DetOwnedInCollectionCount", ownedInGroup) : L.T("DetNoneInCollection");
 
-        var related = await _catalogue.GetRelatedTypesAsync(_id, t.Culture, t.Authority, t.Tribe, take: 14);
+        var related = await _catalogue.GetRelatedTypesAsync(_id, t.Culture, t.Authority, t.Tribe, limit: 14);
         RelatedCoins.Clear();
         foreach (var r in related)
         {
@@ -219,7 +219,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
     private static bool SameGroup(CoinType? c, CoinType t)
     {
         if (c is null) return false;
-        if (t.Culture == CoinCulture.GaulCelt)
+        if (t.Culture == CoinCulture.Gaulish)
         {
             var aTribe = c.Tribe ?? c.Authority;
             var bTribe = t.Tribe ?? t.Authority;
@@ -236,19 +236,19 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
     /// <summary>Libellé de période dérivé de la culture et des dates.</summary>
     private static string PeriodOf(CoinType t) => t.Culture switch
     {
-        CoinCulture.GaulCelt => L.T("PeriodCelticGaul"),
-        CoinCulture.RomRepub => L.T("PeriodRomanRepublic"),
-        CoinCulture.RomImp => (t.DateFrom ?? 0) >= 284 ? L.T("PeriodLateEmpire") : L.T("PeriodEarlyEmpire"),
-        CoinCulture.RomProv => L.T("PeriodRomanProvincial"),
-        CoinCulture.Grec => L.T("PeriodGreekWorld"),
-        CoinCulture.ByzRom => L.T("PeriodByzantine"),
+        CoinCulture.Gaulish => L.T("PeriodCelticGaul"),
+        CoinCulture.RomanRepublican => L.T("PeriodRomanRepublic"),
+        CoinCulture.RomanImperial => (t.DateFrom ?? 0) >= 284 ? L.T("PeriodLateEmpire") : L.T("PeriodEarlyEmpire"),
+        CoinCulture.RomanProvincial => L.T("PeriodRomanProvincial"),
+        CoinCulture.Greek => L.T("PeriodGreekWorld"),
+        CoinCulture.Byzantine => L.T("PeriodByzantine"),
         _ => "—"
     };
 
     /// <summary>Libellé du regroupement (tribu pour la Gaule, sinon prince/autorité).</summary>
     private static string GroupNameOf(CoinType t)
     {
-        if (t.Culture == CoinCulture.GaulCelt)
+        if (t.Culture == CoinCulture.Gaulish)
             return CatalogTerms.Authority(!string.IsNullOrWhiteSpace(t.Tribe) ? t.Tribe! : t.Authority) ?? "";
         return (!string.IsNullOrWhiteSpace(t.Ruler) ? t.Ruler : t.Authority) ?? "";
     }
@@ -304,7 +304,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
 
     [RelayCommand]
     private void AddToCollection()
-        => _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, null, coinTypeId: _id));
+        => _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, null, fromCoinTypeId: _id));
 
     [RelayCommand]
     private async Task AddToFavorites()

@@ -80,57 +80,54 @@ public partial class CollectionCoinDetailViewModel : ViewModelBase
             return;
         }
         _coinTypeId = coin.CoinTypeId;
-        var lot = coin.AuctionLot;
         var ct = coin.CoinType;
-        var sale = lot?.AuctionSale;
-        var house = sale?.AuctionHouse;
         // Only user-owned images are shown; the first match per side is used and the rest are
         // ignored.
-        var obv = coin.Images?.Where(i => i.IsUserOwned && i.Side == ImageSide.Obverse).Select(i => i.FilePath).FirstOrDefault();
-        var rev = coin.Images?.Where(i => i.IsUserOwned && i.Side == ImageSide.Reverse).Select(i => i.FilePath).FirstOrDefault();
+        var obv = coin.Images?.Where(i => i.IsUserOwned && i.Side == ImageSide.Obverse).Select(i => i.LocalPath).FirstOrDefault();
+        var rev = coin.Images?.Where(i => i.IsUserOwned && i.Side == ImageSide.Reverse).Select(i => i.LocalPath).FirstOrDefault();
 
-        // Nested fallback: type title, then market lot title, then the localized default. The
+        // Nested fallback: type title, then auction name, then the localized default. The
         // default is never blank, so the result is never null.
-        Title = FirstNonEmpty(ct?.CanonicalTitle, FirstNonEmpty(lot?.MarketLotTitle, L.T("CcdMyCoinFallback")))!;
-        Subtitle = FirstNonEmpty(lot?.MarketLotTitle, coin.AcquisitionSource ?? "");
+        Title = FirstNonEmpty(ct?.AuthorityLocalized, FirstNonEmpty(coin.AuctionName, L.T("CcdMyCoinFallback")))!;
+        Subtitle = FirstNonEmpty(coin.AuctionName, coin.Seller ?? "");
         Inventory = Dash(coin.InventoryNumber);
-        Authority = Dash(ct?.AuthorityName);
-        Denomination = Dash(ct?.DenominationName);
-        Mint = Dash(ct?.MintName);
-        Date = Dash(ct?.DateLabel);
-        Material = Dash(ct?.Material);
+        // The coin's own values win over its type's, as in the collection list.
+        Authority = Dash(CatalogTerms.Authority(FirstNonEmpty(coin.Authority, ct?.Authority)));
+        Denomination = Dash(CatalogTerms.Denomination(FirstNonEmpty(coin.Denomination, ct?.Denomination)));
+        Mint = Dash(ct?.Mint);
+        Date = Dash(FirstNonEmpty(coin.DateText, ct is null ? null : CoinFormat.DateRange(ct.DateFrom, ct.DateTo)));
+        Material = Dash(CatalogTerms.Material(FirstNonEmpty(coin.Material, ct?.Material)));
         // French format gives a comma decimal and keeps one to two decimals, e.g. 3.456 shows as
         // "3,46 g" and 17 shows as "17,0 g".
-        Weight = ct?.WeightG is { } w ? $"{w.ToString("0.0#", Fr)} g" : "—";
-        Diameter = ct?.DiameterMm is { } d ? $"{d.ToString("0.0#", Fr)} mm" : "—";
-        Axis = Dash(ct?.AxisText);
-        Grade = Dash(ct?.Grade);
-        Reference = Dash(ct?.ReferenceText);
+        Weight = (coin.WeightGrams ?? ct?.WeightGrams) is { } w ? $"{w.ToString("0.0#", Fr)} g" : "—";
+        Diameter = (coin.DiameterMm ?? ct?.DiameterMm) is { } d ? $"{d.ToString("0.0#", Fr)} mm" : "—";
+        Axis = Dash((coin.AxisHours ?? ct?.AxisHours)?.ToString());
+        Grade = Dash(coin.Grade);
+        Reference = Dash(ct?.ReferencePrimary ?? ct?.RicReference);
 
         ObverseImagePath = obv;
         ReverseImagePath = rev;
         HasReverse = !string.IsNullOrWhiteSpace(rev);
 
-        Description = ct?.Description;
-        HasDescription = !string.IsNullOrWhiteSpace(ct?.Description);
-        ObverseLegend = ct?.ObverseLegend;
-        ReverseLegend = ct?.ReverseLegend;
-        HasLegends = !string.IsNullOrWhiteSpace(ct?.ObverseLegend) || !string.IsNullOrWhiteSpace(ct?.ReverseLegend);
-        Notes = coin.AcquisitionNotes;
-        HasNotes = !string.IsNullOrWhiteSpace(coin.AcquisitionNotes);
+        Description = coin.Description ?? ct?.ObverseDescriptionLocalized;
+        HasDescription = !string.IsNullOrWhiteSpace(Description);
+        ObverseLegend = coin.ObverseLegend ?? ct?.ObverseLegend;
+        ReverseLegend = coin.ReverseLegend ?? ct?.ReverseLegend;
+        HasLegends = !string.IsNullOrWhiteSpace(ObverseLegend) || !string.IsNullOrWhiteSpace(ReverseLegend);
+        Notes = coin.Notes;
+        HasNotes = !string.IsNullOrWhiteSpace(coin.Notes);
         HasLinkedType = _coinTypeId.HasValue;
 
-        // Own acquisition price wins; its currency falls back to the sale currency. Without it,
-        // the lot's hammer price is shown with the lot currency. Amounts use the French "N0"
-        // format, e.g. 1234.5 becomes "1 235" with a narrow no-break space as the group separator.
-        PurchaseText = coin.AcquisitionPrice is { } price
-            ? price.ToString("N0", Fr) + " " + (coin.AcquisitionCurrency ?? sale?.Currency ?? "")
-            : (lot?.SoldPrice is { } marketPrice ? marketPrice.ToString("N0", Fr) + " " + (lot.Currency ?? "") : "—");
-        PurchaseDateText = coin.AcquisitionDate?.ToString("d", Fr) ?? sale?.SaleDate?.ToString("d", Fr) ?? "—";
-        // Auction house name wins over the acquisition source; "—" only when both are blank or
+        // Amounts use the French "N0" format, e.g. 1234.5 becomes "1 235" with a narrow no-break
+        // space as the group separator.
+        PurchaseText = coin.PurchasePrice is { } price
+            ? price.ToString("N0", Fr) + " " + (coin.PurchaseCurrency ?? "")
+            : "—";
+        PurchaseDateText = coin.PurchaseDate?.ToString("d", Fr) ?? "—";
+        // Auction house name wins over the seller; "—" only when both are blank or
         // whitespace.
-        SellerText = FirstNonEmpty(house?.Name ?? "", FirstNonEmpty(coin.AcquisitionSource ?? "", "—"));
-        EstimatedValueText = coin.EstimatedValue is { } value ? value.ToString("N0", Fr) + " " + (coin.EstimatedValueCurrency ?? "") : "—";
+        SellerText = FirstNonEmpty(coin.AuctionHouse ?? "", FirstNonEmpty(coin.Seller ?? "", "—"))!;
+        EstimatedValueText = coin.EstimatedValue is { } value ? value.ToString("N0", Fr) + " " + (coin.EstimatedCurrency ?? "") : "—";
 
         // Clear before refilling so a repeat load does not duplicate the events; they are listed
         // in ascending Order.

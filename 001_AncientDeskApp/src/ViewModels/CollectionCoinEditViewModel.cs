@@ -139,7 +139,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
         _ = LoadAsync();
     }
 
-    public static CollectionCoinEditViewModel Create(IServiceProvider sp, Guid? coinId, Guid? fromCoinTypeId, string? initialObversePhotoPath = null) => new(
+    public static CollectionCoinEditViewModel Create(IServiceProvider sp, Guid? coinId = null, Guid? fromCoinTypeId = null, string? initialObversePhotoPath = null) => new(
         coinId, fromCoinTypeId,
         sp.GetRequiredService<ICollectionService>(),
         sp.GetRequiredService<ICatalogueService>(),
@@ -263,7 +263,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
 
         Notes = coin.Notes ?? "";
         IsFavorite = coin.IsFavorite;
-        IsOwned = coin.Status == CoinStatus.InCollection;
+        IsOwned = coin.Status == CoinStatus.Owned;
         IsForSale = coin.IsForSale;
 
         ObverseImagePath = coin.Images.FirstOrDefault(i => i.IsUserOwned && i.Side == ImageSide.Obverse)?.LocalPath;
@@ -411,7 +411,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
             Id = _coinId ?? Guid.NewGuid(),
             CoinTypeId = _coinTypeId,
             InventoryNumber = string.IsNullOrWhiteSpace(InventoryNumber) ? "AD-0001" : InventoryNumber.Trim(),
-            Status = IsOwned ? CoinStatus.InCollection : CoinStatus.Sold,
+            Status = IsOwned ? CoinStatus.Owned : CoinStatus.Sold,
             WeightGrams = ParseDecimal(WeightText),
             DiameterMm = ParseDecimal(DiameterText),
             AxisHours = int.TryParse(AxisText, out var ah) ? ah : null,

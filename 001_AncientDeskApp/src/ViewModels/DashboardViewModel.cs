@@ -91,7 +91,7 @@ public partial class DashboardViewModel : ViewModelBase
     [ObservableProperty] private int _selectedTab;
     [ObservableProperty] private bool _hasRecentAcquisitions;
 
-    // Emplacement d'achat de licence. Visible uniquement en mode Freemium.
+    // Emplacement d'achat de licence. Visible uniquement hors licence complète (essai).
     [ObservableProperty] private bool _showBuyLicense;
 
     public DashboardViewModel(
@@ -113,7 +113,7 @@ public partial class DashboardViewModel : ViewModelBase
         _notifications = notifications;
         _sp = sp;
         ShowBuyLicense = sp.GetRequiredService<AncientDesk.Core.Licensing.ILicenseEngine>().Mode
-            == AncientDesk.Core.Licensing.LicenseMode.Freemium;
+            != AncientDesk.Core.Licensing.LicenseMode.Full;
         // Fire-and-forget: the constructor cannot await. Any exception from the load is not
         // observed here.
         _ = LoadAsync();

@@ -46,5 +46,5 @@ public partial class ExchangesViewModel : ViewModelBase
         _navigation.Navigate(_sp.GetRequiredService<CollectionViewModel>());
 
     public void Open(CollectionListItem item) =>
-        _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, id: item.Id));
+        _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, coinId: item.Id));
 }

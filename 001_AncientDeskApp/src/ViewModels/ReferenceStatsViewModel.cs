@@ -1,5 +1,4 @@
 using AncientDesk.App.Services;
-using AncientDesk.Core.Data;
 using AncientDesk.Core.Entities;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.DependencyInjection;

@@ -170,12 +170,12 @@ public partial class StatisticsViewModel : ViewModelBase
 
         // Culture is checked before dates, so a Gaulish or Republican type is classed by culture
         // whatever its dates say.
-        if (type.Culture == AncientDesk.Core.CoinCulture.Gauloise)
+        if (type.Culture == AncientDesk.Core.CoinCulture.Gaulish)
         {
             return "Gauloises";
         }
 
-        if (type.Culture == AncientDesk.Core.CoinCulture.Republique)
+        if (type.Culture == AncientDesk.Core.CoinCulture.RomanRepublican)
         {
             return "République romaine";
         }
