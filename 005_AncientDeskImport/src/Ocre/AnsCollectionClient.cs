@@ -109,13 +109,13 @@ public class AnsCollectionClient
 
         return new AnsSpecimen(
             ObjectId: objectId,
-            ImageObverseUrl: imgObv,
-            ImageReverseUrl: imgRev,
+            ObverseUrl: imgObv,
+            ReverseUrl: imgRev,
             OcreTypeId: ocreId,
-            Weight: FirstDecimal(main.Value, "nmo:hasWeight"),
-            Diameter: FirstDecimal(main.Value, "nmo:hasDiameter"),
-            Axis: FirstDecimal(main.Value, "nmo:hasAxis") is decimal a ? (int?)a : null,
-            TypeUri: typeRef);
+            WeightGrams: FirstDecimal(main.Value, "nmo:hasWeight"),
+            DiameterMm: FirstDecimal(main.Value, "nmo:hasDiameter"),
+            AxisHours: FirstDecimal(main.Value, "nmo:hasAxis") is decimal a ? (int?)a : null,
+            TypeSeriesUri: typeRef);
     }
 
     // ── JSON-LD reading: ids, and values under "@value" ──────
