@@ -188,8 +188,8 @@ public class BnfGallicaClient
         if (string.IsNullOrWhiteSpace(title)) return (null, null, null, null);
         var clean = title.Trim().TrimStart('[').TrimEnd(']');
         var colon = clean.IndexOf(':');
-        // Everything up to the first colon is dropped, which removes a prefixed ARK.
-        if (colon >= 0) clean = clean.Substring(colon + 1); // "cb41429305c: [...]" → retire l'ARK préfixé
+        // Everything up to the first colon is dropped, which removes a prefixed ARK, and so is the bracket that follows it.
+        if (colon >= 0) clean = clean.Substring(colon + 1).Trim().TrimStart('['); // "cb41429305c: [...]" → retire l'ARK préfixé
         // Example: "cb41429305c: [Denier, Argent, Fonds celtique, Ambiani, Type X]" gives
         // denomination Denier, metal Argent, tribe Ambiani, type "X".
         var parts = clean.Split(',').Select(p => p.Trim()).Where(p => p.Length > 0).ToList();

@@ -290,11 +290,12 @@ public static class FrenchNumismatics
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     /// <summary>
-    /// A token starts with an ASCII letter and may contain apostrophes and hyphens. This keeps
-    /// "she-wolf", "lion's" and "chi-rho" whole for the glossary lookup. Accented letters end a
-    /// token.
+    /// A token starts with a letter and may contain apostrophes and hyphens. This keeps
+    /// "she-wolf", "lion's" and "chi-rho" whole for the glossary lookup. Accented letters stay in
+    /// the token, so a French word made by an earlier pass ("cuirassé") is not cut to an English
+    /// stem ("cuirass").
     /// </summary>
-    static readonly Regex WordRegex = new(@"[A-Za-z][A-Za-z'-]*", RegexOptions.Compiled);
+    static readonly Regex WordRegex = new(@"\p{L}[\p{L}'-]*", RegexOptions.Compiled);
 
     /// <summary>Locutions : (anglais RIC, français). Appliquées par longueur
     /// décroissante pour ne pas être coupées par leurs propres sous-chaînes.</summary>
