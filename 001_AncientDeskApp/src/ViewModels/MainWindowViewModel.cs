@@ -181,9 +181,9 @@ public partial class MainWindowViewModel : ViewModelBase
     private async Task BackupNow()
     {
         LastBackupText = L.T("DashBackupInProgress");
-        await _backup.CreateBackupAsync();
+        var path = await _backup.CreateBackupAsync();
         RefreshLastBackup();
-        _notifications.Notify(L.T("DashBackupCreated"));
+        _notifications.Notify(L.T("DashBackupCreated") + " " + Path.GetFileName(path));
     }
 
     private void RefreshLastBackup() => LastBackupText = _backup.LastBackupAt() is { } at
