@@ -296,10 +296,11 @@ public class CoinPdfGenerator : ICoinPdfGenerator
 
     public Task GenerateCollectionReportAsync(IReadOnlyList<CollectionCoin> coins, string targetPath, CancellationToken ct = default)
     {
-        // Coins without any authority sort under "~", so they land after the named ones under the
-        // current culture's comparison. Ties are broken by inventory number, with a missing number
+        // Coins without any authority land after the named ones, which follow the current
+        // culture's comparison. Ties are broken by inventory number, with a missing number
         // sorting as empty.
-        var ordered = coins.OrderBy(c => Coalesce(c.Authority, c.CoinType?.Authority) ?? "~", StringComparer.Create(Fr, false))
+        var ordered = coins.OrderBy(c => Coalesce(c.Authority, c.CoinType?.Authority) is null)
+                           .ThenBy(c => Coalesce(c.Authority, c.CoinType?.Authority) ?? "", StringComparer.Create(Fr, false))
                            .ThenBy(c => c.InventoryNumber ?? "", StringComparer.Create(Fr, false)).ToList();
         // Totals use the unsorted input. A missing price or value counts as 0, so a coin with no
         // estimate still lowers the gap by its purchase price.

@@ -119,12 +119,13 @@ public class CoinPdfGeneratorTests
     [Fact]
     public async Task Report_ListsCoinsInCultureOrder_WithTotals_AndPagesHeaderAndFooter()
     {
-        // French order puts "Élagabal" between "Auguste" and "Zénon" (ordinal order would put it last).
-        string[] authorities = ["Zénon", "Élagabal", "Auguste"];
+        // French order puts "Élagabal" between "Auguste" and "Zénon" (ordinal order would put it last);
+        // coins with no authority come after the named ones.
+        string?[] authorities = ["Zénon", "Élagabal", "Auguste", null];
         var coins = Enumerable.Range(1, 60).Select(i => new CollectionCoin
         {
             InventoryNumber = $"AD-{61 - i:D4}",
-            CoinType = new CoinType { Authority = authorities[i % 3], Mint = "Roma", DateFrom = 100 },
+            CoinType = new CoinType { Authority = authorities[i % 4], Mint = "Roma", DateFrom = 100 },
             PurchasePrice = 25,
             // One coin with no estimate still counts its price in the gap.
             EstimatedValue = i == 7 ? null : 22,
@@ -143,7 +144,7 @@ public class CoinPdfGeneratorTests
             Assert.Contains(Localizer.Current["PdfEstimatedShort"], pages[n - 1].Text);
             Assert.Contains($"{n} / {pages.Count}", pages[n - 1].Text);
         }
-        var expected = coins.OrderBy(c => Array.IndexOf(["Auguste", "Élagabal", "Zénon"], c.CoinType!.Authority))
+        var expected = coins.OrderBy(c => Array.IndexOf(["Auguste", "Élagabal", "Zénon", null], c.CoinType!.Authority))
             .ThenBy(c => c.InventoryNumber, StringComparer.Ordinal).Select(c => c.InventoryNumber);
         Assert.Equal(expected, pages.SelectMany(p => p.Words.Where(w => w.StartsWith("AD-"))));
     }
