@@ -20,7 +20,7 @@ public sealed class TExtension(string key) : MarkupExtension
     {
         public static readonly Texts Instance = new();
         private Texts() => Localizer.Current.LanguageChanged +=
-            () => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Item[]"));
+            () => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Item"));
         public string this[string key] => Localizer.Current[key];
         public event PropertyChangedEventHandler? PropertyChanged;
     }

@@ -3,6 +3,7 @@ using AncientDesk.App.ViewModels;
 using AncientDesk.App.Views;
 using AncientDesk.Infrastructure;
 using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
 using Avalonia.Threading;
