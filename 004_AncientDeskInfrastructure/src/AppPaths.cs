@@ -25,6 +25,8 @@ public class AppPaths
     public string BackupsDir => Path.Combine(Root, "backups");
     public string DocumentsDir => Path.Combine(Root, "documents");
     public string SettingsFile => Path.Combine(Root, "settings.json");
+    public string ProductFile => Path.Combine(Root, "product.json");
+    public string LicenseFile => Path.Combine(Root, "license.json");
     public string CrashLogFile => Path.Combine(Root, "crash.log");
 
     /// <param name="rootOverride">Tests übergeben hier ein Temp-/In-Memory-Verzeichnis.</param>
