@@ -1,0 +1,52 @@
+// Stand-in for the cloud vision APIs (the Anthropic messages route and the OpenAI chat-completions
+// route). Each answers in its API's reply format with a plain text computed from the request (the
+// model and the images received, with their sizes) stating that no identification was made.
+using System.Text.Json;
+
+namespace AncientDesk.StubServer;
+
+internal static class VisionRoutes
+{
+    public static void Map(WebApplication app)
+    {
+        app.MapPost("/v1/messages", (JsonElement body) =>
+        {
+            var (model, text) = Describe(body, part => part.GetProperty("type").GetString() == "image"
+                ? part.GetProperty("source").GetProperty("data").GetString() : null);
+            return Results.Json(new
+            {
+                id = "msg_stub", type = "message", role = "assistant", model,
+                content = new[] { new { type = "text", text } },
+                stop_reason = "end_turn",
+                usage = new { input_tokens = 0, output_tokens = 0 },
+            });
+        });
+        app.MapPost("/v1/chat/completions", (JsonElement body) =>
+        {
+            var (model, text) = Describe(body, part => part.GetProperty("type").GetString() == "image_url"
+                && part.GetProperty("image_url").GetProperty("url").GetString() is { } url && url.IndexOf(',') is var comma and >= 0
+                    ? url[(comma + 1)..] : null);
+            return Results.Json(new
+            {
+                id = "chatcmpl-stub", @object = "chat.completion", created = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), model,
+                choices = new[] { new { index = 0, message = new { role = "assistant", content = text }, finish_reason = "stop" } },
+                usage = new { prompt_tokens = 0, completion_tokens = 0, total_tokens = 0 },
+            });
+        });
+    }
+
+    /// <summary>Model and stand-in text; imageData returns a content part's base64 image, or null.</summary>
+    private static (string Model, string Text) Describe(JsonElement body, Func<JsonElement, string?> imageData)
+    {
+        var model = body.TryGetProperty("model", out var m) ? m.GetString() ?? "" : "";
+        var sizes = body.GetProperty("messages").EnumerateArray()
+            .Where(msg => msg.TryGetProperty("content", out var c) && c.ValueKind == JsonValueKind.Array)
+            .SelectMany(msg => msg.GetProperty("content").EnumerateArray())
+            .Select(imageData).OfType<string>()
+            .Select(data => Convert.FromBase64String(data).Length).ToList();
+        var text = $"Stand-in vision server: model {model} received {sizes.Count} image(s)" +
+                   (sizes.Count > 0 ? $" ({string.Join(", ", sizes.Select(s => $"{s} bytes"))})" : "") +
+                   "; no identification was made.";
+        return (model, text);
+    }
+}
