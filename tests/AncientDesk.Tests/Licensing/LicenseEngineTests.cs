@@ -68,6 +68,17 @@ public class LicenseEngineTests
         Assert.Equal((LicenseMode.Locked, "collector@example.org"), (engine.Mode, engine.State.Email));
         Assert.Equal("collector@example.org", verifier.Peek(raw).Email);
         Assert.Throws<LicenseRejectedException>(() => verifier.Verify(raw));
+        // Start-up waits for InitializeAsync on the UI thread: on a context that never runs posted
+        // work, an await that captured it would hang.
+        var completed = false;
+        var uiThread = new Thread(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(new NeverRunsPostedWork());
+            completed = engine.InitializeAsync().Wait(TimeSpan.FromSeconds(10));
+        });
+        uiThread.Start();
+        uiThread.Join();
+        Assert.True(completed);
 
         var changes = 0;
         engine.StateChanged += (_, _) => changes++;
@@ -76,5 +87,10 @@ public class LicenseEngineTests
         Assert.False(result.Success);
         Assert.Null(services.GetRequiredService<ILicenseStore>().Load().RawToken);
         Assert.Equal((1, null), (changes, engine.State.Email));
+    }
+
+    private sealed class NeverRunsPostedWork : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object? state) { }
     }
 }
