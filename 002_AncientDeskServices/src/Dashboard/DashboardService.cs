@@ -1,5 +1,4 @@
 using AncientDesk.Core;
-using AncientDesk.Core.CollectionCoins;
 using AncientDesk.Core.Dashboard;
 using AncientDesk.Core.Entities;
 using AncientDesk.Data;
@@ -24,7 +23,7 @@ public class DashboardService : IDashboardService
     public async Task<DashboardStats> GetStatsAsync(CancellationToken ct = default)
     {
         var weapons = await _user.CollectionCoins.AsNoTracking()
-            .Where(c => c.Status == CollectionCoinStatus.Owned)
+            .Where(c => c.Status == CoinStatus.Owned)
             .Include(c => c.Images)
             .ToListAsync(ct);
         // Owned coins must be linked to their catalogue types before any fallback below reads
@@ -60,7 +59,7 @@ public class DashboardService : IDashboardService
             CatalogTerms.Authority(Coalesce(c.Authority, c.CoinType?.Authority)),
             CatalogTerms.Denomination(Coalesce(c.Denomination, c.CoinType?.Denomination)),
             c.CoinType?.Mint, c.CoinType?.DateFrom, c.CoinType?.DateTo, c.CreatedAt,
-            ObverseImagePath: c.Images.FirstOrDefault(i => i.Side == ImageSide.Obverse && i.IsUserOwned)?.LocalPath
+            ThumbnailPath: c.Images.FirstOrDefault(i => i.Side == ImageSide.Obverse && i.IsUserOwned)?.LocalPath
                               ?? c.Images.FirstOrDefault(i => i.IsUserOwned)?.LocalPath
                               ?? c.CoinType?.Images.FirstOrDefault(i => i.Side == ImageSide.Obverse)?.LocalPath
                               ?? c.CoinType?.Images.FirstOrDefault()?.LocalPath,
@@ -182,8 +181,8 @@ public class DashboardService : IDashboardService
         if (type is null) return "Inconnu";
         switch (type.Culture)
         {
-            case CoinCulture.Celtic: return "Gauloises";
-            case CoinCulture.Roman:  return "République romaine";
+            case CoinCulture.Gaulish: return "Gauloises";
+            case CoinCulture.RomanRepublican: return "République romaine";
         }
         int? year = type.DateFrom ?? type.DateTo;
         if (year is null) return "Inconnu";

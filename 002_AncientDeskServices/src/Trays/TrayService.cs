@@ -92,7 +92,7 @@ public class TrayService : Core.Trays.ITrayService
         // Only owned coins without a tray are listed, newest first.
         var coins = await _db.CollectionCoins.AsNoTracking()
             .Include(c => c.Images)
-            .Where(c => c.Status == AncientDesk.Core.Collection.CoinStatus.Owned && c.TrayId == null)
+            .Where(c => c.Status == AncientDesk.Core.CoinStatus.Owned && c.TrayId == null)
             .OrderByDescending(c => c.CreatedAt)
             .ToListAsync(ct);
         await _resolver.AttachAsync(coins, ct);
