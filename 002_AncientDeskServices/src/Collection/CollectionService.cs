@@ -93,6 +93,8 @@ public class CollectionService : ICollectionService
         existing.Material = coin.Material;
         existing.DateText = coin.DateText;
         existing.Description = coin.Description;
+        existing.ObverseLegend = coin.ObverseLegend;
+        existing.ReverseLegend = coin.ReverseLegend;
         existing.PresumedMetal = coin.PresumedMetal;
         existing.ReadableLegend = coin.ReadableLegend;
         existing.Notes = coin.Notes;

@@ -27,16 +27,19 @@ public class CsvExportService : IExportService
         foreach (var c in coins)
         {
             var t = c.CoinType;
+            // The coin's own values win over its type's (null means use the CoinType value); its
+            // date text, when set, stands in the first date column instead of the type's years.
+            var ownDate = !string.IsNullOrWhiteSpace(c.DateText);
             // Numbers and dates use the invariant culture, so decimals always use a dot and commas
             // stay free as field separators.
             sb.AppendLine(string.Join(",",
                 Csv(c.InventoryNumber),
-                Csv(t?.Authority),
-                Csv(t?.Denomination),
+                Csv(Coalesce(c.Authority, t?.Authority)),
+                Csv(Coalesce(c.Denomination, t?.Denomination)),
                 Csv(t?.Mint),
-                Num(t?.DateFrom),
-                Num(t?.DateTo),
-                Csv(t?.Material),
+                ownDate ? Csv(c.DateText) : Num(t?.DateFrom),
+                ownDate ? "" : Num(t?.DateTo),
+                Csv(Coalesce(c.Material, t?.Material)),
                 Num(c.WeightGrams),
                 Num(c.DiameterMm),
                 Num(c.AxisHours),
@@ -69,6 +72,9 @@ public class CsvExportService : IExportService
         var escaped = value.Replace("\"", "\"\"");
         return "\"" + escaped + "\"";
     }
+
+    private static string? Coalesce(string? own, string? fromType) =>
+        string.IsNullOrWhiteSpace(own) ? fromType : own;
 
     private static string Num(decimal? v) =>
         v?.ToString(CultureInfo.InvariantCulture) ?? "";
