@@ -38,6 +38,7 @@ public class MainWindowTests
     public void Each_nav_item_shows_its_page()
     {
         var (_, vm, window) = Open();
+        using var log = new BindingLog();
         Assert.Equal("Dashboard", vm.NavItems[0].Key);
         var pages = new List<ViewModelBase>();
         foreach (var item in vm.NavItems)
@@ -55,6 +56,7 @@ public class MainWindowTests
             if (viewType is not null) Assert.IsType(viewType, shown);
             else Assert.StartsWith("Not Found", Assert.IsType<TextBlock>(shown).Text);
         }
+        Assert.Empty(log.Errors);
     }
 
     [AvaloniaFact]
