@@ -144,7 +144,7 @@ namespace AncientDesk.App.ViewModels
             if (p is null) return;
             ObversePhotoPath = p;
             HasObverse = true;
-            Status = L.T("IdStatusObverseReady");
+            Status = L.T(HasReverse ? "IdStatusBothReady" : "IdStatusObverseReady");
         }
 
         [RelayCommand]
@@ -154,7 +154,8 @@ namespace AncientDesk.App.ViewModels
             if (p is null) return;
             ReversePhotoPath = p;
             HasReverse = true;
-            Status = L.T("IdStatusBothReady");
+            // Both sides are ready only with an obverse too; a lone reverse keeps the prompt for one.
+            if (HasObverse) Status = L.T("IdStatusBothReady");
         }
 
         [RelayCommand]

@@ -36,11 +36,16 @@ public partial class ImportExportViewModel : ViewModelBase
     private async Task Backup()
     {
         Status = L.T("DashBackupInProgress");
-        var path = await _backup.CreateBackupAsync();
+        string path;
+        try { path = await _backup.CreateBackupAsync(); }
+        catch (Exception e) { Failed(e); return; }
         Status = L.T("IeBackupCreated") + " " + path;
         // The notification shows only the file name, while the status line keeps the full path.
         _notifications.Notify("✓ " + L.T("IeBackupCreated") + " " + System.IO.Path.GetFileName(path));
     }
+
+    // A failure replaces the "in progress" text, which would otherwise stay on screen.
+    private void Failed(Exception e) => Status = L.T("CrashAvoided") + " " + e.Message;
 
     [RelayCommand]
     private async Task Restore()
@@ -55,7 +60,8 @@ public partial class ImportExportViewModel : ViewModelBase
         // Clears pooled SQLite connections first so no open handle keeps the database file locked
         // while the restore replaces it.
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-        await _backup.RestoreAsync(zip);
+        try { await _backup.RestoreAsync(zip); }
+        catch (Exception e) { Failed(e); return; }
         _notifications.Notify("✓ " + L.T("IeRestored"));
         Status = L.T("IeRestored");
         // Navigates to a freshly resolved dashboard so it loads from the restored data rather than
