@@ -39,7 +39,7 @@ public partial class SettingsViewModel : ViewModelBase
     /// </summary>
     public string[] AiProviders => [L.T("SettingsAiProviderNone"), L.T("SettingsAiProviderClaude"), L.T("SettingsAiProviderOpenAi")];
 
-    public string AppVersion { get; } = "0.2.3";
+    public string AppVersion { get; } = AncientDesk.Core.AppInfo.Version;
     [ObservableProperty] private string _backupStatus = "";
     [ObservableProperty] private string _updateStatus = "";
     [ObservableProperty] private bool _isDemo = true;
