@@ -567,6 +567,8 @@ public partial class CatalogueViewModel : ViewModelBase
         // displayed state stays as it was.
         await _wishlist.SetWantedAsync(item.Id, newValue);
         item.IsWanted = newValue;
+        // Reloads rebuild the hearts from this set, so it follows the change.
+        if (newValue) _wantedIds.Add(item.Id); else _wantedIds.Remove(item.Id);
     }
 
     /// <summary>
