@@ -30,6 +30,12 @@ public class TypeSheetTests
         Assert.Equal("Quinaire", related.Title);
         Assert.Contains(vm.References, r => r.Reference.Contains("207"));
         host.Snap("typesheet");
+        // A click on the obverse opens its preview.
+        host.Click(host.Buttons("relcard").First());
+        var preview = Assert.Single(host.Window.OwnedWindows);
+        Assert.Equal(Localizer("DetPreviewWindowTitle"), preview.Title);
+        Assert.IsType<Avalonia.Media.Imaging.Bitmap>(((Image)preview.Content!).Source);
+        preview.Close();
         // The references tab lists them.
         vm.SelectTabCommand.Execute("2");
         ScreenHost.Pump();
