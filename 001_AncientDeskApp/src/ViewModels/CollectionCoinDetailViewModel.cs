@@ -3,6 +3,7 @@ using AncientDesk.App.Services;
 using AncientDesk.Core;
 using AncientDesk.Core.Collection;
 using AncientDesk.Core.Entities;
+using AncientDesk.Core.Images;
 using AncientDesk.Core.Pdf;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -185,7 +186,10 @@ public partial class CollectionCoinDetailViewModel : ViewModelBase
         // Nothing is deleted unless the user confirms.
         if (!await _dialog.ConfirmAsync(L.T("Delete"), L.T("CcdDeleteConfirm")))
             return;
+        // The coin's own photo files go with it; the rows alone would leave them in the folder.
+        var photos = (await _collection.GetByIdAsync(_coinId))?.Images.Where(i => i.IsUserOwned).ToList() ?? [];
         await _collection.DeleteAsync(_coinId);
+        foreach (var photo in photos) _sp.GetRequiredService<IImageStorage>().DeleteIfExists(photo.LocalPath);
         _notifications.Notify(L.T("CcdDeleted"));
         // Navigate away only after the delete has completed, so the page never stays on a removed
         // coin.

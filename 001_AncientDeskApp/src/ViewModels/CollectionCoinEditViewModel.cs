@@ -26,6 +26,9 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
 
     private Guid? _coinId;
     private Guid? _coinTypeId;
+    /// <summary>The stored coin being edited: Save keeps the fields this page does not show, and a
+    /// replaced or deleted photo's file is removed from its folder.</summary>
+    private CollectionCoin? _loaded;
 
     private string? _inheritedDescription;
     private string? _inheritedObverseLegend;
@@ -230,6 +233,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
     /// </summary>
     private void PopulateFromCoin(CollectionCoin coin)
     {
+        _loaded = coin;
         _coinTypeId = coin.CoinTypeId;
         if (coin.CoinType is not null) SetTypeHeader(coin.CoinType);
 
@@ -433,6 +437,9 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
             Description = OverrideOrNull(Description, _inheritedDescription),
             ObverseLegend = OverrideOrNull(ObverseLegend, _inheritedObverseLegend),
             ReverseLegend = OverrideOrNull(ReverseLegend, _inheritedReverseLegend),
+            Surface = _loaded?.Surface, Patina = _loaded?.Patina, PresumedMetal = _loaded?.PresumedMetal,
+            ReadableLegend = _loaded?.ReadableLegend, AuctionHouse = _loaded?.AuctionHouse,
+            AuctionName = _loaded?.AuctionName, LotNumber = _loaded?.LotNumber,
         };
 
         bool isNew = _coinId is null;
@@ -505,6 +512,14 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
             Sha256 = stored.Sha256,
             Source = L.T("CceUserPhoto"),
         });
+        DeleteUserPhotos(side);
+    }
+
+    /// <summary>Removes the files of the loaded coin's own photos (of one side, or all), once their rows are gone.</summary>
+    private void DeleteUserPhotos(ImageSide? side = null)
+    {
+        foreach (var image in _loaded?.Images.Where(i => i.IsUserOwned && (side is null || i.Side == side)) ?? [])
+            _imageStorage.DeleteIfExists(image.LocalPath);
     }
 
     [RelayCommand]
@@ -517,6 +532,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
         if (_coinId is not { } id) { NavigateToCollection(); return; }
         if (!await _dialog.ConfirmAsync(L.T("DashDeleteCoinTitle"), L.T("CceDeleteCoinConfirm"))) return;
         await _collection.DeleteAsync(_coinId!.Value);
+        DeleteUserPhotos();
         _notifications.Notify(L.T("CceCoinDeleted"));
         NavigateToCollection();
     }

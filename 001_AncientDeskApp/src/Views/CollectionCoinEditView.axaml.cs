@@ -1,10 +1,15 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
+using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Input;
+using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform.Storage;
 using AncientDesk.App.ViewModels;
+using DeskSuite.Localization.Avalonia;
 using System;
 
 namespace AncientDesk.App.Views;
@@ -15,9 +20,16 @@ public partial class CollectionCoinEditView : UserControl
     private bool _cropDragging;
     private bool _hasSelection;
 
+    /// <summary>
+    /// Each row gets its own freshly built control tree.
+    /// </summary>
+    private static readonly FuncDataTemplate<object> CoinItemTemplate =
+        new FuncDataTemplate<object>((_, _) => BuildCoinItem());
+
     public CollectionCoinEditView()
     {
         InitializeComponent();
+        ProvenanceList.ItemTemplate = CoinItemTemplate;
     }
 
     private void OnCropPressed(object? sender, PointerPressedEventArgs e)
@@ -117,5 +129,86 @@ public partial class CollectionCoinEditView : UserControl
         CropRect.IsVisible = false;
         CropRect.Width = 0;
         CropRect.Height = 0;
+    }
+
+    private static Control BuildCoinItem()
+    {
+        var border = new Border
+        {
+            CornerRadius = new CornerRadius(8),
+            Padding = new Thickness(12, 8, 12, 8),
+            Margin = new Thickness(0, 0, 0, 6)
+        };
+        // A resource observable lets the background follow later changes to the brush resource.
+        border.Bind(Border.BackgroundProperty, border.GetResourceObservable("BackgroundBrush"));
+
+        var grid = new Grid
+        {
+            ColumnDefinitions = new ColumnDefinitions("*,Auto")
+        };
+        border.Child = grid;
+
+        var details = new StackPanel { Spacing = 2 };
+        Grid.SetColumn(details, 0);
+        grid.Children.Add(details);
+
+        var title = new TextBlock { FontWeight = FontWeight.SemiBold };
+        title.Bind(TextBlock.ForegroundProperty, title.GetResourceObservable("TextPrimaryBrush"));
+        BindVisibleText(title, "AuctionHouse", null);
+        details.Children.Add(title);
+
+        details.Children.Add(CreateMutedLine("Collection", 12, null));
+        details.Children.Add(CreateMutedLine("Seller", 12, null));
+        // A lot number of 12 shows as "Lot 12".
+        details.Children.Add(CreateMutedLine("LotNumber", 11, "Lot {0}"));
+
+        var removeButton = new Button
+        {
+            Padding = new Thickness(10, 4, 10, 4),
+            VerticalAlignment = VerticalAlignment.Center,
+            Content = new TExtension("BtnRemove").ProvideValue(null!)
+        };
+        removeButton.Classes.Add("ghost");
+        Grid.SetColumn(removeButton, 1);
+        // The row's own DataContext is the provenance event, so the command is taken from the
+        // DataContext of the enclosing ItemsControl, which holds the list.
+        removeButton.Bind(Button.CommandProperty, new Binding("DataContext.RemoveProvenanceCommand")
+        {
+            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor)
+            {
+                AncestorType = typeof(ItemsControl)
+            }
+        });
+        // An empty binding passes the row's event itself, so the command knows which event to
+        // remove.
+        removeButton.Bind(Button.CommandParameterProperty, new Binding());
+        grid.Children.Add(removeButton);
+
+        return border;
+    }
+
+    private static TextBlock CreateMutedLine(string path, double fontSize, string? stringFormat)
+    {
+        var line = new TextBlock { FontSize = fontSize };
+        line.Classes.Add("muted");
+        BindVisibleText(line, path, stringFormat);
+        return line;
+    }
+
+    private static void BindVisibleText(TextBlock textBlock, string path, string? stringFormat)
+    {
+        var textBinding = new Binding(path);
+        if (stringFormat != null)
+        {
+            textBinding.StringFormat = stringFormat;
+        }
+
+        textBlock.Bind(TextBlock.TextProperty, textBinding);
+        // Visibility tests the raw value at the same path rather than the formatted text, so a row
+        // whose LotNumber is empty hides "Lot {0}" entirely instead of showing "Lot ".
+        textBlock.Bind(Visual.IsVisibleProperty, new Binding(path)
+        {
+            Converter = StringConverters.IsNotNullOrEmpty
+        });
     }
 }
