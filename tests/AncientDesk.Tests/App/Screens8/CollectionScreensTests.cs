@@ -1,0 +1,289 @@
+using AncientDesk.App.Bootstrap;
+using AncientDesk.App.Services;
+using AncientDesk.App.ViewModels;
+using AncientDesk.App.Views;
+using AncientDesk.Core.Catalogue;
+using AncientDesk.Core.Collection;
+using AncientDesk.Core.Entities;
+using AncientDesk.Core.Pdf;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using Microsoft.Extensions.DependencyInjection;
+using SkiaSharp;
+using UglyToad.PdfPig;
+using Xunit;
+using static AncientDesk.Tests.App.MainWindowTests;
+
+namespace AncientDesk.Tests.App.Screens8;
+
+/// <summary>Collection, coin sheet, coin editor, trays, coins for sale and statistics, behind the gate: the
+/// main window as start-up builds it (its dialog owner set), on a fresh data folder with the seed catalogue.</summary>
+public class CollectionScreensTests
+{
+    private sealed record Ui(IServiceProvider Services, MainWindowViewModel Main, MainWindow Window, string Root);
+
+    private static Ui Open()
+    {
+        var root = TestSetup.NewDataRoot();
+        var services = ServiceConfiguration.Build();
+        var main = services.GetRequiredService<MainWindowViewModel>();
+        var window = new MainWindow { DataContext = main };
+        services.GetRequiredService<DialogService>().SetOwner(window);
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        return new Ui(services, main, window, root);
+    }
+
+    /// <summary>Pumps the UI thread until the view models' loads have landed.</summary>
+    private static void Settle(Func<bool> done)
+    {
+        for (var i = 0; i < 300 && !done(); i++) { Dispatcher.UIThread.RunJobs(); Thread.Sleep(10); }
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(done());
+    }
+
+    private static T Shown<T>(Ui ui) where T : Control
+    {
+        Dispatcher.UIThread.RunJobs();
+        return Assert.IsType<T>(ui.Window.GetVisualDescendants().OfType<ContentPresenter>()
+            .First(p => p.Content is ViewModelBase).Child);
+    }
+
+    private static IEnumerable<string> Texts(Control view) =>
+        view.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible)
+            .Select(t => t.Inlines is { Count: > 0 } runs ? string.Concat(runs.OfType<Avalonia.Controls.Documents.Run>().Select(r => r.Text)) : t.Text ?? "");
+
+    private static Button ButtonOf(Control view, string key) =>
+        view.GetLogicalDescendants().OfType<Button>().First(b => Equals(b.Content, L("fr", key)));
+
+    /// <summary>A photo of a gold coin on a grey cloth, 400 × 300.</summary>
+    private static string Photo(string root, string name)
+    {
+        using var bitmap = new SKBitmap(400, 300);
+        using (var canvas = new SKCanvas(bitmap))
+        {
+            canvas.Clear(new SKColor(0x8A, 0x8F, 0x98));
+            canvas.DrawCircle(200, 150, 110, new SKPaint { Color = new SKColor(0xC9, 0xA2, 0x4B), IsAntialias = true });
+        }
+        var path = Path.Combine(root, name);
+        using var data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
+        File.WriteAllBytes(path, data.ToArray());
+        return path;
+    }
+
+    private static async Task<CoinType> AugustusType(Ui ui) =>
+        (await ui.Services.GetRequiredService<ICatalogueService>().GetPageAsync(0, 100))
+        .First(t => t.Authority == "Auguste" && t.Images.Count > 0);
+
+    /// <summary>A coin added through the coin editor, as a user fills it in.</summary>
+    private static async Task<Guid> AddCoin(Ui ui, Guid? typeId, string? photo, Action<CollectionCoinEditViewModel> fill)
+    {
+        var edit = CollectionCoinEditViewModel.Create(ui.Services, fromCoinTypeId: typeId, initialObversePhotoPath: photo);
+        Settle(() => edit.InventoryNumber != "");
+        fill(edit);
+        await edit.SaveCommand.ExecuteAsync(null);
+        return (await ui.Services.GetRequiredService<ICollectionService>().GetAllAsync()).First(c => c.InventoryNumber == edit.InventoryNumber).Id;
+    }
+
+    /// <summary>Runs a command that asks for confirmation and presses the dialog's Confirm button.</summary>
+    private static async Task Confirmed(Func<Task> command)
+    {
+        Window? dialog = null;
+        using var watch = Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (s, _) => dialog ??= s as Window);
+        var run = command();
+        Settle(() => dialog is not null);
+        ButtonOf(dialog!, "Confirm").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Settle(() => run.IsCompleted);
+        await run;
+    }
+
+    [AvaloniaFact]
+    public async Task A_coin_added_from_a_type_with_a_cropped_photo_and_a_provenance_row_shows_in_the_collection()
+    {
+        var ui = Open();
+        using var log = new BindingLog();
+        var type = await AugustusType(ui);
+        var photo = Photo(ui.Root, "photo.png");
+        var edit = CollectionCoinEditViewModel.Create(ui.Services, fromCoinTypeId: type.Id, initialObversePhotoPath: photo);
+        ui.Services.GetRequiredService<NavigationService>().Navigate(edit);
+        var view = Shown<CollectionCoinEditView>(ui);
+        Settle(() => edit.Authority != "");
+        Assert.Equal("Auguste", edit.Authority);
+        Assert.True(edit.HasObverseUserPhoto);
+        Assert.True(edit.ReverseIsReference);
+
+        // Crop: draw a frame around the left half of the photo on the overlay and apply it.
+        edit.CropObverseCommand.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        var canvas = view.FindControl<Canvas>("CropCanvas")!;
+        Point At(double x, double y) => canvas.TranslatePoint(new Point(x, y), ui.Window)!.Value;
+        ui.Window.MouseDown(At(10, 140), MouseButton.Left);
+        ui.Window.MouseMove(At(280, 420));
+        ui.Window.MouseUp(At(280, 420), MouseButton.Left);
+        ButtonOf(view, "CceApply").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Assert.False(edit.CropVisible);
+        Assert.NotEqual(photo, edit.ObverseImagePath);
+        using (var cropped = SKBitmap.Decode(edit.ObverseImagePath))
+            Assert.InRange(cropped.Width, 150, 250);
+
+        edit.NewProvenanceHouse = "Maison Rollin";
+        edit.NewProvenanceLot = "412";
+        edit.NewProvenanceYear = "1987";
+        edit.AddProvenanceCommand.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Contains("Lot 412", Texts(view.FindControl<ItemsControl>("ProvenanceList")!));
+        edit.Grade = "TTB";
+        await edit.SaveCommand.ExecuteAsync(null);
+
+        Assert.IsType<CollectionViewModel>(ui.Main.CurrentPage);
+        var list = Shown<CollectionView>(ui);
+        Settle(() => ((CollectionViewModel)ui.Main.CurrentPage!).Items.Count == 1);
+        Dispatcher.UIThread.RunJobs();
+        var item = ((CollectionViewModel)ui.Main.CurrentPage!).Items[0];
+        Assert.StartsWith(ui.Services.GetRequiredService<AncientDesk.Infrastructure.AppPaths>().CollectionImagesDir, item.ObverseImagePath);
+        Assert.Contains("TTB", Texts(list));
+        Assert.Contains(list.GetVisualDescendants().OfType<Image>(), i => i.IsEffectivelyVisible && i.Source is not null);
+        var coin = await ui.Services.GetRequiredService<ICollectionService>().GetByIdAsync(item.Id);
+        Assert.Equal("Maison Rollin", Assert.Single(coin!.ProvenanceEvents).AuctionHouse);
+        Assert.Empty(log.Errors);
+    }
+
+    [AvaloniaFact]
+    public async Task The_coin_sheet_shows_the_coin_exports_it_as_PDF_and_an_edit_keeps_its_legends_and_provenance_until_it_is_deleted()
+    {
+        var ui = Open();
+        using var log = new BindingLog();
+        var type = await AugustusType(ui);
+        var id = await AddCoin(ui, type.Id, Photo(ui.Root, "photo.png"), e =>
+        {
+            e.ObverseLegend = "CAESAR AVGVSTVS";
+            e.PurchasePriceText = "350";
+            e.Grade = "TB+";
+            e.NewProvenanceCollection = "Collection Dupré";
+            e.AddProvenanceCommand.Execute(null);
+        });
+        // A field this page does not show (filled by an older version) must survive an edit.
+        var coins = ui.Services.GetRequiredService<ICollectionService>();
+        var coin = await coins.GetByIdAsync(id);
+        coin!.AuctionHouse = "Maison Rollin";
+        await coins.UpdateAsync(coin);
+        var firstPhoto = Assert.Single(coin.Images).LocalPath;
+
+        var collection = (CollectionViewModel)ui.Main.CurrentPage!;
+        Settle(() => collection.Items.Count == 1);
+        collection.OpenCommand.Execute(collection.Items[0]);
+        var sheet = Assert.IsType<CollectionCoinDetailViewModel>(ui.Main.CurrentPage);
+        var view = Shown<CollectionCoinDetailView>(ui);
+        Settle(() => sheet.Inventory != "—");
+        Dispatcher.UIThread.RunJobs();
+        var texts = Texts(view).ToList();
+        Assert.Contains("TB+", texts);
+        Assert.Contains("Collection Dupré", texts);
+        Assert.Contains("Maison Rollin", texts);
+        Assert.Contains(texts, t => t.EndsWith("CAESAR AVGVSTVS"));
+        Assert.Contains(texts, t => t.StartsWith("350") && t.EndsWith("EUR"));
+        Assert.Contains(view.GetVisualDescendants().OfType<Image>(), i => i.IsEffectivelyVisible && i.Source is not null);
+
+        // Exporting writes what the sheet's PDF command hands the generator once a file is chosen.
+        var pdfPath = Path.Combine(ui.Root, "sheet.pdf");
+        await ui.Services.GetRequiredService<ICoinPdfGenerator>().GenerateCollectionCoinAsync(coin!, pdfPath);
+        using (var pdf = PdfDocument.Open(pdfPath))
+            Assert.Contains(sheet.Inventory, string.Concat(pdf.GetPages().Select(p => p.Text)));
+
+        sheet.EditCommand.Execute(null);
+        var edit = Assert.IsType<CollectionCoinEditViewModel>(ui.Main.CurrentPage);
+        Shown<CollectionCoinEditView>(ui);
+        Settle(() => edit.IsEdit && edit.ProvenanceEvents.Count == 1);
+        Assert.Equal("CAESAR AVGVSTVS", edit.ObverseLegend);
+        edit.Grade = "TTB";
+        edit.CropObverseCommand.Execute(null);
+        edit.ApplyCrop(0.1, 0.1, 0.8, 0.8);
+        await edit.SaveCommand.ExecuteAsync(null);
+        coin = await coins.GetByIdAsync(id);
+        Assert.Equal(("TTB", "CAESAR AVGVSTVS", "Maison Rollin"), (coin!.Grade, coin.ObverseLegend, coin.AuctionHouse));
+        Assert.Equal("Collection Dupré", Assert.Single(coin.ProvenanceEvents).Collection);
+        // The replaced photo's file is gone, the new one stored.
+        var photo = Assert.Single(coin.Images).LocalPath;
+        Assert.True(File.Exists(photo));
+        Assert.False(File.Exists(firstPhoto));
+
+        ui.Services.GetRequiredService<NavigationService>().Navigate(ActivatorUtilities.CreateInstance<CollectionCoinDetailViewModel>(ui.Services, id));
+        await Confirmed(() => ((CollectionCoinDetailViewModel)ui.Main.CurrentPage!).DeleteCommand.ExecuteAsync(null));
+        Assert.IsType<CollectionViewModel>(ui.Main.CurrentPage);
+        Assert.Null(await coins.GetByIdAsync(id));
+        Assert.False(File.Exists(photo));
+        Assert.Empty(log.Errors);
+    }
+
+    [AvaloniaFact]
+    public async Task Only_coins_marked_for_sale_are_listed_for_sale_and_open_in_the_editor()
+    {
+        var ui = Open();
+        await AddCoin(ui, null, null, e => { e.Authority = "Trajan"; e.IsForSale = true; });
+        await AddCoin(ui, null, null, e => e.Authority = "Hadrien");
+        ui.Main.SelectedNav = ui.Main.NavItems.Single(n => n.Key == "Exchanges");
+        var page = Assert.IsType<ExchangesViewModel>(ui.Main.CurrentPage);
+        Settle(() => page.Items.Count > 0);
+        Assert.Equal("Trajan", Assert.Single(page.Items).Authority);
+        Assert.Contains("Trajan", Texts(Shown<ExchangesView>(ui)));
+        page.Open(page.Items[0]);
+        var edit = Assert.IsType<CollectionCoinEditViewModel>(ui.Main.CurrentPage);
+        Settle(() => edit.IsEdit);
+        Assert.Equal(("Trajan", true), (edit.Authority, edit.IsForSale));
+    }
+
+    [AvaloniaFact]
+    public async Task A_coin_placed_in_a_tray_slot_can_be_removed_and_returns_unassigned_when_the_tray_is_deleted()
+    {
+        var ui = Open();
+        var id = await AddCoin(ui, null, null, e => e.Authority = "Trajan");
+        var trays = ui.Services.GetRequiredService<TraysViewModel>();
+        trays.NewTrayName = "Médaillier A";
+        trays.NewTrayRows = "2";
+        trays.NewTrayColumns = "3";
+        await trays.CreateTrayCommand.ExecuteAsync(null);
+        Assert.Equal("Médaillier A", trays.SelectedTrayName);
+        Assert.Equal(6, trays.Slots.Count);
+
+        trays.SlotClicked(trays.Slots[4]);
+        Assert.True(trays.ShowPicker);
+        await trays.PickCoinAsync(Assert.Single(trays.Unassigned));
+        Assert.Equal(id, trays.Slots[4].CoinId);
+        Assert.Empty(trays.Unassigned);
+        Assert.Contains("1", Assert.Single(trays.Trays).Info);
+
+        await trays.RemoveFromTrayAsync(trays.Slots[4]);
+        Assert.True(trays.Slots[4].IsEmpty);
+        Assert.Single(trays.Unassigned);
+
+        trays.SlotClicked(trays.Slots[0]);
+        await trays.PickCoinAsync(trays.Unassigned[0]);
+        await Confirmed(() => trays.DeleteTrayCommand.ExecuteAsync(null));
+        Assert.Empty(trays.Trays);
+        Assert.False(trays.HasSelection);
+        await trays.CreateTrayCommand.ExecuteAsync(null);
+        Assert.Equal(id, Assert.Single(trays.Unassigned).Id);
+    }
+
+    [AvaloniaFact]
+    public async Task Statistics_of_a_known_collection_stay_behind_the_licence()
+    {
+        var ui = Open();
+        await AddCoin(ui, (await AugustusType(ui)).Id, null, e => e.PurchasePriceText = "350");
+        ui.Main.SelectedNav = ui.Main.NavItems.Single(n => n.Key == "Stats");
+        var stats = Assert.IsType<StatisticsViewModel>(ui.Main.CurrentPage);
+        var view = Shown<StatisticsView>(ui);
+        Assert.True(stats.IsDemo);
+        Assert.Equal(("0", "0 €"), (stats.CollectionCount, stats.PurchaseTotal));
+        Assert.Empty(stats.ByPeriod);
+        Assert.Contains(L("fr", "PremiumLockTitle"), Texts(view));
+    }
+}
