@@ -2,6 +2,9 @@ using Avalonia;
 using Avalonia.Headless;
 
 [assembly: AvaloniaTestApplication(typeof(AncientDesk.Tests.App.HeadlessApp))]
+// One application for the whole run: recreating it per test disposes the Inter glyph typefaces that the
+// next application still shares through the font collection, and text layout then reads freed memory.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace AncientDesk.Tests.App;
 
