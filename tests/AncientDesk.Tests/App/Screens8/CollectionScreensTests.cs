@@ -274,16 +274,23 @@ public class CollectionScreensTests
     }
 
     [AvaloniaFact]
-    public async Task Statistics_of_a_known_collection_stay_behind_the_licence()
+    public async Task Statistics_of_a_known_collection()
     {
         var ui = Open();
         await AddCoin(ui, (await AugustusType(ui)).Id, null, e => e.PurchasePriceText = "350");
+        await AddCoin(ui, null, null, e => { e.Authority = "Auguste"; e.PurchasePriceText = "150"; });
         ui.Main.SelectedNav = ui.Main.NavItems.Single(n => n.Key == "Stats");
         var stats = Assert.IsType<StatisticsViewModel>(ui.Main.CurrentPage);
         var view = Shown<StatisticsView>(ui);
+        // The licence is locked, so the page offers activation and loads nothing.
         Assert.True(stats.IsDemo);
         Assert.Equal(("0", "0 €"), (stats.CollectionCount, stats.PurchaseTotal));
-        Assert.Empty(stats.ByPeriod);
         Assert.Contains(L("fr", "PremiumLockTitle"), Texts(view));
+        // Behind the gate: the load an unlocked licence starts.
+        await (Task)typeof(StatisticsViewModel).GetMethod("LoadAsync", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(stats, null)!;
+        Assert.Equal(("2", "500 €"), (stats.CollectionCount, stats.PurchaseTotal));
+        Assert.Equal(("Auguste", "2"), (stats.TopAuthorities[0].Label, stats.TopAuthorities[0].Value));
+        // One coin has a type of the High Empire, the other no type: two periods, half each.
+        Assert.Equal([50.0, 50.0], stats.ByPeriod.Select(p => p.Percent));
     }
 }
