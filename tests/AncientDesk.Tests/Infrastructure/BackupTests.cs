@@ -1,6 +1,6 @@
+using AncientDesk.App.Bootstrap;
 using AncientDesk.Core.Backup;
 using AncientDesk.Infrastructure;
-using AncientDesk.Tests.Support;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -12,7 +12,7 @@ public class BackupTests
     public async Task Backup_then_restore_brings_back_the_user_database_and_collection_images()
     {
         TestSetup.NewDataRoot();
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         var paths = services.GetRequiredService<AppPaths>();
         var backup = services.GetRequiredService<IBackupService>();
         paths.EnsureDirectories();

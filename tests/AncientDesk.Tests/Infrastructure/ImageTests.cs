@@ -1,7 +1,7 @@
 using System.Security.Cryptography;
+using AncientDesk.App.Bootstrap;
 using AncientDesk.Core.Images;
 using AncientDesk.Core.Recognition;
-using AncientDesk.Tests.Support;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
 using Xunit;
@@ -40,7 +40,7 @@ public class ImageTests
     public void Recognition_ranks_the_photos_own_type_first_and_returns_nothing_for_unreadable_photos()
     {
         var root = TestSetup.NewDataRoot();
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         var recognition = services.GetRequiredService<ICoinRecognitionService>();
         var images = Path.Combine(root, "images");
         var reference = Directory.CreateDirectory(Path.Combine(images, "reference")).FullName;
@@ -69,7 +69,7 @@ public class ImageTests
     public void Crop_cuts_out_the_relative_region()
     {
         var root = TestSetup.NewDataRoot();
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         using var bitmap = new SKBitmap(400, 300);
         using (var canvas = new SKCanvas(bitmap))
         {
@@ -89,7 +89,7 @@ public class ImageTests
     public void Background_removal_clears_a_light_plain_background_and_refuses_a_busy_one()
     {
         var root = TestSetup.NewDataRoot();
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         var remover = services.GetRequiredService<IImageBackgroundRemover>();
         using var bitmap = new SKBitmap(200, 200);
         using (var canvas = new SKCanvas(bitmap))
@@ -108,7 +108,7 @@ public class ImageTests
     public async Task A_stored_image_is_a_copy_in_the_collection_folder_with_its_SHA256()
     {
         var root = TestSetup.NewDataRoot();
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         var source = Picture(root, 7, 100);
 
         var stored = await services.GetRequiredService<IImageStorage>().SaveCollectionImageAsync(source);

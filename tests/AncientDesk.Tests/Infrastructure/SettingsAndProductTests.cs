@@ -1,7 +1,7 @@
+using AncientDesk.App.Bootstrap;
 using AncientDesk.Core;
 using AncientDesk.Core.Product;
 using AncientDesk.Core.Settings;
-using AncientDesk.Tests.Support;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -13,7 +13,7 @@ public class SettingsAndProductTests
     public void Settings_are_saved_and_read_back_and_an_unreadable_file_gives_defaults()
     {
         var root = TestSetup.NewDataRoot();
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         var store = services.GetRequiredService<ISettingsStore>();
 
         store.Save(new AppSettings { VisionProvider = VisionProvider.OpenAI, OpenAiApiKey = "k", Language = "en", ShowTicker = false });
@@ -28,7 +28,7 @@ public class SettingsAndProductTests
     public void A_data_folder_product_json_overrides_the_shipped_one_field_by_field()
     {
         var root = TestSetup.NewDataRoot();
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         var product = services.GetRequiredService<IProductConfigProvider>();
         var shipped = product.Get();
         // Blank (not null) proves the shipped file beside the executable was read.

@@ -1,10 +1,13 @@
 using System.IO.Compression;
 using System.Security.Cryptography;
+using AncientDesk.App.Bootstrap;
 using AncientDesk.Core;
 using AncientDesk.Core.Licensing;
 using AncientDesk.Core.Product;
 using AncientDesk.Core.Update;
 using AncientDesk.Infrastructure;
+using AncientDesk.Infrastructure.Licensing;
+using AncientDesk.Infrastructure.Updater;
 using AncientDesk.Tests.Support;
 using Microsoft.Extensions.DependencyInjection;
 using Org.BouncyCastle.Crypto.Generators;
@@ -22,7 +25,7 @@ public class UpdateTests
     {
         var root = TestSetup.NewDataRoot();
         using var server = StubServerFixture.Start(root);
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         var baseUpdate = services.GetRequiredService<IBaseUpdateService>();
         var paths = services.GetRequiredService<AppPaths>();
         Assert.Null(await baseUpdate.CheckAsync());
@@ -48,7 +51,7 @@ public class UpdateTests
     public async Task A_newer_version_is_offered_the_same_is_not_and_an_unreachable_server_gives_network()
     {
         var root = TestSetup.NewDataRoot();
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         var update = services.GetRequiredService<IUpdateService>();
         foreach (var (version, offered) in new[] { ("99.0.0", true), (AppInfo.Version, false) })
         {
@@ -79,8 +82,7 @@ public class UpdateTests
         signer.BlockUpdate(installerBytes, 0, installerBytes.Length);
         var signature = Convert.ToBase64String(signer.GenerateSignature());
         var publicKey = Convert.ToBase64String(((Ed25519PublicKeyParameters)keys.Public).GetEncoded());
-        using var services = InfraServices.Build(s => s.AddSingleton<IProductConfigProvider>(new TestKeyProduct(publicKey)));
-        var update = services.GetRequiredService<IUpdateService>();
+        var update = new UpdateService(new Ed25519SignatureVerifier(), new TestKeyProduct(publicKey));
         var manifest = (await update.CheckForUpdateAsync()).Manifest!;
         var installer = Path.Combine(root, "setup.exe");
 

@@ -1,3 +1,4 @@
+using AncientDesk.App.Bootstrap;
 using AncientDesk.Core.Settings;
 using AncientDesk.Core.Vision;
 using AncientDesk.Tests.Support;
@@ -16,7 +17,7 @@ public class VisionTests
     {
         var root = TestSetup.NewDataRoot();
         using var server = StubServerFixture.Start(root);
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         services.GetRequiredService<ISettingsStore>().Save(new AppSettings
         {
             VisionProvider = provider, AnthropicApiKey = "test-key", OpenAiApiKey = "test-key",
@@ -37,7 +38,7 @@ public class VisionTests
     public async Task An_unconfigured_provider_is_not_asked()
     {
         var root = TestSetup.NewDataRoot();
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         services.GetRequiredService<ISettingsStore>().Save(new AppSettings { VisionProvider = VisionProvider.Claude, AnthropicApiKey = " " });
         var vision = services.GetRequiredService<IVisionIdentificationService>();
         var photo = ImageTests.Picture(root, 1, 120);

@@ -1,5 +1,6 @@
 using System.Buffers.Text;
 using System.Text.Json;
+using AncientDesk.App.Bootstrap;
 using AncientDesk.Core.Licensing;
 using AncientDesk.Infrastructure;
 using AncientDesk.Infrastructure.Licensing;
@@ -19,7 +20,7 @@ public class LicenseEngineTests
     {
         var root = TestSetup.NewDataRoot();
         using var server = StubServerFixture.Start(root);
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         var engine = services.GetRequiredService<ILicenseEngine>();
         Assert.Equal(LicenseMode.Locked, engine.Mode);
 
@@ -37,7 +38,7 @@ public class LicenseEngineTests
     public async Task An_unconfigured_and_an_unreachable_server_each_give_their_own_message()
     {
         var root = TestSetup.NewDataRoot();
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         var engine = services.GetRequiredService<ILicenseEngine>();
 
         // The shipped product.json leaves the licence server URL blank.
@@ -62,7 +63,7 @@ public class LicenseEngineTests
         var raw = Base64Url.EncodeToString(claims) + "." + Base64Url.EncodeToString(new byte[64]);
         new LicenseStore(new AppPaths()).Save(new StoredLicense(raw, 1, 2));
 
-        using var services = InfraServices.Build();
+        var services = ServiceConfiguration.Build();
         var engine = services.GetRequiredService<ILicenseEngine>();
         var verifier = services.GetRequiredService<ILicenseTokenVerifier>();
         Assert.Equal((LicenseMode.Locked, "collector@example.org"), (engine.Mode, engine.State.Email));
