@@ -7,8 +7,9 @@ namespace AncientDesk.Infrastructure.Licensing;
 
 /// <summary>
 /// A licence token is <c>base64url(claims JSON).base64url(Ed25519 signature of those bytes)</c>.
-/// Verify trusts it only when the signature matches the product's public key, the product code is
-/// this product's and it has not expired; Peek reads the claims without any check, for display.
+/// Verify trusts it only when the signature matches the product's public key (the constant, never a
+/// configuration that could be replaced), the product code is this product's and it has not
+/// expired; Peek reads the claims without any check, for display.
 /// </summary>
 public class LicenseTokenVerifier : ILicenseTokenVerifier
 {
@@ -35,7 +36,7 @@ public class LicenseTokenVerifier : ILicenseTokenVerifier
         try
         {
             var (claims, signature) = Split(rawToken);
-            if (!_signatures.Verify(claims, signature, Convert.FromBase64String(config.PublicKey)))
+            if (!_signatures.Verify(claims, signature, Convert.FromBase64String(ProductConfigProvider.PublicKey)))
                 throw Rejected("invalid_license");
             token = Decode(claims);
         }

@@ -15,7 +15,7 @@ public sealed class ProductConfig
     public string UpdateManifestUrl { get; set; } = AppInfo.UpdateEndpoint;
     public string AnthropicBaseUrl { get; set; } = "https://api.anthropic.com";
     public string OpenAiBaseUrl { get; set; } = "https://api.openai.com";
-    /// <summary>Ed25519 public key (base64) for licence tokens and installer signatures.</summary>
+    /// <summary>Ed25519 public key (base64) for installer signatures; licence tokens use the constant alone.</summary>
     [System.Text.Json.Serialization.JsonIgnore]
     public string PublicKey { get; set; } = "";
 }

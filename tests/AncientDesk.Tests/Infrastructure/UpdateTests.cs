@@ -1,5 +1,7 @@
+using System.Buffers.Text;
 using System.IO.Compression;
 using System.Security.Cryptography;
+using System.Text.Json;
 using AncientDesk.App.Bootstrap;
 using AncientDesk.Core;
 using AncientDesk.Core.Licensing;
@@ -66,7 +68,7 @@ public class UpdateTests
     }
 
     [Fact]
-    public async Task An_installer_is_kept_only_with_its_SHA256_and_a_signature_by_the_product_key()
+    public async Task An_installer_is_kept_only_with_its_SHA256_and_a_signature_by_the_product_key_which_unlocks_no_licence()
     {
         var root = TestSetup.NewDataRoot();
         using var server = StubServerFixture.Start(root);
@@ -97,6 +99,14 @@ public class UpdateTests
         Assert.Equal(installerBytes, File.ReadAllBytes(installer));
         Assert.All(progress, f => Assert.InRange(f, 0, 1));
         Assert.Equal(1.0, progress[^1]);
+
+        // That key, in that replacement configuration, still verifies no licence token.
+        var claims = JsonSerializer.SerializeToUtf8Bytes(new { license_type = "full", product_code = "AncientDesk" });
+        signer.Init(true, keys.Private);
+        signer.BlockUpdate(claims, 0, claims.Length);
+        var token = Base64Url.EncodeToString(claims) + "." + Base64Url.EncodeToString(signer.GenerateSignature());
+        var licences = new LicenseTokenVerifier(new Ed25519SignatureVerifier(), new TestKeyProduct(publicKey), TimeProvider.System);
+        Assert.Equal("invalid_license", Assert.Throws<LicenseRejectedException>(() => licences.Verify(token)).Code);
     }
 
     private sealed class Fractions : List<double>, IProgress<double>
