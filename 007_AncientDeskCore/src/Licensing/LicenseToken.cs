@@ -5,10 +5,7 @@ public sealed record LicenseToken(
     string? Email,
     string? LicenseType,
     string? ProductCode,
-    string? DeviceFingerprint,
-    DateTime? IssuedAt,
-    DateTime? ExpiresAt,
-    int MaxDevices)
+    DateTime? ExpiresAt)
 {
     public bool IsTrial => string.Equals(LicenseType, "trial", StringComparison.OrdinalIgnoreCase);
 }
