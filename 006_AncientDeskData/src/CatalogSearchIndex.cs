@@ -14,24 +14,16 @@ public static class CatalogSearchIndex
         "ObverseDescription, ReverseDescription, FrenchDisplayDescription, ReferencePrimary, RicReference, CrawfordReference";
 
     /// <summary>
-    /// Creates the table when missing and fills it from CoinTypes; the triggers (the names
-    /// DbSplitMigrator drops) keep it current on every later insert, delete and update.
+    /// Creates the table when missing and fills it from CoinTypes while it is empty; the triggers
+    /// (the names DbSplitMigrator drops) keep it current on every later insert, delete and update.
     /// </summary>
     public static void EnsureCreated(string catalogDatabasePath)
     {
         using var cn = new SqliteConnection($"Data Source={catalogDatabasePath}");
         cn.Open();
         using var tx = cn.BeginTransaction();
-        using (var check = cn.CreateCommand())
-        {
-            check.Transaction = tx;
-            check.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE name = 'CoinTypeSearch'";
-            if ((long)check.ExecuteScalar()! == 0)
-            {
-                Exec(cn, tx, $"CREATE VIRTUAL TABLE CoinTypeSearch USING fts5(CoinTypeId UNINDEXED, {Columns}, tokenize='unicode61 remove_diacritics 2')");
-                Exec(cn, tx, $"INSERT INTO CoinTypeSearch (CoinTypeId, {Columns}) SELECT Id, {Columns} FROM CoinTypes");
-            }
-        }
+        Exec(cn, tx, $"CREATE VIRTUAL TABLE IF NOT EXISTS CoinTypeSearch USING fts5(CoinTypeId UNINDEXED, {Columns}, tokenize='unicode61 remove_diacritics 2')");
+        Exec(cn, tx, $"INSERT INTO CoinTypeSearch (CoinTypeId, {Columns}) SELECT Id, {Columns} FROM CoinTypes WHERE NOT EXISTS (SELECT 1 FROM CoinTypeSearch)");
         var insert = $"INSERT INTO CoinTypeSearch (CoinTypeId, {Columns}) VALUES (new.Id, {New()});";
         Exec(cn, tx, $"CREATE TRIGGER IF NOT EXISTS CoinTypes_ai AFTER INSERT ON CoinTypes BEGIN {insert} END");
         Exec(cn, tx, "CREATE TRIGGER IF NOT EXISTS CoinTypes_ad AFTER DELETE ON CoinTypes BEGIN DELETE FROM CoinTypeSearch WHERE CoinTypeId = old.Id; END");

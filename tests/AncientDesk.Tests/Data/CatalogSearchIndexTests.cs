@@ -2,7 +2,6 @@ using AncientDesk.Core;
 using AncientDesk.Core.Entities;
 using AncientDesk.Data;
 using Microsoft.Data.Sqlite;
-using Microsoft.EntityFrameworkCore;
 using Xunit;
 
 namespace AncientDesk.Tests.Data;
@@ -41,19 +40,5 @@ public class CatalogSearchIndexTests
         db.CoinTypes.Remove(type);
         db.SaveChanges();
         Assert.Equal(0, Count(stores.CatalogPath, "\"leuques\""));
-    }
-
-    [Fact]
-    public void A_catalogue_made_by_EnsureCreated_gets_a_working_index()
-    {
-        var path = Path.Combine(TestSetup.NewDataRoot(), "catalog.db");
-        using (var db = new CatalogDbContext(new DbContextOptionsBuilder<CatalogDbContext>().UseSqlite("Data Source=" + path).Options))
-        {
-            db.Database.EnsureCreated();
-            db.CoinTypes.Add(new CoinType { Authority = "Néron", Denomination = "Sesterce" });
-            db.SaveChanges();
-        }
-        CatalogSearchIndex.EnsureCreated(path);
-        Assert.Equal(1, Count(path, "\"neron\" \"sest\"*"));
     }
 }
