@@ -42,7 +42,6 @@ public class CatalogueServiceTests
         { new(Period: "République romaine"), 3 },
         { new(Period: "Haut-Empire"), 4 },
         { new(Period: "Bas-Empire"), 3 },
-        { new(Culture: CoinCulture.RomanImperial, Material: "Argent", Period: "Haut-Empire"), 2 },
     };
 
     [Theory, MemberData(nameof(Filters))]

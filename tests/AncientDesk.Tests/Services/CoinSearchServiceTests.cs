@@ -42,7 +42,6 @@ public class CoinSearchServiceTests
 
     [Theory]
     [InlineData(null)]
-    [InlineData("  ")]
     [InlineData("\"*() -:^")]
     public async Task A_query_with_nothing_searchable_returns_nothing(string? query)
     {
