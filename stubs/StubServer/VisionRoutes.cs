@@ -13,25 +13,14 @@ internal static class VisionRoutes
         {
             var (model, text) = Describe(body, part => part.GetProperty("type").GetString() == "image"
                 ? part.GetProperty("source").GetProperty("data").GetString() : null);
-            return Results.Json(new
-            {
-                id = "msg_stub", type = "message", role = "assistant", model,
-                content = new[] { new { type = "text", text } },
-                stop_reason = "end_turn",
-                usage = new { input_tokens = 0, output_tokens = 0 },
-            });
+            return Results.Json(new { model, content = new[] { new { type = "text", text } } });
         });
         app.MapPost("/v1/chat/completions", (JsonElement body) =>
         {
             var (model, text) = Describe(body, part => part.GetProperty("type").GetString() == "image_url"
                 && part.GetProperty("image_url").GetProperty("url").GetString() is { } url && url.IndexOf(',') is var comma and >= 0
                     ? url[(comma + 1)..] : null);
-            return Results.Json(new
-            {
-                id = "chatcmpl-stub", @object = "chat.completion", created = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), model,
-                choices = new[] { new { index = 0, message = new { role = "assistant", content = text }, finish_reason = "stop" } },
-                usage = new { prompt_tokens = 0, completion_tokens = 0, total_tokens = 0 },
-            });
+            return Results.Json(new { model, choices = new[] { new { message = new { role = "assistant", content = text } } } });
         });
     }
 
