@@ -22,8 +22,6 @@ internal static class UpdateRoutes
                 url = $"{request.Scheme}://{request.Host}/installers/{Uri.EscapeDataString(Path.GetFileName(file))}",
                 sha256,
                 signature = "",
-                mandatory = false,
-                releaseNotes = "",
             });
         });
         app.MapGet("/installers/{name}", (string name) =>
