@@ -1,13 +1,9 @@
-using System.Diagnostics;
 using AncientDesk.App.Services;
 using AncientDesk.Core;
 using AncientDesk.Core.Backup;
 using AncientDesk.Core.Catalogue;
 using AncientDesk.Core.Dashboard;
 using AncientDesk.Core.Licensing;
-using AncientDesk.Core.Product;
-using Avalonia;
-using Avalonia.Styling;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -156,26 +152,16 @@ public partial class MainWindowViewModel : ViewModelBase
     [RelayCommand]
     private void HideTicker() => _ticker.Visible = false;
 
-    /// <summary>Switches between the light and the dark theme.</summary>
+    /// <summary>Switches between the light and the dark theme, as the settings' button does.</summary>
     [RelayCommand]
-    private void OpenPalette()
-    {
-        if (Application.Current is not { } app) return;
-        app.RequestedThemeVariant = app.ActualThemeVariant == ThemeVariant.Dark ? ThemeVariant.Light : ThemeVariant.Dark;
-    }
+    private void OpenPalette() => _sp.GetRequiredService<SettingsViewModel>().ToggleThemeCommand.Execute(null);
 
     [RelayCommand]
     private void OpenSettings() => _navigation.Navigate(_sp.GetRequiredService<SettingsViewModel>());
 
-    /// <summary>The trial card's buy button: the purchase page, as in the settings.</summary>
+    /// <summary>The trial card's buy button: the settings' Buy command (the purchase page).</summary>
     [RelayCommand]
-    private void OpenLicenseEmail()
-    {
-        var url = _sp.GetRequiredService<IProductConfigProvider>().Get().PurchaseUrl;
-        if (string.IsNullOrWhiteSpace(url)) { _notifications.Notify(L.T("SettingsPurchaseSoon")); return; }
-        try { Process.Start(new ProcessStartInfo(url) { UseShellExecute = true }); }
-        catch { _notifications.Notify(url); }
-    }
+    private void OpenLicenseEmail() => _sp.GetRequiredService<SettingsViewModel>().BuyLicenseCommand.Execute(null);
 
     [RelayCommand]
     private async Task BackupNow()
