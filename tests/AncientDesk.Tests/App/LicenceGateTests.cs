@@ -31,20 +31,20 @@ public class LicenceGateTests
         var window = Assert.IsType<LicenseWelcomeWindow>(opened);
 
         // Every text the window shows is a translation, none is a bare key.
-        var keys = MainWindowTests.Locale("fr").Keys.ToHashSet();
+        var keys = ScreenHost.Locale("fr").Keys.ToHashSet();
         var texts = window.GetLogicalDescendants()
             .Select(c => c switch { TextBlock t => t.Text, ContentControl { Content: string s } => s, TextBox b => b.Watermark, _ => null })
             .Append(window.Title).OfType<string>().Where(t => t.Length > 0).ToList();
         Assert.DoesNotContain(texts, keys.Contains);
-        Assert.Contains(MainWindowTests.L("fr", "LicActivateHeader"), texts);
-        Assert.Contains(MainWindowTests.L("fr", "LicQuit"), texts);
+        Assert.Contains(ScreenHost.L("fr", "LicActivateHeader"), texts);
+        Assert.Contains(ScreenHost.L("fr", "LicQuit"), texts);
 
         var vm = Assert.IsType<LicenseWelcomeViewModel>(window.DataContext);
         vm.Email = "collector@example.org";
         vm.LicenseKey = "ABCD-EFGH-IJKL-MNOP";
         await vm.ActivateCommand.ExecuteAsync(null);
         Dispatcher.UIThread.RunJobs();
-        Assert.Equal(MainWindowTests.L("fr", "LicErrInvalidLicense"), vm.Status);
+        Assert.Equal(ScreenHost.L("fr", "LicErrInvalidLicense"), vm.Status);
         Assert.True(vm.StatusFailed);
         Assert.False(engine.State.IsUnlocked);
         Assert.False(File.Exists(Path.Combine(dataRoot, "license.json")));

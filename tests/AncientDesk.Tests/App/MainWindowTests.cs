@@ -1,17 +1,13 @@
-using AncientDesk.App.Bootstrap;
 using AncientDesk.App.ViewModels;
 using AncientDesk.App.Views;
 using AncientDesk.Infrastructure;
 using Avalonia.Controls;
-using Avalonia.Controls.Presenters;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
 using Avalonia.Threading;
-using Avalonia.VisualTree;
 using DeskSuite.Localization;
-using Microsoft.Extensions.DependencyInjection;
-using System.Text.Json;
 using Xunit;
+using static AncientDesk.Tests.App.ScreenHost;
 
 namespace AncientDesk.Tests.App;
 
@@ -19,25 +15,11 @@ namespace AncientDesk.Tests.App;
 /// program's own service provider on a fresh data folder.</summary>
 public class MainWindowTests
 {
-    private static (IServiceProvider Services, MainWindowViewModel Vm, MainWindow Window) Open()
-    {
-        TestSetup.NewDataRoot();
-        var services = ServiceConfiguration.Build();
-        var vm = services.GetRequiredService<MainWindowViewModel>();
-        var window = new MainWindow { DataContext = vm };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
-        return (services, vm, window);
-    }
-
-    private static Control? ShownPage(MainWindow window) =>
-        window.GetVisualDescendants().OfType<ContentPresenter>()
-            .First(p => p.Content is ViewModelBase).Child;
-
     [AvaloniaFact]
     public void Each_nav_item_shows_its_page()
     {
-        var (_, vm, window) = Open();
+        var host = new ScreenHost();
+        var vm = host.Main;
         using var log = new BindingLog();
         Assert.Equal("Dashboard", vm.NavItems[0].Key);
         var pages = new List<ViewModelBase>();
@@ -52,7 +34,7 @@ public class MainWindowTests
             // The view the locator finds for the page, once its screen has its markup; until then the
             // locator's "Not Found" placeholder.
             var viewType = typeof(MainWindow).Assembly.GetType(page.GetType().FullName!.Replace("ViewModel", "View"));
-            var shown = ShownPage(window);
+            var shown = host.Page;
             if (viewType is not null) Assert.IsType(viewType, shown);
             else Assert.StartsWith("Not Found", Assert.IsType<TextBlock>(shown).Text);
         }
@@ -62,8 +44,9 @@ public class MainWindowTests
     [AvaloniaFact]
     public void A_picked_suggestion_opens_the_catalogue_on_that_query()
     {
-        var (_, vm, window) = Open();
-        var box = window.FindControl<AutoCompleteBox>("SearchBox")!;
+        var host = new ScreenHost();
+        var vm = host.Main;
+        var box = host.Window.FindControl<AutoCompleteBox>("SearchBox")!;
         box.SelectedItem = "Auguste";
         Dispatcher.UIThread.RunJobs();
         var catalogue = Assert.IsType<CatalogueViewModel>(vm.CurrentPage);
@@ -74,7 +57,8 @@ public class MainWindowTests
     [AvaloniaFact]
     public void Switching_to_English_changes_the_labels()
     {
-        var (_, vm, window) = Open();
+        var host = new ScreenHost();
+        var (vm, window) = (host.Main, host.Window);
         var ticker = window.GetLogicalDescendants().OfType<TextBlock>().First(t => t.Text == L("fr", "TickerTitle"));
         try
         {
@@ -91,21 +75,15 @@ public class MainWindowTests
     [AvaloniaFact]
     public async Task Backup_now_writes_a_backup_and_shows_its_date()
     {
-        var (services, vm, _) = Open();
+        var host = new ScreenHost();
+        var vm = host.Main;
         Assert.Equal("", vm.LastBackupText);
         await vm.BackupNowCommand.ExecuteAsync(null);
-        var zip = Assert.Single(Directory.GetFiles(services.GetRequiredService<AppPaths>().BackupsDir, "*.zip"));
+        var zip = Assert.Single(Directory.GetFiles(host.Get<AppPaths>().BackupsDir, "*.zip"));
         Assert.True(new FileInfo(zip).Length > 0);
         Assert.StartsWith(Localizer.Current["SettingsLastBackup"], vm.LastBackupText);
         Assert.Contains(DateTime.Now.ToString("d", Localizer.Current.Culture), vm.LastBackupText);
         Assert.True(vm.IsLicenseNoticeVisible);
         Assert.EndsWith(Path.GetFileName(zip), vm.LicenseNotice);
     }
-
-    /// <summary>The text of a key in a language, as the locale file has it.</summary>
-    internal static string L(string language, string key) => Locale(language)[key];
-
-    internal static Dictionary<string, string> Locale(string language) =>
-        JsonSerializer.Deserialize<Dictionary<string, string>>(
-            typeof(TestSetup).Assembly.GetManifestResourceStream($"Locales/{language}.json")!)!;
 }

@@ -7,6 +7,7 @@ using AncientDesk.Data;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using Xunit;
+using static AncientDesk.Tests.App.ScreenHost;
 
 namespace AncientDesk.Tests.App.Screens7;
 
@@ -15,7 +16,7 @@ public class DashboardAndCatalogueTests
     [AvaloniaFact]
     public async Task The_dashboard_shows_the_figures_of_a_two_coin_collection()
     {
-        var host = new ScreenHost(1500);
+        var host = new ScreenHost();
         await host.AddCoin(await host.Type("Auguste", "Denier"), 120);
         await host.AddCoin(await host.Type("Trajan", "Sesterce"), 80);
         using var log = new BindingLog();
@@ -34,7 +35,6 @@ public class DashboardAndCatalogueTests
         vm.SelectDistributionScopeCommand.Execute("1");
         Assert.Equal("2", vm.DistributionCenterValue);
         Assert.Equal(["Auguste", "Trajan"], vm.TopAuthorities.Select(a => a.Label).Order());
-        host.Snap("dashboard");
 
         // A click on the second recent card features it.
         host.Click(host.Buttons("recent").ElementAt(1));
@@ -66,12 +66,11 @@ public class DashboardAndCatalogueTests
         vm.ShowListCommand.Execute(null);
         ScreenHost.Pump();
         Assert.Equal(2, host.Buttons("row").Count());
-        host.Snap("catalogue-list");
 
         vm.Query = "Trajan";
         ScreenHost.Until(() => vm.Items.Count == 1, "the search");
         Assert.Equal("Sesterce", vm.Items[0].Denomination);
-        Assert.Equal(Localizer("CatResultsForQuery", 1, "Trajan"), vm.ResultSummary);
+        Assert.Equal(string.Format(L("fr", "CatResultsForQuery"), 1, "Trajan"), vm.ResultSummary);
     }
 
     [AvaloniaFact]
@@ -85,7 +84,7 @@ public class DashboardAndCatalogueTests
 
         var vm = host.Open(host.Get<CatalogueViewModel>());
         ScreenHost.Until(() => vm.Items.Count == 25, "the first page");
-        Assert.Equal(Localizer("CatPageOf", 1, 2), vm.PageInfo);
+        Assert.Equal(string.Format(L("fr", "CatPageOf"), 1, 2), vm.PageInfo);
         Assert.False(vm.CanPrev);
         vm.NextPageCommand.Execute(null);
         ScreenHost.Until(() => vm.Items.Count == 10, "the second page");
@@ -93,7 +92,7 @@ public class DashboardAndCatalogueTests
         Assert.False(vm.CanNext);
         vm.SelectedPageSize = "50";
         ScreenHost.Until(() => vm.Items.Count == 35, "one page of 50");
-        Assert.Equal(Localizer("CatShownCount", 35), vm.PageInfo);
+        Assert.Equal(string.Format(L("fr", "CatShownCount"), 35), vm.PageInfo);
     }
 
     [AvaloniaFact]
@@ -112,7 +111,6 @@ public class DashboardAndCatalogueTests
         Assert.True(trajan.IsSelected);
         Assert.Equal("Trajan", vm.DetailTitle);
         Assert.Equal("Rome", vm.DetailMint);
-        host.Snap("catalogue");
 
         // The heart: the wishlist holds the type, and a reload (another filter, then back) keeps it.
         host.Click(card.GetVisualDescendants().OfType<Avalonia.Controls.Button>().First(b => b.Classes.Contains("mini")));
@@ -135,6 +133,4 @@ public class DashboardAndCatalogueTests
         Assert.Equal(14, await host.Get<ICatalogueService>().CountAsync());
         Assert.Empty(log.Errors);
     }
-
-    internal static string Localizer(string key, params object[] args) => DeskSuite.Localization.Localizer.Current.Format(key, args);
 }

@@ -7,6 +7,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using static AncientDesk.Tests.App.ScreenHost;
 
 namespace AncientDesk.Tests.App.Screens7;
 
@@ -15,7 +16,7 @@ public class TypeSheetTests
     [AvaloniaFact]
     public async Task The_sheet_shows_its_group_and_related_types_and_goes_to_the_wishlist()
     {
-        var host = new ScreenHost(1400);
+        var host = new ScreenHost();
         var denarius = await host.Type("Auguste", "Denier");
         await host.AddCoin(denarius, 120);
         using var log = new BindingLog();
@@ -23,32 +24,29 @@ public class TypeSheetTests
         ScreenHost.Until(() => !vm.IsLoading, "the sheet");
 
         Assert.IsType<CoinTypeDetailView>(host.Page);
-        Assert.Equal(DashboardAndCatalogueTests.Localizer("DetTypesInCatalogueCount", 2), vm.CatalogueCountText);
-        Assert.Equal(DashboardAndCatalogueTests.Localizer("DetOwnedInCollectionCount", 1), vm.OwnedGroupText);
+        Assert.Equal(string.Format(L("fr", "DetTypesInCatalogueCount"), 2), vm.CatalogueCountText);
+        Assert.Equal(string.Format(L("fr", "DetOwnedInCollectionCount"), 1), vm.OwnedGroupText);
         Assert.True(vm.IsOwned);
         var related = Assert.Single(vm.RelatedCoins);
         Assert.Equal("Quinaire", related.Title);
         Assert.Contains(vm.References, r => r.Reference.Contains("207"));
-        host.Snap("typesheet");
         // A click on the obverse opens its preview.
         host.Click(host.Buttons("relcard").First());
         var preview = Assert.Single(host.Window.OwnedWindows);
-        Assert.Equal(Localizer("DetPreviewWindowTitle"), preview.Title);
+        Assert.Equal(L("fr", "DetPreviewWindowTitle"), preview.Title);
         Assert.IsType<Avalonia.Media.Imaging.Bitmap>(((Image)preview.Content!).Source);
         preview.Close();
         // The references tab lists them.
         vm.SelectTabCommand.Execute("2");
         ScreenHost.Pump();
         Assert.Contains(host.Page.GetVisualDescendants().OfType<SelectableTextBlock>(), t => t.IsEffectivelyVisible && t.Inlines?.Text?.Contains("207") == true);
-        host.Snap("typesheet-references");
 
         await vm.AddToFavoritesCommand.ExecuteAsync(null);
-        Assert.Equal(Localizer("DetAddedToWishlist"), host.Main.LicenseNotice);
+        Assert.Equal(L("fr", "DetAddedToWishlist"), host.Main.LicenseNotice);
         var wishlist = host.Open(host.Get<WishlistViewModel>());
         ScreenHost.Until(() => wishlist.Items.Count == 1, "the wishlist");
         Assert.Equal(denarius.Id, wishlist.Items[0].Id);
-        Assert.Equal(DashboardAndCatalogueTests.Localizer("WlCountWanted", 1), wishlist.Summary);
-        host.Snap("wishlist");
+        Assert.Equal(string.Format(L("fr", "WlCountWanted"), 1), wishlist.Summary);
         // Its cross takes it off the list.
         host.Click(host.Page.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "×"));
         ScreenHost.Until(() => wishlist.IsEmpty, "the removal");
@@ -66,7 +64,7 @@ public class TypeSheetTests
     [AvaloniaFact]
     public async Task Saving_an_edited_type_keeps_its_culture_and_source()
     {
-        var host = new ScreenHost(1400);
+        var host = new ScreenHost();
         var denarius = await host.Type("Auguste", "Denier");
         using var log = new BindingLog();
         var detail = host.Open(ActivatorUtilities.CreateInstance<CoinTypeDetailViewModel>(host.Services, denarius.Id));
@@ -75,7 +73,6 @@ public class TypeSheetTests
         var vm = Assert.IsType<CoinTypeEditViewModel>(host.Main.CurrentPage);
         ScreenHost.Until(() => vm.Mint == "Lyon", "the form");
         Assert.IsType<CoinTypeEditView>(host.Page);
-        host.Snap("typeedit");
 
         vm.Mint = "Lugdunum";
         vm.WeightText = "3,9";
@@ -93,9 +90,7 @@ public class TypeSheetTests
         Assert.IsType<CoinTypeDetailViewModel>(host.Main.CurrentPage);
 
         host.Open(new PlaceholderViewModel("Provenance"));
-        Assert.Contains(host.Page.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == Localizer("PlaceholderComingSoon"));
+        Assert.Contains(host.Page.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == L("fr", "PlaceholderComingSoon"));
         Assert.Empty(log.Errors);
     }
-
-    private static string Localizer(string key) => DeskSuite.Localization.Localizer.Current[key];
 }

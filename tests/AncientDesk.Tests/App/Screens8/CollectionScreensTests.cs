@@ -1,26 +1,23 @@
-using AncientDesk.App.Bootstrap;
 using AncientDesk.App.Services;
 using AncientDesk.App.ViewModels;
 using AncientDesk.App.Views;
-using AncientDesk.Core.Catalogue;
 using AncientDesk.Core.Collection;
 using AncientDesk.Core.Entities;
 using AncientDesk.Core.Pdf;
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.Presenters;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
-using Avalonia.LogicalTree;
 using Avalonia.Threading;
+using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
 using UglyToad.PdfPig;
 using Xunit;
-using static AncientDesk.Tests.App.MainWindowTests;
+using static AncientDesk.Tests.App.ScreenHost;
 
 namespace AncientDesk.Tests.App.Screens8;
 
@@ -28,35 +25,6 @@ namespace AncientDesk.Tests.App.Screens8;
 /// main window as start-up builds it (its dialog owner set), on a fresh data folder with the seed catalogue.</summary>
 public class CollectionScreensTests
 {
-    private sealed record Ui(IServiceProvider Services, MainWindowViewModel Main, MainWindow Window, string Root);
-
-    private static Ui Open()
-    {
-        var root = TestSetup.NewDataRoot();
-        var services = ServiceConfiguration.Build();
-        var main = services.GetRequiredService<MainWindowViewModel>();
-        var window = new MainWindow { DataContext = main };
-        services.GetRequiredService<DialogService>().SetOwner(window);
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
-        return new Ui(services, main, window, root);
-    }
-
-    /// <summary>Pumps the UI thread until the view models' loads have landed.</summary>
-    private static void Settle(Func<bool> done)
-    {
-        for (var i = 0; i < 300 && !done(); i++) { Dispatcher.UIThread.RunJobs(); Thread.Sleep(10); }
-        Dispatcher.UIThread.RunJobs();
-        Assert.True(done());
-    }
-
-    private static T Shown<T>(Ui ui) where T : Control
-    {
-        Dispatcher.UIThread.RunJobs();
-        return Assert.IsType<T>(ui.Window.GetVisualDescendants().OfType<ContentPresenter>()
-            .First(p => p.Content is ViewModelBase).Child);
-    }
-
     private static IEnumerable<string> Texts(Control view) =>
         view.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible)
             .Select(t => t.Inlines is { Count: > 0 } runs ? string.Concat(runs.OfType<Avalonia.Controls.Documents.Run>().Select(r => r.Text)) : t.Text ?? "");
@@ -79,15 +47,11 @@ public class CollectionScreensTests
         return path;
     }
 
-    private static async Task<CoinType> AugustusType(Ui ui) =>
-        (await ui.Services.GetRequiredService<ICatalogueService>().GetPageAsync(0, 100))
-        .First(t => t.Authority == "Auguste" && t.Images.Count > 0);
-
     /// <summary>A coin added through the coin editor, as a user fills it in.</summary>
-    private static async Task<Guid> AddCoin(Ui ui, Guid? typeId, string? photo, Action<CollectionCoinEditViewModel> fill)
+    private static async Task<Guid> AddCoin(ScreenHost ui, Guid? typeId, string? photo, Action<CollectionCoinEditViewModel> fill)
     {
         var edit = CollectionCoinEditViewModel.Create(ui.Services, fromCoinTypeId: typeId, initialObversePhotoPath: photo);
-        Settle(() => edit.InventoryNumber != "");
+        Until(() => edit.InventoryNumber != "");
         fill(edit);
         await edit.SaveCommand.ExecuteAsync(null);
         return (await ui.Services.GetRequiredService<ICollectionService>().GetAllAsync()).First(c => c.InventoryNumber == edit.InventoryNumber).Id;
@@ -99,23 +63,23 @@ public class CollectionScreensTests
         Window? dialog = null;
         using var watch = Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (s, _) => dialog ??= s as Window);
         var run = command();
-        Settle(() => dialog is not null);
+        Until(() => dialog is not null);
         ButtonOf(dialog!, "Confirm").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        Settle(() => run.IsCompleted);
+        Until(() => run.IsCompleted);
         await run;
     }
 
     [AvaloniaFact]
     public async Task A_coin_added_from_a_type_with_a_cropped_photo_and_a_provenance_row_shows_in_the_collection()
     {
-        var ui = Open();
+        var ui = new ScreenHost();
         using var log = new BindingLog();
-        var type = await AugustusType(ui);
+        var type = await ui.Type("Auguste", "Denier");
         var photo = Photo(ui.Root, "photo.png");
         var edit = CollectionCoinEditViewModel.Create(ui.Services, fromCoinTypeId: type.Id, initialObversePhotoPath: photo);
         ui.Services.GetRequiredService<NavigationService>().Navigate(edit);
-        var view = Shown<CollectionCoinEditView>(ui);
-        Settle(() => edit.Authority != "");
+        var view = Assert.IsType<CollectionCoinEditView>(ui.Page);
+        Until(() => edit.Authority != "");
         Assert.Equal("Auguste", edit.Authority);
         Assert.True(edit.HasObverseUserPhoto);
         Assert.True(edit.ReverseIsReference);
@@ -144,8 +108,8 @@ public class CollectionScreensTests
         await edit.SaveCommand.ExecuteAsync(null);
 
         Assert.IsType<CollectionViewModel>(ui.Main.CurrentPage);
-        var list = Shown<CollectionView>(ui);
-        Settle(() => ((CollectionViewModel)ui.Main.CurrentPage!).Items.Count == 1);
+        var list = Assert.IsType<CollectionView>(ui.Page);
+        Until(() => ((CollectionViewModel)ui.Main.CurrentPage!).Items.Count == 1);
         Dispatcher.UIThread.RunJobs();
         var item = ((CollectionViewModel)ui.Main.CurrentPage!).Items[0];
         Assert.StartsWith(ui.Services.GetRequiredService<AncientDesk.Infrastructure.AppPaths>().CollectionImagesDir, item.ObverseImagePath);
@@ -159,9 +123,9 @@ public class CollectionScreensTests
     [AvaloniaFact]
     public async Task The_coin_sheet_shows_the_coin_exports_it_as_PDF_and_an_edit_keeps_its_legends_and_provenance_until_it_is_deleted()
     {
-        var ui = Open();
+        var ui = new ScreenHost();
         using var log = new BindingLog();
-        var type = await AugustusType(ui);
+        var type = await ui.Type("Auguste", "Denier");
         var id = await AddCoin(ui, type.Id, Photo(ui.Root, "photo.png"), e =>
         {
             e.ObverseLegend = "CAESAR AVGVSTVS";
@@ -178,11 +142,11 @@ public class CollectionScreensTests
         var firstPhoto = Assert.Single(coin.Images).LocalPath;
 
         var collection = (CollectionViewModel)ui.Main.CurrentPage!;
-        Settle(() => collection.Items.Count == 1);
+        Until(() => collection.Items.Count == 1);
         collection.OpenCommand.Execute(collection.Items[0]);
         var sheet = Assert.IsType<CollectionCoinDetailViewModel>(ui.Main.CurrentPage);
-        var view = Shown<CollectionCoinDetailView>(ui);
-        Settle(() => sheet.Inventory != "—");
+        var view = Assert.IsType<CollectionCoinDetailView>(ui.Page);
+        Until(() => sheet.Inventory != "—");
         Dispatcher.UIThread.RunJobs();
         var texts = Texts(view).ToList();
         Assert.Contains("TB+", texts);
@@ -200,8 +164,8 @@ public class CollectionScreensTests
 
         sheet.EditCommand.Execute(null);
         var edit = Assert.IsType<CollectionCoinEditViewModel>(ui.Main.CurrentPage);
-        Shown<CollectionCoinEditView>(ui);
-        Settle(() => edit.IsEdit && edit.ProvenanceEvents.Count == 1);
+        Assert.IsType<CollectionCoinEditView>(ui.Page);
+        Until(() => edit.IsEdit && edit.ProvenanceEvents.Count == 1);
         Assert.Equal("CAESAR AVGVSTVS", edit.ObverseLegend);
         edit.Grade = "TTB";
         edit.CropObverseCommand.Execute(null);
@@ -226,24 +190,24 @@ public class CollectionScreensTests
     [AvaloniaFact]
     public async Task Only_coins_marked_for_sale_are_listed_for_sale_and_open_in_the_editor()
     {
-        var ui = Open();
+        var ui = new ScreenHost();
         await AddCoin(ui, null, null, e => { e.Authority = "Trajan"; e.IsForSale = true; });
         await AddCoin(ui, null, null, e => e.Authority = "Hadrien");
         ui.Main.SelectedNav = ui.Main.NavItems.Single(n => n.Key == "Exchanges");
         var page = Assert.IsType<ExchangesViewModel>(ui.Main.CurrentPage);
-        Settle(() => page.Items.Count > 0);
+        Until(() => page.Items.Count > 0);
         Assert.Equal("Trajan", Assert.Single(page.Items).Authority);
-        Assert.Contains("Trajan", Texts(Shown<ExchangesView>(ui)));
+        Assert.Contains("Trajan", Texts(Assert.IsType<ExchangesView>(ui.Page)));
         page.Open(page.Items[0]);
         var edit = Assert.IsType<CollectionCoinEditViewModel>(ui.Main.CurrentPage);
-        Settle(() => edit.IsEdit);
+        Until(() => edit.IsEdit);
         Assert.Equal(("Trajan", true), (edit.Authority, edit.IsForSale));
     }
 
     [AvaloniaFact]
     public async Task A_coin_placed_in_a_tray_slot_can_be_removed_and_returns_unassigned_when_the_tray_is_deleted()
     {
-        var ui = Open();
+        var ui = new ScreenHost();
         var id = await AddCoin(ui, null, null, e => e.Authority = "Trajan");
         var trays = ui.Services.GetRequiredService<TraysViewModel>();
         trays.NewTrayName = "Médaillier A";
@@ -276,12 +240,12 @@ public class CollectionScreensTests
     [AvaloniaFact]
     public async Task Statistics_of_a_known_collection()
     {
-        var ui = Open();
-        await AddCoin(ui, (await AugustusType(ui)).Id, null, e => e.PurchasePriceText = "350");
+        var ui = new ScreenHost();
+        await AddCoin(ui, (await ui.Type("Auguste", "Denier")).Id, null, e => e.PurchasePriceText = "350");
         await AddCoin(ui, null, null, e => { e.Authority = "Auguste"; e.PurchasePriceText = "150"; });
         ui.Main.SelectedNav = ui.Main.NavItems.Single(n => n.Key == "Stats");
         var stats = Assert.IsType<StatisticsViewModel>(ui.Main.CurrentPage);
-        var view = Shown<StatisticsView>(ui);
+        var view = Assert.IsType<StatisticsView>(ui.Page);
         // The licence is locked, so the page offers activation and loads nothing.
         Assert.True(stats.IsDemo);
         Assert.Equal(("0", "0 €"), (stats.CollectionCount, stats.PurchaseTotal));

@@ -1,11 +1,10 @@
-using AncientDesk.App.Services;
 using AncientDesk.App.ViewModels;
 using AncientDesk.Infrastructure;
 using Avalonia.Headless.XUnit;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
 using Xunit;
-using static AncientDesk.Tests.App.MainWindowTests;
+using static AncientDesk.Tests.App.ScreenHost;
 
 namespace AncientDesk.Tests.App.Screens9;
 
@@ -27,7 +26,8 @@ public class IdentifyTests : IDisposable
     [AvaloniaFact]
     public async Task A_photo_ranks_its_type_first_with_one_side_and_with_two_and_opens_its_sheet()
     {
-        var (services, main, _) = Screens.Open();
+        var host = new ScreenHost();
+        var (services, main) = (host.Services, host.Main);
         var vm = services.GetRequiredService<IdentifyViewModel>();
 
         // A lone reverse leaves the prompt for the obverse; both sides make the pair ready.
@@ -50,7 +50,7 @@ public class IdentifyTests : IDisposable
 
         vm.SelectCandidateCommand.Execute(vm.Candidates[0]);
         var sheet = Assert.IsType<CoinTypeDetailViewModel>(main.CurrentPage);
-        await Screens.Until(() => !sheet.IsLoading);
+        ScreenHost.Until(() => !sheet.IsLoading, "the sheet");
         Assert.Equal(first.ThumbnailPath, sheet.ObverseImagePath);
     }
 }

@@ -8,7 +8,7 @@ using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
-using static AncientDesk.Tests.App.MainWindowTests;
+using static AncientDesk.Tests.App.ScreenHost;
 
 namespace AncientDesk.Tests.App.Screens9;
 
@@ -29,7 +29,8 @@ public class ImportExportTests : IDisposable
     [AvaloniaFact]
     public async Task The_page_exports_the_collection_as_CSV_backs_it_up_and_restores_the_backup()
     {
-        var (services, main, _) = Screens.Open();
+        var host = new ScreenHost();
+        var (services, main) = (host.Services, host.Main);
         var collection = services.GetRequiredService<ICollectionService>();
         var coin = await collection.AddAsync(new CollectionCoin { InventoryNumber = "AD-0042", Authority = "Auguste" });
         var page = services.GetRequiredService<ImportExportViewModel>();

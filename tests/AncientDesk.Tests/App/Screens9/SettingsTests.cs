@@ -8,13 +8,11 @@ using AncientDesk.Core.Licensing;
 using AncientDesk.Core.Update;
 using AncientDesk.Tests.Support;
 using Avalonia.Controls;
-using Avalonia.Controls.Presenters;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
-using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
-using static AncientDesk.Tests.App.MainWindowTests;
+using static AncientDesk.Tests.App.ScreenHost;
 
 namespace AncientDesk.Tests.App.Screens9;
 
@@ -22,13 +20,11 @@ public class SettingsTests : IDisposable
 {
     public void Dispose() => PickedFile.Next = null;
 
-    private static SettingsViewModel OpenSettings(MainWindowViewModel main, Window window)
+    private static SettingsViewModel OpenSettings(ScreenHost host)
     {
-        main.OpenSettingsCommand.Execute(null);
-        Dispatcher.UIThread.RunJobs();
-        var shown = window.GetVisualDescendants().OfType<ContentPresenter>().First(p => p.Content is ViewModelBase);
-        Assert.IsType<SettingsView>(shown.Child);
-        return Assert.IsType<SettingsViewModel>(main.CurrentPage);
+        host.Main.OpenSettingsCommand.Execute(null);
+        Assert.IsType<SettingsView>(host.Page);
+        return Assert.IsType<SettingsViewModel>(host.Main.CurrentPage);
     }
 
     [AvaloniaFact]
@@ -36,9 +32,10 @@ public class SettingsTests : IDisposable
     {
         var root = TestSetup.NewDataRoot();
         using var server = StubServerFixture.Start(root);
-        var (services, main, window) = Screens.Open(ServiceConfiguration.Build());
+        var host = new ScreenHost(root);
+        var services = host.Services;
         using var log = new BindingLog();
-        var settings = OpenSettings(main, window);
+        var settings = OpenSettings(host);
         Assert.Equal(AncientDesk.Core.AppInfo.Version, settings.AppVersion);
 
         // No provider yet: Identify says to choose one first.
@@ -69,8 +66,8 @@ public class SettingsTests : IDisposable
     {
         var root = TestSetup.NewDataRoot();
         using var server = StubServerFixture.Start(root);
-        var (services, main, window) = Screens.Open(ServiceConfiguration.Build());
-        var settings = OpenSettings(main, window);
+        var host = new ScreenHost(root);
+        var settings = OpenSettings(host);
         Assert.Equal(L("fr", "SettingsLicenseLocked"), settings.LicenseModeText);
 
         settings.ActivationEmail = "collector@example.org";
@@ -79,7 +76,7 @@ public class SettingsTests : IDisposable
         Assert.Equal(L("fr", "LicErrInvalidLicense"), settings.LicenseStatus);
         Assert.Equal("ABCD-EFGH-IJKL-MNOP", settings.ActivationKey);
         Assert.True(settings.IsDemo && !settings.IsFull);
-        Assert.False(services.GetRequiredService<ILicenseEngine>().State.IsUnlocked);
+        Assert.False(host.Get<ILicenseEngine>().State.IsUnlocked);
     }
 
     [AvaloniaFact]
@@ -88,8 +85,9 @@ public class SettingsTests : IDisposable
         var root = TestSetup.NewDataRoot();
         using var server = StubServerFixture.Start(root, "99.0.0");
         File.WriteAllBytes(Path.Combine(server.InstallersDir, "AncientDesk-Setup.exe"), RandomNumberGenerator.GetBytes(50_000));
-        var (services, main, window) = Screens.Open(ServiceConfiguration.Build());
-        var settings = OpenSettings(main, window);
+        var host = new ScreenHost(root);
+        var services = host.Services;
+        var settings = OpenSettings(host);
 
         await settings.CheckUpdateCommand.ExecuteAsync(null);
         Assert.True(settings.IsUpdateAvailable);
@@ -101,7 +99,7 @@ public class SettingsTests : IDisposable
         using var vm = new AppUpdateViewModel(manifest, services.GetRequiredService<IUpdateService>(), services.GetRequiredService<AppUpdateInstaller>());
         using var log = new BindingLog();
         var offer = new AppUpdateWindow { DataContext = vm };
-        var shown = offer.ShowDialog(window);
+        var shown = offer.ShowDialog(host.Window);
         Dispatcher.UIThread.RunJobs();
         Assert.Equal(string.Format(L("fr", "UpdateWindowVersion"), "99.0.0"), vm.VersionMessage);
 

@@ -1,3 +1,4 @@
+using System.Text.Json;
 using AncientDesk.App.Bootstrap;
 using AncientDesk.App.Services;
 using AncientDesk.App.ViewModels;
@@ -7,29 +8,31 @@ using AncientDesk.Core.Collection;
 using AncientDesk.Core.Entities;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
-using Avalonia.Headless;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
-namespace AncientDesk.Tests.App.Screens7;
+namespace AncientDesk.Tests.App;
 
-/// <summary>Behind the gate: the main window on the program's own provider over a fresh data folder with the
-/// seed catalogue; pages are opened as their callers open them, through NavigationService.</summary>
+/// <summary>Behind the gate: the main window as start-up builds it (its dialog owner set), on the program's own
+/// provider over a fresh data folder with the seed catalogue; pages are opened as their callers open them,
+/// through NavigationService.</summary>
 internal sealed class ScreenHost
 {
+    public string Root { get; }
     public IServiceProvider Services { get; }
     public MainWindow Window { get; }
     public MainWindowViewModel Main { get; }
 
-    public ScreenHost(int height = 800)
+    /// <param name="root">A data folder prepared beforehand (the stub server's product.json in it); else a fresh one.</param>
+    public ScreenHost(string? root = null)
     {
-        TestSetup.NewDataRoot();
+        Root = root ?? TestSetup.NewDataRoot();
         Services = ServiceConfiguration.Build();
         Main = Services.GetRequiredService<MainWindowViewModel>();
-        Window = new MainWindow { DataContext = Main, Height = height };
+        Window = new MainWindow { DataContext = Main };
         Services.GetRequiredService<DialogService>().SetOwner(Window);
         Window.Show();
         Pump();
@@ -61,8 +64,14 @@ internal sealed class ScreenHost
     }
 
     /// <summary>The view shown for the current page.</summary>
-    public Control Page =>
-        Window.GetVisualDescendants().OfType<ContentPresenter>().First(p => p.Content is ViewModelBase).Child!;
+    public Control Page
+    {
+        get
+        {
+            Dispatcher.UIThread.RunJobs();
+            return Window.GetVisualDescendants().OfType<ContentPresenter>().First(p => p.Content is ViewModelBase).Child!;
+        }
+    }
 
     /// <summary>Clicks a button of the shown page, as the user does (its Click handler and command run).</summary>
     public void Click(Button button)
@@ -75,13 +84,6 @@ internal sealed class ScreenHost
     public IEnumerable<Button> Buttons(string styleClass) =>
         Page.GetVisualDescendants().OfType<Button>().Where(b => b.Classes.Contains(styleClass) && b.IsEffectivelyVisible);
 
-    /// <summary>Saves the window's frame when ANCIENTDESK_FRAMES names a folder (to look at the screens).</summary>
-    public void Snap(string name)
-    {
-        if (Environment.GetEnvironmentVariable("ANCIENTDESK_FRAMES") is { Length: > 0 } dir)
-            Window.CaptureRenderedFrame()?.Save(Path.Combine(dir, name + ".png"));
-    }
-
     public async Task<CoinType> Type(string authority, string denomination) =>
         (await Get<AncientDesk.Core.Catalogue.ICatalogueService>().GetPageAsync(0, 100))
             .Single(t => t.Authority == authority && t.Denomination == denomination);
@@ -92,4 +94,11 @@ internal sealed class ScreenHost
             CoinTypeId = type.Id, InventoryNumber = "T-" + type.Denomination, Status = CoinStatus.Owned,
             EstimatedValue = estimate, EstimatedCurrency = "EUR", Grade = "TTB",
         });
+
+    /// <summary>The text of a key in a language, as the locale file has it.</summary>
+    public static string L(string language, string key) => Locale(language)[key];
+
+    public static Dictionary<string, string> Locale(string language) =>
+        JsonSerializer.Deserialize<Dictionary<string, string>>(
+            typeof(TestSetup).Assembly.GetManifestResourceStream($"Locales/{language}.json")!)!;
 }
