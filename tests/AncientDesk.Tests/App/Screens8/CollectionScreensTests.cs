@@ -3,7 +3,6 @@ using AncientDesk.App.ViewModels;
 using AncientDesk.App.Views;
 using AncientDesk.Core.Collection;
 using AncientDesk.Core.Entities;
-using AncientDesk.Core.Pdf;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
@@ -156,9 +155,11 @@ public class CollectionScreensTests
         Assert.Contains(texts, t => t.StartsWith("350") && t.EndsWith("EUR"));
         Assert.Contains(view.GetVisualDescendants().OfType<Image>(), i => i.IsEffectivelyVisible && i.Source is not null);
 
-        // Exporting writes what the sheet's PDF command hands the generator once a file is chosen.
+        // The sheet's PDF command writes the file the save dialog answers.
         var pdfPath = Path.Combine(ui.Root, "sheet.pdf");
-        await ui.Services.GetRequiredService<ICoinPdfGenerator>().GenerateCollectionCoinAsync(coin!, pdfPath);
+        PickedFile.Answer(pdfPath);
+        try { await sheet.ExportPdfCommand.ExecuteAsync(null); }
+        finally { PickedFile.Next = null; }
         using (var pdf = PdfDocument.Open(pdfPath))
             Assert.Contains(sheet.Inventory, string.Concat(pdf.GetPages().Select(p => p.Text)));
 

@@ -3,7 +3,7 @@ using Avalonia;
 using Avalonia.Controls.Platform;
 using Avalonia.Platform.Storage;
 
-namespace AncientDesk.Tests.App.Screens9;
+namespace AncientDesk.Tests.App;
 
 /// <summary>
 /// Stands in for the system file dialogs, through Avalonia's own storage-provider factory: the open and
