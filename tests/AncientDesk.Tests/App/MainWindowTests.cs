@@ -31,12 +31,9 @@ public class MainWindowTests
             Assert.DoesNotContain(page, pages);
             pages.Add(page);
             Assert.NotEqual(item.LabelKey, item.Label);
-            // The view the locator finds for the page, once its screen has its markup; until then the
-            // locator's "Not Found" placeholder.
+            // The view the locator finds for the page.
             var viewType = typeof(MainWindow).Assembly.GetType(page.GetType().FullName!.Replace("ViewModel", "View"));
-            var shown = host.Page;
-            if (viewType is not null) Assert.IsType(viewType, shown);
-            else Assert.StartsWith("Not Found", Assert.IsType<TextBlock>(shown).Text);
+            Assert.IsType(viewType!, host.Page);
         }
         Assert.Empty(log.Errors);
     }

@@ -88,9 +88,6 @@ public class TypeSheetTests
         Assert.Equal(denarius.SourceUrl, saved.SourceUrl);
         Assert.Equal(2, saved.References.Count);
         Assert.IsType<CoinTypeDetailViewModel>(host.Main.CurrentPage);
-
-        host.Open(new PlaceholderViewModel("Provenance"));
-        Assert.Contains(host.Page.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == L("fr", "PlaceholderComingSoon"));
         Assert.Empty(log.Errors);
     }
 }
