@@ -8,12 +8,10 @@ namespace DeskSuite.Localization.Avalonia;
 
 public sealed class TExtension(string key) : MarkupExtension
 {
-    public string Key { get; set; } = key;
-
     /// <summary>From XAML, a binding that follows the language; from code (no provider), the text itself.</summary>
     public override object ProvideValue(IServiceProvider serviceProvider) => serviceProvider is null
-        ? Localizer.Current[Key]
-        : new Binding($"[{Key}]") { Source = Texts.Instance, Mode = BindingMode.OneWay };
+        ? Localizer.Current[key]
+        : new Binding($"[{key}]") { Source = Texts.Instance, Mode = BindingMode.OneWay };
 
     /// <summary>Indexer source whose every item changes with the language.</summary>
     private sealed class Texts : INotifyPropertyChanged
