@@ -9,6 +9,7 @@ using AncientDesk.Core.Entities;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
 using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
@@ -79,6 +80,20 @@ internal sealed class ScreenHost
         button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         if (button.Command?.CanExecute(button.CommandParameter) == true) button.Command.Execute(button.CommandParameter);
         Pump();
+    }
+
+    /// <summary>The button of a view that shows a key's French text.</summary>
+    public static Button ButtonOf(Control view, string key) =>
+        view.GetLogicalDescendants().OfType<Button>().First(b => Equals(b.Content, L("fr", key)));
+
+    /// <summary>Runs a command that asks for confirmation and presses the dialog's Confirm button.</summary>
+    public async Task Confirmed(Func<Task> command)
+    {
+        var run = command();
+        Until(() => Window.OwnedWindows.Count > 0, "the dialog");
+        ButtonOf(Window.OwnedWindows[0], "Confirm").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Until(() => run.IsCompleted, "the command");
+        await run;
     }
 
     public IEnumerable<Button> Buttons(string styleClass) =>

@@ -28,9 +28,6 @@ public class CollectionScreensTests
         view.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible)
             .Select(t => t.Inlines is { Count: > 0 } runs ? string.Concat(runs.OfType<Avalonia.Controls.Documents.Run>().Select(r => r.Text)) : t.Text ?? "");
 
-    private static Button ButtonOf(Control view, string key) =>
-        view.GetLogicalDescendants().OfType<Button>().First(b => Equals(b.Content, L("fr", key)));
-
     /// <summary>A photo of a gold coin on a grey cloth, 400 × 300.</summary>
     private static string Photo(string root, string name)
     {
@@ -54,18 +51,6 @@ public class CollectionScreensTests
         fill(edit);
         await edit.SaveCommand.ExecuteAsync(null);
         return (await ui.Services.GetRequiredService<ICollectionService>().GetAllAsync()).First(c => c.InventoryNumber == edit.InventoryNumber).Id;
-    }
-
-    /// <summary>Runs a command that asks for confirmation and presses the dialog's Confirm button.</summary>
-    private static async Task Confirmed(Func<Task> command)
-    {
-        Window? dialog = null;
-        using var watch = Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (s, _) => dialog ??= s as Window);
-        var run = command();
-        Until(() => dialog is not null);
-        ButtonOf(dialog!, "Confirm").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-        Until(() => run.IsCompleted);
-        await run;
     }
 
     [AvaloniaFact]
@@ -181,7 +166,7 @@ public class CollectionScreensTests
         Assert.False(File.Exists(firstPhoto));
 
         ui.Services.GetRequiredService<NavigationService>().Navigate(ActivatorUtilities.CreateInstance<CollectionCoinDetailViewModel>(ui.Services, id));
-        await Confirmed(() => ((CollectionCoinDetailViewModel)ui.Main.CurrentPage!).DeleteCommand.ExecuteAsync(null));
+        await ui.Confirmed(() => ((CollectionCoinDetailViewModel)ui.Main.CurrentPage!).DeleteCommand.ExecuteAsync(null));
         Assert.IsType<CollectionViewModel>(ui.Main.CurrentPage);
         Assert.Null(await coins.GetByIdAsync(id));
         Assert.False(File.Exists(photo));
@@ -231,7 +216,7 @@ public class CollectionScreensTests
 
         trays.SlotClicked(trays.Slots[0]);
         await trays.PickCoinAsync(trays.Unassigned[0]);
-        await Confirmed(() => trays.DeleteTrayCommand.ExecuteAsync(null));
+        await ui.Confirmed(() => trays.DeleteTrayCommand.ExecuteAsync(null));
         Assert.Empty(trays.Trays);
         Assert.False(trays.HasSelection);
         await trays.CreateTrayCommand.ExecuteAsync(null);

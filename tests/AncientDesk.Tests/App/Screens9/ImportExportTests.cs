@@ -1,11 +1,7 @@
 using AncientDesk.App.ViewModels;
 using AncientDesk.Core.Collection;
 using AncientDesk.Core.Entities;
-using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Interactivity;
-using Avalonia.LogicalTree;
-using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using static AncientDesk.Tests.App.ScreenHost;
@@ -17,13 +13,10 @@ public class ImportExportTests : IDisposable
     public void Dispose() => PickedFile.Next = null;
 
     /// <summary>Picks <paramref name="zip"/> and answers the confirmation as the user would.</summary>
-    private static async Task Restore(ImportExportViewModel page, string zip)
+    private static Task Restore(ScreenHost host, ImportExportViewModel page, string zip)
     {
         PickedFile.Answer(zip);
-        using var watch = Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (s, _) => Dispatcher.UIThread.Post(() =>
-            ((Window)s!).GetLogicalDescendants().OfType<Button>().Single(b => b.Content as string == L("fr", "Confirm"))
-                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent))));
-        await page.RestoreCommand.ExecuteAsync(null);
+        return host.Confirmed(() => page.RestoreCommand.ExecuteAsync(null));
     }
 
     [AvaloniaFact]
@@ -46,7 +39,7 @@ public class ImportExportTests : IDisposable
         Assert.True(File.Exists(zip));
         await collection.DeleteAsync(coin);
 
-        await Restore(page, zip);
+        await Restore(host, page, zip);
         Assert.Equal(L("fr", "IeRestored"), page.Status);
         Assert.Equal("AD-0042", (await collection.GetByIdAsync(coin))?.InventoryNumber);
         Assert.IsType<DashboardViewModel>(main.CurrentPage);
@@ -55,7 +48,7 @@ public class ImportExportTests : IDisposable
         var notBackup = Path.ChangeExtension(csv, ".zip");
         File.Copy(csv, notBackup);
         var restart = services.GetRequiredService<ImportExportViewModel>();
-        await Restore(restart, notBackup);
+        await Restore(host, restart, notBackup);
         Assert.StartsWith(L("fr", "CrashAvoided"), restart.Status);
         Assert.Single(await collection.GetAllAsync());
     }
