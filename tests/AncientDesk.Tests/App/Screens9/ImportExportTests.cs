@@ -1,14 +1,10 @@
 using AncientDesk.App.ViewModels;
 using AncientDesk.Core.Collection;
 using AncientDesk.Core.Entities;
-using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Interactivity;
-using Avalonia.LogicalTree;
-using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
-using static AncientDesk.Tests.App.MainWindowTests;
+using static AncientDesk.Tests.App.ScreenHost;
 
 namespace AncientDesk.Tests.App.Screens9;
 
@@ -17,19 +13,17 @@ public class ImportExportTests : IDisposable
     public void Dispose() => PickedFile.Next = null;
 
     /// <summary>Picks <paramref name="zip"/> and answers the confirmation as the user would.</summary>
-    private static async Task Restore(ImportExportViewModel page, string zip)
+    private static Task Restore(ScreenHost host, ImportExportViewModel page, string zip)
     {
         PickedFile.Answer(zip);
-        using var watch = Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (s, _) => Dispatcher.UIThread.Post(() =>
-            ((Window)s!).GetLogicalDescendants().OfType<Button>().Single(b => b.Content as string == L("fr", "Confirm"))
-                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent))));
-        await page.RestoreCommand.ExecuteAsync(null);
+        return host.Confirmed(() => page.RestoreCommand.ExecuteAsync(null));
     }
 
     [AvaloniaFact]
     public async Task The_page_exports_the_collection_as_CSV_backs_it_up_and_restores_the_backup()
     {
-        var (services, main, _) = Screens.Open();
+        var host = new ScreenHost();
+        var (services, main) = (host.Services, host.Main);
         var collection = services.GetRequiredService<ICollectionService>();
         var coin = await collection.AddAsync(new CollectionCoin { InventoryNumber = "AD-0042", Authority = "Auguste" });
         var page = services.GetRequiredService<ImportExportViewModel>();
@@ -45,7 +39,7 @@ public class ImportExportTests : IDisposable
         Assert.True(File.Exists(zip));
         await collection.DeleteAsync(coin);
 
-        await Restore(page, zip);
+        await Restore(host, page, zip);
         Assert.Equal(L("fr", "IeRestored"), page.Status);
         Assert.Equal("AD-0042", (await collection.GetByIdAsync(coin))?.InventoryNumber);
         Assert.IsType<DashboardViewModel>(main.CurrentPage);
@@ -54,7 +48,7 @@ public class ImportExportTests : IDisposable
         var notBackup = Path.ChangeExtension(csv, ".zip");
         File.Copy(csv, notBackup);
         var restart = services.GetRequiredService<ImportExportViewModel>();
-        await Restore(restart, notBackup);
+        await Restore(host, restart, notBackup);
         Assert.StartsWith(L("fr", "CrashAvoided"), restart.Status);
         Assert.Single(await collection.GetAllAsync());
     }
