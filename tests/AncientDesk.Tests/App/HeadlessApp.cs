@@ -9,11 +9,12 @@ using Avalonia.Headless;
 namespace AncientDesk.Tests.App;
 
 /// <summary>The program's own Application (styles, resources, view locator, translations) on the headless
-/// platform.</summary>
+/// platform, drawn by Skia so that tests can capture frames.</summary>
 public static class HeadlessApp
 {
     public static AppBuilder BuildAvaloniaApp() =>
         AppBuilder.Configure<global::AncientDesk.App.App>()
+            .UseSkia()
             .WithInterFont()
-            .UseHeadless(new AvaloniaHeadlessPlatformOptions());
+            .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
 }
