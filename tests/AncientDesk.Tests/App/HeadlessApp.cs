@@ -9,7 +9,7 @@ using Avalonia.Headless;
 namespace AncientDesk.Tests.App;
 
 /// <summary>The program's own Application (styles, resources, view locator, translations) on the headless
-/// platform, drawn by Skia so that tests can capture frames.</summary>
+/// platform, drawn by Skia as the program is (text shaping, bitmaps at their real size).</summary>
 public static class HeadlessApp
 {
     public static AppBuilder BuildAvaloniaApp() =>
