@@ -27,9 +27,9 @@ public class CsvExportService : IExportService
         foreach (var c in coins)
         {
             var t = c.CoinType;
-            // The coin's own values win over its type's (null means use the CoinType value); its
-            // date text, when set, stands in the first date column instead of the type's years.
-            var ownDate = !string.IsNullOrWhiteSpace(c.DateText);
+            // The coin's own values win over its type's (null means use the CoinType value); a coin
+            // with a type writes its type's years, one without a type its own date text in DateDe.
+            var ownDate = t is null && !string.IsNullOrWhiteSpace(c.DateText);
             // Numbers and dates use the invariant culture, so decimals always use a dot and commas
             // stay free as field separators.
             sb.AppendLine(string.Join(",",

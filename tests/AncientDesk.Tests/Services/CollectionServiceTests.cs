@@ -4,6 +4,7 @@ using AncientDesk.Core.Entities;
 using AncientDesk.Services.Catalogue;
 using AncientDesk.Services.Collection;
 using AncientDesk.Services.Export;
+using AncientDesk.App.ViewModels;
 using AncientDesk.Tests.Data;
 using Xunit;
 
@@ -78,7 +79,7 @@ public class CollectionServiceTests
     public async Task Csv_export_writes_the_coins_own_values_then_its_types()
     {
         var type = _stores.Type("RIC I² 207");
-        await Service().AddAsync(new CollectionCoin { CoinTypeId = type.Id, InventoryNumber = "AD-0001", Authority = "Octave", WeightGrams = 3.82m });
+        await Service().AddAsync(new CollectionCoin { CoinTypeId = type.Id, InventoryNumber = "AD-0001", Authority = "Octave", WeightGrams = 3.82m, DateText = CoinFormat.DateRange(type.DateFrom, type.DateTo) });
         await Service().AddAsync(new CollectionCoin { InventoryNumber = "AD-0002", Authority = "Inconnue", Material = "Bronze", DateText = "IIe s. av. J.-C." });
         var path = Path.Combine(Path.GetDirectoryName(_stores.UserPath)!, "export.csv");
 
