@@ -49,12 +49,6 @@ internal class Container : Element, IContainer
         return (Child?.Measure(width - i.Left - i.Right, ctx) ?? 0) + i.Top + i.Bottom;
     }
 
-    public override float Width(float max, Ctx ctx)
-    {
-        var i = Insets;
-        return (Child?.Width(max - i.Left - i.Right, ctx) ?? 0) + i.Left + i.Right;
-    }
-
     public override void Draw(Ctx ctx, SKRect box)
     {
         Paint(ctx, box);
@@ -65,9 +59,8 @@ internal class Container : Element, IContainer
     /// <summary>Both parts keep this decorator (padding, border, background repeat on each page).</summary>
     public override (Element? Head, Element? Tail) Split(float width, float height, Ctx ctx)
     {
-        if (Child == null) return (null, this);
         var i = Insets;
-        var (head, tail) = Child.Split(width - i.Left - i.Right, height - i.Top - i.Bottom, ctx);
+        var (head, tail) = Child!.Split(width - i.Left - i.Right, height - i.Top - i.Bottom, ctx);
         return (head == null ? null : With(head), tail == null ? null : With(tail));
     }
 
@@ -109,12 +102,11 @@ internal sealed class Border : Container
     }
 }
 
-/// <summary>A fixed height, whatever the child needs; never cut.</summary>
+/// <summary>A fixed height, whatever the child needs.</summary>
 internal sealed class FixedHeight : Container
 {
     public float Value;
     public override float Measure(float width, Ctx ctx) => Value;
-    public override (Element? Head, Element? Tail) Split(float width, float height, Ctx ctx) => (null, this);
 }
 
 /// <summary>Draws the child at its own width against the right edge.</summary>
@@ -175,14 +167,14 @@ internal sealed class Row : Element
     {
         var fixedSum = Items.Sum(i => i.Constant ?? 0);
         var relative = Items.Count(i => i.Constant == null);
-        var share = relative == 0 ? 0 : Math.Max(0, width - fixedSum) / relative;
+        var share = Math.Max(0, width - fixedSum) / relative;
         return Items.Select(i => i.Constant ?? share).ToArray();
     }
 
     public override float Measure(float width, Ctx ctx)
     {
         var w = Widths(width);
-        return Items.Count == 0 ? 0 : Items.Select((i, k) => i.Item.Measure(w[k], ctx)).Max();
+        return Items.Select((i, k) => i.Item.Measure(w[k], ctx)).Max();
     }
 
     public override void Draw(Ctx ctx, SKRect box)
@@ -207,14 +199,14 @@ internal sealed class Table : Element
     {
         var fixedSum = Columns.Where(c => c.Constant).Sum(c => c.Value);
         var weights = Columns.Where(c => !c.Constant).Sum(c => c.Value);
-        var unit = weights == 0 ? 0 : Math.Max(0, width - fixedSum) / weights;
+        var unit = Math.Max(0, width - fixedSum) / weights;
         return Columns.Select(c => c.Constant ? c.Value : c.Value * unit).ToArray();
     }
 
-    private IEnumerable<List<Element>> Rows(List<Element> cells) => cells.Chunk(Math.Max(1, Columns.Count)).Select(r => r.ToList());
+    private IEnumerable<List<Element>> Rows(List<Element> cells) => cells.Chunk(Columns.Count).Select(r => r.ToList());
 
     private static float RowHeight(List<Element> row, float[] w, Ctx ctx) =>
-        row.Select((c, k) => c.Measure(w[k], ctx)).DefaultIfEmpty(0).Max();
+        row.Select((c, k) => c.Measure(w[k], ctx)).Max();
 
     public override float Measure(float width, Ctx ctx)
     {

@@ -8,37 +8,32 @@ using SkiaSharp;
 
 namespace QuestPDF.Fluent;
 
-public sealed class Document : IDocumentContainer
+public sealed class Document
 {
-    private readonly List<PageDescriptor> _pages = new();
+    private readonly PageDescriptor _page = new();
 
     private Document() { }
 
-    public static Document Create(Action<IDocumentContainer> handler)
+    public static Document Create(Action<Document> handler)
     {
         var document = new Document();
         handler(document);
         return document;
     }
 
-    public void Page(Action<PageDescriptor> handler)
-    {
-        var page = new PageDescriptor();
-        handler(page);
-        _pages.Add(page);
-    }
+    /// <summary>Describes the document's one page, which flows onto as many sheets as its content needs.</summary>
+    public void Page(Action<PageDescriptor> handler) => handler(_page);
 
     public void GeneratePdf(string filePath)
     {
-        // Every page is laid out before any is drawn, so the total page count is known.
-        var sheets = _pages.SelectMany(p => p.Paginate().Select(body => (Page: p, Body: body))).ToList();
+        // Every sheet is laid out before any is drawn, so the total page count is known.
+        var bodies = _page.Paginate().ToList();
         using var stream = File.Create(filePath);
         using var pdf = SKDocument.CreatePdf(stream);
-        for (var i = 0; i < sheets.Count; i++)
+        for (var i = 0; i < bodies.Count; i++)
         {
-            var (page, body) = sheets[i];
-            var canvas = pdf.BeginPage(page.PageSize.Width, page.PageSize.Height);
-            page.Draw(new Ctx { Style = page.Style, Page = i + 1, Pages = sheets.Count, Canvas = canvas }, body);
+            var canvas = pdf.BeginPage(_page.PageSize.Width, _page.PageSize.Height);
+            _page.Draw(new Ctx { Style = _page.Style, Page = i + 1, Pages = bodies.Count, Canvas = canvas }, bodies[i]);
             pdf.EndPage();
         }
         pdf.Close();
@@ -278,7 +273,7 @@ public static class ContainerExtensions
     /// <summary>Colours the border this container belongs to.</summary>
     public static IContainer BorderColor(this IContainer container, string color)
     {
-        if (container is Border border) border.Color = SKColor.Parse(color);
+        ((Border)container).Color = SKColor.Parse(color);
         return container;
     }
 

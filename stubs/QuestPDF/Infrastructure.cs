@@ -18,11 +18,6 @@ namespace QuestPDF.Infrastructure
     /// <summary>A slot in the layout that takes one element.</summary>
     public interface IContainer { }
 
-    public interface IDocumentContainer
-    {
-        void Page(Action<QuestPDF.Fluent.PageDescriptor> handler);
-    }
-
     /// <summary>Text style; unset values fall back to the page's default style, then to 12 pt black.</summary>
     public sealed record TextStyle
     {

@@ -11,31 +11,28 @@ internal static class VisionRoutes
     {
         app.MapPost("/v1/messages", (JsonElement body) =>
         {
-            var (model, text) = Describe(body, part => part.GetProperty("type").GetString() == "image"
+            var text = Describe(body, part => part.GetProperty("type").GetString() == "image"
                 ? part.GetProperty("source").GetProperty("data").GetString() : null);
-            return Results.Json(new { model, content = new[] { new { type = "text", text } } });
+            return Results.Json(new { content = new[] { new { text } } });
         });
         app.MapPost("/v1/chat/completions", (JsonElement body) =>
         {
-            var (model, text) = Describe(body, part => part.GetProperty("type").GetString() == "image_url"
-                && part.GetProperty("image_url").GetProperty("url").GetString() is { } url && url.IndexOf(',') is var comma and >= 0
-                    ? url[(comma + 1)..] : null);
-            return Results.Json(new { model, choices = new[] { new { message = new { role = "assistant", content = text } } } });
+            var text = Describe(body, part => part.GetProperty("type").GetString() == "image_url"
+                && part.GetProperty("image_url").GetProperty("url").GetString() is { } url ? url[(url.IndexOf(',') + 1)..] : null);
+            return Results.Json(new { choices = new[] { new { message = new { content = text } } } });
         });
     }
 
-    /// <summary>Model and stand-in text; imageData returns a content part's base64 image, or null.</summary>
-    private static (string Model, string Text) Describe(JsonElement body, Func<JsonElement, string?> imageData)
+    /// <summary>The stand-in text; imageData returns a content part's base64 image, or null.</summary>
+    private static string Describe(JsonElement body, Func<JsonElement, string?> imageData)
     {
-        var model = body.TryGetProperty("model", out var m) ? m.GetString() ?? "" : "";
+        var model = body.GetProperty("model").GetString();
         var sizes = body.GetProperty("messages").EnumerateArray()
-            .Where(msg => msg.TryGetProperty("content", out var c) && c.ValueKind == JsonValueKind.Array)
             .SelectMany(msg => msg.GetProperty("content").EnumerateArray())
             .Select(imageData).OfType<string>()
             .Select(data => Convert.FromBase64String(data).Length).ToList();
-        var text = $"Stand-in vision server: model {model} received {sizes.Count} image(s)" +
-                   (sizes.Count > 0 ? $" ({string.Join(", ", sizes.Select(s => $"{s} bytes"))})" : "") +
-                   "; no identification was made.";
-        return (model, text);
+        return $"Stand-in vision server: model {model} received {sizes.Count} image(s)" +
+               (sizes.Count > 0 ? $" ({string.Join(", ", sizes.Select(s => $"{s} bytes"))})" : "") +
+               "; no identification was made.";
     }
 }
