@@ -8,5 +8,5 @@ namespace AncientDesk.Core.Search;
 public interface ISearchService
 {
     Task<IReadOnlyList<CoinType>> SearchCoinTypesAsync(
-        string? query, int limit = 50, int offset = 0, CancellationToken ct = default);
+        string query, int limit = 50, int offset = 0, CancellationToken ct = default);
 }
