@@ -1,5 +1,4 @@
 using System.Buffers.Text;
-using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text.Json;
 using AncientDesk.App.Bootstrap;
@@ -33,11 +32,7 @@ public class UpdateTests
         Assert.Null(await baseUpdate.CheckAsync());
 
         // The stub serves the catalogue bundle as its one download file.
-        var bundle = Path.Combine(server.InstallersDir, "base.zip");
-        using (var zip = ZipFile.Open(bundle, ZipArchiveMode.Create))
-            using (var entry = new StreamWriter(zip.CreateEntry("images/reference/ric-1.png").Open())) entry.Write("image");
-        var sha = Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(bundle)));
-        var info = new BaseUpdateInfo("2025.2", server.Url + "/installers/base.zip", sha, 0);
+        var info = server.ServeBundle("images/reference/ric-1.png");
         baseUpdate.Postpone(info);
         Assert.StartsWith("2025.2|", File.ReadAllText(Path.Combine(paths.DataDir, "catalog.version.later")));
 

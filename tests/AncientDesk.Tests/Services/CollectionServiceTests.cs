@@ -1,7 +1,6 @@
 using System.Text;
 using AncientDesk.Core;
 using AncientDesk.Core.Entities;
-using AncientDesk.Services.Catalogue;
 using AncientDesk.Services.Collection;
 using AncientDesk.Services.Export;
 using AncientDesk.App.ViewModels;

@@ -1,7 +1,10 @@
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text.Json;
 using AncientDesk.Core;
+using AncientDesk.Core.Update;
 using AncientDesk.StubServer;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -51,6 +54,17 @@ public sealed class StubServerFixture : IDisposable
             AnthropicBaseUrl = url,
             OpenAiBaseUrl = url,
         }));
+
+    /// <summary>Serves a catalogue bundle, a zip holding one file at <paramref name="entry"/>, as the download
+    /// file, and returns its offer.</summary>
+    public BaseUpdateInfo ServeBundle(string entry, long size = 0)
+    {
+        var bundle = Path.Combine(InstallersDir, "base.zip");
+        using (var zip = ZipFile.Open(bundle, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(zip.CreateEntry(entry).Open())) writer.Write("image");
+        var sha = Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(bundle)));
+        return new BaseUpdateInfo("2025.2", Url + "/installers/base.zip", sha, size);
+    }
 
     /// <summary>A loopback URL where nothing listens, for "server unreachable" cases.</summary>
     public static string ClosedUrl()

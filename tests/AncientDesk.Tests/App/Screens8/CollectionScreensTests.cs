@@ -1,8 +1,7 @@
-using AncientDesk.App.Services;
 using AncientDesk.App.ViewModels;
 using AncientDesk.App.Views;
 using AncientDesk.Core.Collection;
-using AncientDesk.Core.Entities;
+using AncientDesk.Tests.Infrastructure;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
@@ -10,7 +9,6 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
@@ -28,21 +26,6 @@ public class CollectionScreensTests
         view.GetVisualDescendants().OfType<TextBlock>().Where(t => t.IsEffectivelyVisible)
             .Select(t => t.Inlines is { Count: > 0 } runs ? string.Concat(runs.OfType<Avalonia.Controls.Documents.Run>().Select(r => r.Text)) : t.Text ?? "");
 
-    /// <summary>A photo of a gold coin on a grey cloth, 400 × 300.</summary>
-    private static string Photo(string root, string name)
-    {
-        using var bitmap = new SKBitmap(400, 300);
-        using (var canvas = new SKCanvas(bitmap))
-        {
-            canvas.Clear(new SKColor(0x8A, 0x8F, 0x98));
-            canvas.DrawCircle(200, 150, 110, new SKPaint { Color = new SKColor(0xC9, 0xA2, 0x4B), IsAntialias = true });
-        }
-        var path = Path.Combine(root, name);
-        using var data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
-        File.WriteAllBytes(path, data.ToArray());
-        return path;
-    }
-
     /// <summary>A coin added through the coin editor, as a user fills it in.</summary>
     private static async Task<Guid> AddCoin(ScreenHost ui, Guid? typeId, string? photo, Action<CollectionCoinEditViewModel> fill)
     {
@@ -59,9 +42,9 @@ public class CollectionScreensTests
         var ui = new ScreenHost();
         using var log = new BindingLog();
         var type = await ui.Type("Auguste", "Denier");
-        var photo = Photo(ui.Root, "photo.png");
+        var photo = ImageTests.Picture(ui.Root, 1, 400);
         var edit = CollectionCoinEditViewModel.Create(ui.Services, fromCoinTypeId: type.Id, initialObversePhotoPath: photo);
-        ui.Services.GetRequiredService<NavigationService>().Navigate(edit);
+        ui.Open(edit);
         var view = Assert.IsType<CollectionCoinEditView>(ui.Page);
         Until(() => edit.Authority != "");
         Assert.Equal("Auguste", edit.Authority);
@@ -110,7 +93,7 @@ public class CollectionScreensTests
         var ui = new ScreenHost();
         using var log = new BindingLog();
         var type = await ui.Type("Auguste", "Denier");
-        var id = await AddCoin(ui, type.Id, Photo(ui.Root, "photo.png"), e =>
+        var id = await AddCoin(ui, type.Id, ImageTests.Picture(ui.Root, 1, 400), e =>
         {
             e.ObverseLegend = "CAESAR AVGVSTVS";
             e.PurchasePriceText = "350";
@@ -165,7 +148,7 @@ public class CollectionScreensTests
         Assert.True(File.Exists(photo));
         Assert.False(File.Exists(firstPhoto));
 
-        ui.Services.GetRequiredService<NavigationService>().Navigate(ActivatorUtilities.CreateInstance<CollectionCoinDetailViewModel>(ui.Services, id));
+        ui.Open(ActivatorUtilities.CreateInstance<CollectionCoinDetailViewModel>(ui.Services, id));
         await ui.Confirmed(() => ((CollectionCoinDetailViewModel)ui.Main.CurrentPage!).DeleteCommand.ExecuteAsync(null));
         Assert.IsType<CollectionViewModel>(ui.Main.CurrentPage);
         Assert.Null(await coins.GetByIdAsync(id));

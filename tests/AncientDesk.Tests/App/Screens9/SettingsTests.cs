@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using System.Security.Cryptography;
 using AncientDesk.App.Bootstrap;
 using AncientDesk.App.Services;
@@ -7,7 +6,6 @@ using AncientDesk.App.Views;
 using AncientDesk.Core.Licensing;
 using AncientDesk.Core.Update;
 using AncientDesk.Tests.Support;
-using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Microsoft.Extensions.DependencyInjection;
@@ -122,12 +120,8 @@ public class SettingsTests : IDisposable
         var root = TestSetup.NewDataRoot();
         using var server = StubServerFixture.Start(root);
         var services = ServiceConfiguration.Build();
-        var bundle = Path.Combine(server.InstallersDir, "base.zip");
-        using (var zip = ZipFile.Open(bundle, ZipArchiveMode.Create))
-            using (var entry = new StreamWriter(zip.CreateEntry("images/reference/new-type-obv.jpg").Open())) entry.Write("image");
-        var sha = Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(bundle)));
         var vm = new BaseDownloadViewModel(services.GetRequiredService<IBaseUpdateService>(),
-            new BaseUpdateInfo("2025.2", server.Url + "/installers/base.zip", sha, 52_428_800));
+            server.ServeBundle("images/reference/new-type-obv.jpg", 52_428_800));
         using var log = new BindingLog();
         var window = new BaseDownloadWindow { DataContext = vm };
         window.Show();
