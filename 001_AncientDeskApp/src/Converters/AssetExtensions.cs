@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
-using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 
@@ -15,7 +14,7 @@ public sealed class AssetIconExtension(string path) : MarkupExtension
 /// <summary>{AssetImage /Assets/logo.png}: an image from the app's own assets.</summary>
 public sealed class AssetImageExtension(string path) : MarkupExtension
 {
-    public override object ProvideValue(IServiceProvider serviceProvider) => (IImage)new Bitmap(AssetLoader.Open(Asset.Uri(path)));
+    public override object ProvideValue(IServiceProvider serviceProvider) => new Bitmap(AssetLoader.Open(Asset.Uri(path)));
 }
 
 internal static class Asset

@@ -7,9 +7,6 @@ namespace AncientDesk.App.Views;
 
 public partial class CollectionCoinDetailView : UserControl
 {
-    /// <summary>
-    /// Code-behind only loads the markup; no logic lives here.
-    /// </summary>
     public CollectionCoinDetailView()
     {
         // Loads the markup; bindings expect a CollectionCoinDetailViewModel as DataContext.
