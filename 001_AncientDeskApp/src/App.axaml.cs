@@ -96,7 +96,8 @@ public class App : Application
 
         var upd = Services.GetRequiredService<IBaseUpdateService>();
         var info = await upd.CheckAsync();
-        if (info is not null)
+        // As for the app update below, no window is shown once the user has closed the main one.
+        if (info is not null && main.IsVisible)
         {
             var downloadWnd = new BaseDownloadWindow { DataContext = new BaseDownloadViewModel(upd, info) };
             await downloadWnd.ShowDialog(main);

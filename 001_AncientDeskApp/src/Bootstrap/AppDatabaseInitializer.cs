@@ -55,12 +55,16 @@ public static class AppDatabaseInitializer
         DbContextOptions<CatalogDbContext> catalogOptions, DbContextOptions<UserDbContext> userOptions)
     {
         if (!File.Exists(paths.CatalogDatabase)) return;
+        // The marker beside the user database ends the seeding once it has run, so entries the
+        // user removes later are not added back at the next start.
+        var marker = Path.Combine(Path.GetDirectoryName(paths.UserDatabase)!, ".wishlist-seeded");
+        if (File.Exists(marker)) return;
         try
         {
             using var userDb = new UserDbContext(userOptions);
             // Seeding runs only while the user wishlist is empty, so once the user has any entry
             // the catalog's wanted flags are never copied again.
-            if (userDb.Wishlist.Any()) return;
+            if (userDb.Wishlist.Any()) { File.WriteAllText(marker, DateTime.UtcNow.ToString("O")); return; }
             using var catalogDb = new CatalogDbContext(catalogOptions);
             var wanted = catalogDb.CoinTypes.AsNoTracking()
                 .Where(t => t.IsWanted)
@@ -70,6 +74,7 @@ public static class AppDatabaseInitializer
             foreach (var w in wanted)
                 userDb.Wishlist.Add(new UserWishlist { CoinTypeId = w.Id, Notes = w.WantedNotes, TargetPrice = w.TargetPrice, Priority = w.WantedPriority });
             userDb.SaveChanges();
+            File.WriteAllText(marker, DateTime.UtcNow.ToString("O"));
         }
         catch { }
     }

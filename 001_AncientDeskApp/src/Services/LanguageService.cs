@@ -11,6 +11,9 @@ public sealed class LanguageService
 {
     private readonly ISettingsStore _store;
     private readonly Localizer _localizer;
+    /// <summary>The system culture, read before the constructor aligns the thread cultures with
+    /// the saved language.</summary>
+    private readonly CultureInfo _systemCulture = CultureInfo.CurrentUICulture;
 
     public string Current => _localizer.Language;
 
@@ -78,7 +81,7 @@ public sealed class LanguageService
             return;
         // Set saves the detected language through its own Load/Save, so settings are reloaded here
         // to avoid overwriting it with the stale copy.
-        Set(_localizer.Detect(CultureInfo.CurrentUICulture));
+        Set(_localizer.Detect(_systemCulture));
         s = _store.Load();
         // Marked chosen even when detection matched the current language, so detection runs only
         // once.

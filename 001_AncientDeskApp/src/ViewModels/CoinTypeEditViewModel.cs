@@ -27,6 +27,9 @@ public partial class CoinTypeEditViewModel : ViewModelBase
     /// </summary>
     private bool _obversePicked;
     private bool _reversePicked;
+    /// <summary>The load started by the constructor; Save awaits it, so a load that failed is
+    /// reported there and does not write the blank form over the stored entry.</summary>
+    private readonly Task _loading;
 
     [ObservableProperty] private string _typeTitle = "";
     [ObservableProperty] private string _typeSubtitle = "";
@@ -66,9 +69,8 @@ public partial class CoinTypeEditViewModel : ViewModelBase
         _navigation = navigation;
         _notifications = notifications;
         _sp = sp;
-        // Fire-and-forget: fields fill in after construction. If the id is not found, they stay
-        // empty.
-        _ = LoadAsync();
+        // Fields fill in after construction. If the id is not found, they stay empty.
+        _loading = LoadAsync();
     }
 
     /// <summary>
@@ -125,6 +127,7 @@ public partial class CoinTypeEditViewModel : ViewModelBase
     [RelayCommand]
     private async Task Save()
     {
+        await _loading;
         var type = new CoinType
         {
             Id = _id,

@@ -29,6 +29,9 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
     /// <summary>The stored coin being edited: Save keeps the fields this page does not show, and a
     /// replaced or deleted photo's file is removed from its folder.</summary>
     private CollectionCoin? _loaded;
+    /// <summary>The load started by the constructor; Save of an existing coin awaits it, so a load
+    /// that failed is reported there and does not write the blank form over the stored coin.</summary>
+    private readonly Task _loading;
 
     private string? _inheritedDescription;
     private string? _inheritedObverseLegend;
@@ -137,9 +140,8 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
         _navigation = navigation;
         _notifications = notifications;
         _sp = sp;
-        // The task is discarded, so fields fill in after construction as each awaited lookup
-        // completes.
-        _ = LoadAsync();
+        // Fields fill in after construction as each awaited lookup completes.
+        _loading = LoadAsync();
     }
 
     public static CollectionCoinEditViewModel Create(IServiceProvider sp, Guid? coinId = null, Guid? fromCoinTypeId = null, string? initialObversePhotoPath = null) => new(
@@ -379,9 +381,9 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
             && string.IsNullOrWhiteSpace(NewProvenanceSeller))
             return;
 
-        // A year that does not parse leaves the date empty; a parsed year is stored as 1 January
-        // of that year.
-        int? year = int.TryParse(NewProvenanceYear, out var y) ? y : null;
+        // A year that does not parse, or lies outside 1-9999, leaves the date empty; a parsed year
+        // is stored as 1 January of that year.
+        int? year = int.TryParse(NewProvenanceYear, out var y) && y is >= 1 and <= 9999 ? y : null;
         // Order is the 0-based position at the time of adding. Removals can leave gaps, which the
         // new-coin save renumbers.
         ProvenanceEvents.Add(new ProvenanceEvent
@@ -466,6 +468,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
             }
             else if (_coinId is { } coinId)
             {
+                await _loading;
                 await _collection.UpdateAsync(coin);
                 if (_obversePicked) await ReplacePickedImage(coinId, ImageSide.Obverse, ObverseImagePath);
                 if (_reversePicked) await ReplacePickedImage(coinId, ImageSide.Reverse, ReverseImagePath);

@@ -113,10 +113,11 @@ public partial class CollectionCoinEditView : UserControl
         // stays below 1.
         var normalizedLeft = Math.Clamp((left - offsetX) / displayWidth, 0, 0.99);
         var normalizedTop = Math.Clamp((top - offsetY) / displayHeight, 0, 0.99);
-        // The width is at least 1% and never runs past the right edge, so left plus width never
-        // exceeds 1.
-        var normalizedWidth = Math.Clamp(CropRect.Width / displayWidth, 0.01, 1 - normalizedLeft);
-        var normalizedHeight = Math.Clamp(CropRect.Height / displayHeight, 0.01, 1 - normalizedTop);
+        // The width runs from that left edge to the rectangle's right edge, so a part in the margin
+        // is left out; it is at least 1% and never runs past the right edge, so left plus width
+        // never exceeds 1.
+        var normalizedWidth = Math.Clamp((left + CropRect.Width - offsetX) / displayWidth - normalizedLeft, 0.01, 1 - normalizedLeft);
+        var normalizedHeight = Math.Clamp((top + CropRect.Height - offsetY) / displayHeight - normalizedTop, 0.01, 1 - normalizedTop);
 
         vm.ApplyCrop(normalizedLeft, normalizedTop, normalizedWidth, normalizedHeight);
         ResetSelection();

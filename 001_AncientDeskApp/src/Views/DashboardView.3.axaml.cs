@@ -33,12 +33,13 @@ public partial class DashboardView : UserControl
             Cursor = new Cursor(StandardCursorType.Hand),
             VerticalAlignment = VerticalAlignment.Top,
             VerticalContentAlignment = VerticalAlignment.Top,
+            Tag = file,
         };
         button.Click += OnRecentClicked;
 
         // One converter instance serves both border bindings. ConverterParameter "brush" or
         // "thickness" picks which value it returns.
-        var selectionConverter = this.FindResource("RecentSel") as IMultiValueConverter;
+        var selectionConverter = this.FindResource("RecentSelection") as IMultiValueConverter;
 
         var thumbFrame = new Border
         {

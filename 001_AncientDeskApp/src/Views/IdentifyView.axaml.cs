@@ -102,15 +102,18 @@ public partial class IdentifyView : UserControl
         // offsetY 140, so a rectangle top of 140 maps to y = 0.
         var x = (rectLeft - offsetX) / imgW;
         var y = (rectTop - offsetY) / imgH;
-        var w = CropRect.Width / imgW;
-        var h = CropRect.Height / imgH;
+        // The right and bottom edges of the rectangle, in the same fractions.
+        var w = (rectLeft + CropRect.Width - offsetX) / imgW;
+        var h = (rectTop + CropRect.Height - offsetY) / imgH;
 
-        x = Math.Clamp(x, 0.0, 1.0);
-        y = Math.Clamp(y, 0.0, 1.0);
-        // Width is at least 1% and never runs past the right edge, so x + w ≤ 1. Height is clamped
-        // the same way.
-        w = Math.Clamp(w, 0.01, 1.0 - x);
-        h = Math.Clamp(h, 0.01, 1.0 - y);
+        // The left edge stays below 1, so a selection right of the image keeps a 1% width.
+        x = Math.Clamp(x, 0.0, 0.99);
+        y = Math.Clamp(y, 0.0, 0.99);
+        // Width runs from the clamped left edge to the right edge, so a part in the margin is left
+        // out; it is at least 1% and never runs past the right edge, so x + w ≤ 1. Height is
+        // clamped the same way.
+        w = Math.Clamp(w - x, 0.01, 1.0 - x);
+        h = Math.Clamp(h - y, 0.01, 1.0 - y);
 
         vm.ApplyCrop(x, y, w, h);
         ResetSelection();

@@ -1,3 +1,4 @@
+using System.Globalization;
 using AncientDesk.App.ViewModels;
 using AncientDesk.App.Views;
 using AncientDesk.Infrastructure;
@@ -65,6 +66,20 @@ public class MainWindowTests
             Assert.Equal(L("en", "WindowTitle"), window.Title);
             Assert.Equal(L("en", "NavCatalogue"), vm.NavItems[1].Label);
             Assert.Equal("en", vm.CurrentLanguage?.Code);
+        }
+        finally { Localizer.Current.SetLanguage("fr"); }
+    }
+
+    [AvaloniaFact]
+    public void The_first_run_takes_the_language_of_the_system()
+    {
+        CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("en-US");
+        var host = new ScreenHost();
+        try
+        {
+            var language = host.Get<AncientDesk.App.Services.LanguageService>();
+            language.ApplyFirstRunDetection();
+            Assert.Equal("en", language.Current);
         }
         finally { Localizer.Current.SetLanguage("fr"); }
     }

@@ -6,8 +6,11 @@ using AncientDesk.App.Views;
 using AncientDesk.Core;
 using AncientDesk.Core.Collection;
 using AncientDesk.Core.Entities;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
+using Avalonia.Headless;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Avalonia.Threading;
@@ -94,6 +97,15 @@ internal sealed class ScreenHost
         ButtonOf(Window.OwnedWindows[0], "Confirm").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         Until(() => run.IsCompleted, "the command");
         await run;
+    }
+
+    /// <summary>Draws a frame with the mouse over a control of the shown page, from one point to another.</summary>
+    public void Drag(Control over, Point from, Point to)
+    {
+        Point At(Point p) => over.TranslatePoint(p, Window)!.Value;
+        Window.MouseDown(At(from), MouseButton.Left);
+        Window.MouseMove(At(to));
+        Window.MouseUp(At(to), MouseButton.Left);
     }
 
     public IEnumerable<Button> Buttons(string styleClass) =>

@@ -1,8 +1,10 @@
+using AncientDesk.App.Bootstrap;
 using AncientDesk.Core;
 using AncientDesk.Core.Entities;
 using AncientDesk.Services.Catalogue;
 using AncientDesk.Services.Collection;
 using AncientDesk.Services.Trays;
+using AncientDesk.Infrastructure;
 using AncientDesk.Tests.Data;
 using Xunit;
 
@@ -26,6 +28,24 @@ public class WishlistAndTrayServiceTests
 
         await wishlist.SetWantedAsync(type.Id, false);
         Assert.Empty(await wishlist.GetWantedAsync());
+    }
+
+    [Fact]
+    public async Task Start_up_copies_the_catalogues_wanted_types_once_so_a_removed_one_stays_removed()
+    {
+        var paths = new AppPaths();
+        AppDatabaseInitializer.Initialize(paths);
+        using (var catalog = _stores.Catalog())
+        {
+            catalog.CoinTypes.Single(t => t.ReferencePrimary == "LT 3775").IsWanted = true;
+            catalog.SaveChanges();
+        }
+        AppDatabaseInitializer.Initialize(paths);
+        var wishlist = new WishlistService(_stores.User(), _stores.Catalog());
+        await wishlist.SetWantedAsync(Assert.Single(await wishlist.GetWantedIdsAsync()), false);
+
+        AppDatabaseInitializer.Initialize(paths);
+        Assert.Empty(await wishlist.GetWantedIdsAsync());
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using AncientDesk.Core.Catalogue;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using static AncientDesk.Tests.App.ScreenHost;
@@ -89,5 +90,14 @@ public class TypeSheetTests
         Assert.Equal(2, saved.References.Count);
         Assert.IsType<CoinTypeDetailViewModel>(host.Main.CurrentPage);
         Assert.Empty(log.Errors);
+
+        // An editor whose load fails saves nothing over the entry.
+        var db = host.Get<AncientDesk.Data.CatalogDbContext>().Database;
+        db.ExecuteSqlRaw("ALTER TABLE ExternalIdentifiers RENAME TO ExternalIdentifiersAside");
+        var failed = CoinTypeEditViewModel.Create(host.Services, denarius.Id);
+        ScreenHost.Pump();
+        await Assert.ThrowsAnyAsync<Exception>(() => failed.SaveCommand.ExecuteAsync(null));
+        db.ExecuteSqlRaw("ALTER TABLE ExternalIdentifiersAside RENAME TO ExternalIdentifiers");
+        Assert.Equal("Lugdunum", (await host.Get<ICatalogueService>().GetByIdAsync(denarius.Id))!.Mint);
     }
 }

@@ -4,12 +4,11 @@ using AncientDesk.Core.Collection;
 using AncientDesk.Tests.Infrastructure;
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
-using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
 using UglyToad.PdfPig;
@@ -54,11 +53,7 @@ public class CollectionScreensTests
         // Crop: draw a frame around the left half of the photo on the overlay and apply it.
         edit.CropObverseCommand.Execute(null);
         Dispatcher.UIThread.RunJobs();
-        var canvas = view.FindControl<Canvas>("CropCanvas")!;
-        Point At(double x, double y) => canvas.TranslatePoint(new Point(x, y), ui.Window)!.Value;
-        ui.Window.MouseDown(At(10, 140), MouseButton.Left);
-        ui.Window.MouseMove(At(280, 420));
-        ui.Window.MouseUp(At(280, 420), MouseButton.Left);
+        ui.Drag(view.FindControl<Canvas>("CropCanvas")!, new Point(10, 140), new Point(280, 420));
         ButtonOf(view, "CceApply").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
         Assert.False(edit.CropVisible);
         Assert.NotEqual(photo, edit.ObverseImagePath);
@@ -69,6 +64,11 @@ public class CollectionScreensTests
         edit.NewProvenanceLot = "412";
         edit.NewProvenanceYear = "1987";
         edit.AddProvenanceCommand.Execute(null);
+        // A year no date can hold leaves the row undated.
+        edit.NewProvenanceSeller = "Vente Drouot";
+        edit.NewProvenanceYear = "0";
+        edit.AddProvenanceCommand.Execute(null);
+        Assert.Null(edit.ProvenanceEvents[1].Date);
         Dispatcher.UIThread.RunJobs();
         Assert.Contains("Lot 412", Texts(view.FindControl<ItemsControl>("ProvenanceList")!));
         edit.Grade = "TTB";
@@ -83,7 +83,7 @@ public class CollectionScreensTests
         Assert.Contains("TTB", Texts(list));
         Assert.Contains(list.GetVisualDescendants().OfType<Image>(), i => i.IsEffectivelyVisible && i.Source is not null);
         var coin = await ui.Services.GetRequiredService<ICollectionService>().GetByIdAsync(item.Id);
-        Assert.Equal("Maison Rollin", Assert.Single(coin!.ProvenanceEvents).AuctionHouse);
+        Assert.Equal(["Maison Rollin", null], coin!.ProvenanceEvents.OrderBy(p => p.Order).Select(p => p.AuctionHouse));
         Assert.Empty(log.Errors);
     }
 
@@ -137,8 +137,14 @@ public class CollectionScreensTests
         Until(() => edit.IsEdit && edit.ProvenanceEvents.Count == 1);
         Assert.Equal("CAESAR AVGVSTVS", edit.ObverseLegend);
         edit.Grade = "TTB";
+        // A frame started in the margin above the photo crops from the photo's top edge down to the frame's bottom.
         edit.CropObverseCommand.Execute(null);
-        edit.ApplyCrop(0.1, 0.1, 0.8, 0.8);
+        Dispatcher.UIThread.RunJobs();
+        var editView = (CollectionCoinEditView)ui.Page;
+        ui.Drag(editView.FindControl<Canvas>("CropCanvas")!, new Point(10, 20), new Point(550, 280));
+        ButtonOf(editView, "CceApply").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        using (var cropped = SKBitmap.Decode(edit.ObverseImagePath))
+            Assert.InRange(cropped.Height, 140, 160);
         await edit.SaveCommand.ExecuteAsync(null);
         coin = await coins.GetByIdAsync(id);
         Assert.Equal(("TTB", "CAESAR AVGVSTVS", "Maison Rollin"), (coin!.Grade, coin.ObverseLegend, coin.AuctionHouse));
@@ -154,6 +160,23 @@ public class CollectionScreensTests
         Assert.Null(await coins.GetByIdAsync(id));
         Assert.False(File.Exists(photo));
         Assert.Empty(log.Errors);
+    }
+
+    [AvaloniaFact]
+    public async Task An_edit_whose_load_fails_reports_it_on_save_and_leaves_the_coin_as_stored()
+    {
+        var ui = new ScreenHost();
+        var id = await AddCoin(ui, null, null, e => { e.Authority = "Trajan"; e.Grade = "TTB"; });
+        var db = ui.Get<AncientDesk.Data.UserDbContext>().Database;
+        // The coin's valuations cannot be read, so opening it fails while its own row can still be written.
+        db.ExecuteSqlRaw("ALTER TABLE ValuationEntries RENAME TO ValuationEntriesAside");
+        var edit = CollectionCoinEditViewModel.Create(ui.Services, coinId: id);
+        Pump();
+        await edit.SaveCommand.ExecuteAsync(null);
+        Assert.StartsWith(L("fr", "CceSaveFailed"), ui.Main.LicenseNotice);
+        db.ExecuteSqlRaw("ALTER TABLE ValuationEntriesAside RENAME TO ValuationEntries");
+        var coin = await ui.Get<ICollectionService>().GetByIdAsync(id);
+        Assert.Equal(("Trajan", "TTB"), (coin!.Authority, coin.Grade));
     }
 
     [AvaloniaFact]

@@ -1,6 +1,8 @@
 using AncientDesk.App.ViewModels;
 using AncientDesk.Infrastructure;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
 using Xunit;
@@ -52,5 +54,17 @@ public class IdentifyTests : IDisposable
         var sheet = Assert.IsType<CoinTypeDetailViewModel>(main.CurrentPage);
         ScreenHost.Until(() => !sheet.IsLoading, "the sheet");
         Assert.Equal(first.ThumbnailPath, sheet.ObverseImagePath);
+
+        // A frame drawn wholly below a letterboxed photo crops a sliver of its bottom edge.
+        host.Open(vm);
+        var photo = AncientDesk.Tests.Infrastructure.ImageTests.Picture(host.Root, 1, 400);
+        PickedFile.Answer(photo);
+        await vm.ImportObverseCommand.ExecuteAsync(null);
+        vm.CropObverseCommand.Execute(null);
+        ScreenHost.Pump();
+        host.Drag(host.Page.FindControl<Canvas>("CropCanvas")!, new(100, 500), new(300, 550));
+        ButtonOf(host.Page, "CceApply").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Assert.False(vm.CropVisible);
+        Assert.NotEqual(photo, vm.ObversePhotoPath);
     }
 }
