@@ -27,8 +27,10 @@ public class AnsCollectionClient
         var xml = XDocument.Parse(await _http.GetStringAsync(url, ct));
         // Reads only the first page the feed returns, so a max larger than that page yields fewer
         // ids.
+        // An entry id is the object's full address (…/collection/1944.100.123); its last path
+        // segment is the object id.
         return xml.Descendants(Atom + "entry")
-            .Select(e => e.Element(Atom + "id")?.Value?.Trim())
+            .Select(e => e.Element(Atom + "id")?.Value?.Trim().Split('/')[^1])
             .Where(id => !string.IsNullOrWhiteSpace(id))
             .Select(id => id!)
             .Take(max)
@@ -42,14 +44,19 @@ public class AnsCollectionClient
         CancellationToken ct = default)
     {
         // scan caps the objects fetched, and each one costs a request.
+        Exception? failure = null;
+        var fetched = false;
         foreach (var id in await SearchObjectIdsAsync(query, scan, ct))
         {
             AnsSpecimen? s;
-            try { s = await GetSpecimenAsync(id, ct); }
-            catch { continue; }              // a failing object skips the
+            try { s = await GetSpecimenAsync(id, ct); fetched = true; }
+            catch (Exception e) when (!ct.IsCancellationRequested)
+            { failure = e; continue; }       // a failing object skips the
                                              // candidate, not the batch.
             if (s is not null && s.OcreTypeId is not null) return s;
         }
+        // When every object failed, that is an error, not "no specimen matched".
+        if (!fetched && failure is not null) throw failure;
         return null;
     }
 

@@ -39,7 +39,9 @@ public class OcreClient
 
             foreach (var entry in entries)
             {
-                var id = entry.Element(Atom + "id")?.Value?.Trim();
+                // An entry id is the type's full address (…/ocre/id/ric.1(2).aug.1a); its last
+                // path segment is the type id.
+                var id = entry.Element(Atom + "id")?.Value?.Trim().Split('/')[^1];
                 // seen.Add is false for an id already taken (compared case-insensitively), so an
                 // id repeated across pages is kept once.
                 if (string.IsNullOrWhiteSpace(id) || !seen.Add(id)) continue;

@@ -9,10 +9,11 @@ public class OcreAnsTests
     [Fact]
     public async Task Ocre_type_ids_run_over_feed_pages_keep_each_id_once_and_stop_on_an_empty_page()
     {
+        const string Id = "http://numismatics.org/ocre/id/";
         var pages = new Dictionary<string, string[]>
         {
-            ["0"] = ["ric.1(2).aug.1a", "ric.1(2).aug.1b"],
-            ["2"] = ["RIC.1(2).AUG.1B", "ric.1(2).aug.2"],
+            ["0"] = [Id + "ric.1(2).aug.1a", Id + "ric.1(2).aug.1b"],
+            ["2"] = [Id + "RIC.1(2).AUG.1B", Id + "ric.1(2).aug.2"],
             ["4"] = [],
         };
         var src = new FakeSource(r => r.RequestUri!.AbsolutePath == "/ocre/feed/" && Query(r.RequestUri)["q"] == "Augustus"
@@ -57,7 +58,8 @@ public class OcreAnsTests
 
     static FakeSource Ans() => new(r => r.RequestUri!.AbsolutePath switch
     {
-        "/search/feed/" when Query(r.RequestUri)["q"] == "augustus denarius" => Ok(Atom("1944.100.1", "1944.100.2", "1944.100.3")),
+        "/search/feed/" when Query(r.RequestUri)["q"] == "augustus denarius" => Ok(Atom("http://numismatics.org/collection/1944.100.1",
+            "http://numismatics.org/collection/1944.100.2", "http://numismatics.org/collection/1944.100.3")),
         "/collection/1944.100.2.jsonld" => Ok(Specimen("1944.100.2", withReverse: false)),
         "/collection/1944.100.3.jsonld" => Ok(Specimen("1944.100.3", withReverse: true)),
         "/collection/1944.100.3.xml" => Ok(Nuds),
