@@ -177,7 +177,10 @@ public static class CatalogTerms
     /// <summary>Display form (in the active language) back to the stored French value.</summary>
     public static string AuthorityFromDisplay(string display) => Back(AuthoritiesFr, display);
 
-    public static string MaterialFromDisplay(string display) => Back(MaterialsFr, display);
+    public static string MaterialFromDisplay(string display) =>
+        English && display?.Trim() is { } key && key.StartsWith("Gold ", StringComparison.OrdinalIgnoreCase) && key.EndsWith('‰') ?
+        // Gold with a fineness, as Material displays it: "Gold 87.5‰" → "Or 87,5‰".
+        "Or " + key[5..].Replace('.', ',') : Back(MaterialsFr, display);
 
     public static string DenominationFromDisplay(string display) => Back(DenominationsFr, display);
 

@@ -1,3 +1,4 @@
+using AncientDesk.Core;
 using AncientDesk.Core.Entities;
 using AncientDesk.Services.Search;
 using AncientDesk.Tests.Data;
@@ -33,6 +34,8 @@ public class CoinSearchServiceTests
             // English originals are searched for OCRE/CRRO records: Caesar's elephant denarius.
             Assert.Equal("RRC 443/1", Assert.Single(await Service().SearchCoinTypesAsync("elephant")).ReferencePrimary);
             Assert.Empty(await Service().SearchCoinTypesAsync("aedui", offset: 50));
+            // A displayed English material goes back to its stored French value, fineness included.
+            Assert.Equal("Or 87,5‰", CatalogTerms.MaterialFromDisplay(CatalogTerms.Material("Or 87,5‰")));
         }
         finally
         {
