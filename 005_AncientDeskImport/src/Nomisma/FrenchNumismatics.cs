@@ -705,8 +705,9 @@ public static class FrenchNumismatics
             Deities.OrderByDescending(p => p.Key.Length).ToArray())
         {
             // "emperor" and "empress" appear both here and in Words. Because this pass runs first,
-            // the Deities form is the one produced.
-            s = Regex.Replace(s, $@"(?i)\b{Regex.Escape(en_)}\b", fr.Replace("$", "$$"));
+            // the Deities form is the one produced. The match keeps case, so a French word made by
+            // an earlier pass ("posé sur le sol") is not taken for a god's name.
+            s = Regex.Replace(s, $@"\b{Regex.Escape(en_)}\b", fr.Replace("$", "$$"));
         }
 
         // 4) Mots restants, mot à mot.
