@@ -185,12 +185,16 @@ public class CollectionService : ICollectionService
 
     public async Task<string> SuggestInventoryNumberAsync(CancellationToken ct = default)
     {
-        // The suggestion comes from the row count, not the highest number in use; after a deletion
-        // it can repeat an existing inventory number. With 41 coins it yields "AD-0042".
+        // The suggestion follows the row count or, when higher, the highest AD-nnnn number in use,
+        // so a deletion never makes it repeat an existing inventory number. With 41 coins it
+        // yields "AD-0042".
         var count = await _db.CollectionCoins.CountAsync(ct);
+        var highest = (await _db.CollectionCoins.Where(c => c.InventoryNumber.StartsWith("AD-"))
+            .Select(c => c.InventoryNumber).ToListAsync(ct))
+            .Select(n => int.TryParse(n[3..], out var k) ? k : 0).DefaultIfEmpty(0).Max();
         // The format pads to at least four digits, and larger counts simply widen, so 10000 coins
         // give "AD-10001".
-        return $"AD-{count + 1:0000}";
+        return $"AD-{Math.Max(count, highest) + 1:0000}";
     }
 
     public async Task<IReadOnlyList<CollectionCoin>> GetWithProvenanceAsync(CancellationToken ct = default)
