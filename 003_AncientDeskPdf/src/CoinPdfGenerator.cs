@@ -302,12 +302,15 @@ public class CoinPdfGenerator : ICoinPdfGenerator
         var ordered = coins.OrderBy(c => Coalesce(c.Authority, c.CoinType?.Authority) is null)
                            .ThenBy(c => Coalesce(c.Authority, c.CoinType?.Authority) ?? "", StringComparer.Create(Fr, false))
                            .ThenBy(c => c.InventoryNumber ?? "", StringComparer.Create(Fr, false)).ToList();
-        // Totals use the unsorted input. A missing price or value counts as 0, so a coin with no
-        // estimate still lowers the gap by its purchase price.
-        decimal totalPurchase = coins.Sum(c => c.PurchasePrice ?? 0m);
-        decimal totalEstimated = coins.Sum(c => c.EstimatedValue ?? 0m);
-        // With an estimated total of 1 200 and a purchase total of 1 500, the gap is -300.
-        decimal ecart = totalEstimated - totalPurchase;
+        // Totals use the unsorted input and are kept apart per currency, as no exchange rates
+        // exist; an amount without a currency counts in euros. A missing estimate counts as 0, so
+        // a coin with no estimate still lowers the gap of its currency by its purchase price.
+        var totals = coins.Where(c => c.PurchasePrice != null)
+            .Select(c => (Cur: Coalesce(c.PurchaseCurrency, "EUR"), Purchase: c.PurchasePrice.Value, Estimated: 0m))
+            .Concat(coins.Where(c => c.EstimatedValue != null)
+                .Select(c => (Cur: Coalesce(c.EstimatedCurrency, "EUR"), Purchase: 0m, Estimated: c.EstimatedValue.Value)))
+            .GroupBy(x => x.Cur).Select(g => (Cur: g.Key, Purchase: g.Sum(x => x.Purchase), Estimated: g.Sum(x => x.Estimated)))
+            .DefaultIfEmpty((Cur: "EUR", Purchase: 0m, Estimated: 0m)).ToList();
 
         Document.Create(doc =>
         {
@@ -331,11 +334,13 @@ public class CoinPdfGenerator : ICoinPdfGenerator
                     col.Item().Row(row =>
                     {
                         Metric(row, T("PdfCoinsInCollection"), coins.Count.ToString("N0", Fr));
-                        Metric(row, T("PdfAcquisitionCost"), Money(totalPurchase));
-                        Metric(row, T("PdfEstimatedValue"), Money(totalEstimated));
+                        // Each currency gets its own line in the metric boxes.
+                        Metric(row, T("PdfAcquisitionCost"), string.Join("\n", totals.Select(x => Money(x.Purchase, x.Cur))));
+                        Metric(row, T("PdfEstimatedValue"), string.Join("\n", totals.Select(x => Money(x.Estimated, x.Cur))));
                         // Negative amounts already carry their own minus sign, so "+" is added
-                        // only for zero or above. A gap of 0 prints as "+0 €".
-                        Metric(row, T("PdfEstimatedGap"), (ecart >= 0 ? "+" : "") + Money(ecart));
+                        // only for zero or above. A gap of 0 prints as "+0 €". With an estimated
+                        // total of 1 200 and a purchase total of 1 500, the gap is -300.
+                        Metric(row, T("PdfEstimatedGap"), string.Join("\n", totals.Select(x => (x.Estimated >= x.Purchase ? "+" : "") + Money(x.Estimated - x.Purchase, x.Cur))));
                     });
 
                     col.Item().PaddingTop(4).Text(T("PdfInventory")).FontSize(13).Bold().FontColor(Bronze);
@@ -383,8 +388,8 @@ public class CoinPdfGenerator : ICoinPdfGenerator
                             BodyCell(table, bg, t?.Mint);
                             BodyCell(table, bg, d);
                             BodyCell(table, bg, c.Grade);
-                            BodyCell(table, bg, c.PurchasePrice != null ? Money(c.PurchasePrice.Value) : null);
-                            BodyCell(table, bg, c.EstimatedValue != null ? Money(c.EstimatedValue.Value) : null);
+                            BodyCell(table, bg, c.PurchasePrice != null ? Money(c.PurchasePrice.Value, c.PurchaseCurrency) : null);
+                            BodyCell(table, bg, c.EstimatedValue != null ? Money(c.EstimatedValue.Value, c.EstimatedCurrency) : null);
                         }
                     });
 
@@ -411,10 +416,10 @@ public class CoinPdfGenerator : ICoinPdfGenerator
     }
 
     /// <summary>
-    /// The N0 format shows no decimals, using the current culture's group separator, and the euro
-    /// sign is always appended.
+    /// The N0 format shows no decimals, using the current culture's group separator, and the
+    /// currency follows: the euro sign for euros or no currency, else the currency as stored.
     /// </summary>
-    private static string Money(decimal v) => v.ToString("N0", Fr) + " €";
+    private static string Money(decimal v, string? currency) => v.ToString("N0", Fr) + " " + (Coalesce(currency, "EUR") == "EUR" ? "€" : currency);
 
     private static void Metric(RowDescriptor row, string label, string value)
     {

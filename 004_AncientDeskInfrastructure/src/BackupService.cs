@@ -24,9 +24,9 @@ public class BackupService : IBackupService
     public async Task<string> CreateBackupAsync(CancellationToken ct = default)
     {
         Directory.CreateDirectory(_paths.BackupsDir);
-        // The stamp has second resolution, so two backups started within the same second map to
-        // the same file name, and ZipFile.Open in Create mode then fails.
-        var stamp = DateTime.Now.ToString("yyyy-MM-dd_HHmmss");
+        // The stamp carries milliseconds, so two backups started within the same second still get
+        // their own file name for ZipFile.Open in Create mode.
+        var stamp = DateTime.Now.ToString("yyyy-MM-dd_HHmmss_fff");
         var zipPath = Path.Combine(_paths.BackupsDir, $"AncientDesk_Backup_{stamp}.zip");
         using (var zip = ZipFile.Open(zipPath, ZipArchiveMode.Create))
         {

@@ -106,7 +106,7 @@ public class BaseUpdateService : IBaseUpdateService
         using (var archive = ZipFile.OpenRead(tmpZip))
             foreach (var entry in archive.Entries)
             {
-                if (entry.FullName.EndsWith("/")) continue;
+                if (entry.FullName.EndsWith("/") || entry.FullName.EndsWith("\\")) continue;
                 var rel = entry.FullName.Replace('\\', '/');
                 if (rel.StartsWith("images/reference/", StringComparison.OrdinalIgnoreCase))
                 {

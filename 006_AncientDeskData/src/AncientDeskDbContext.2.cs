@@ -8,15 +8,15 @@ public static class DbSplitMigrator
 {
     /// <summary>
     /// Einmalige, verlustfreie Aufteilung: alle drei Tabellengruppen standen in EINER Datei.
-    /// Ist schon alter Bestand da, aber noch keine der neuen Dateien, wird genommen:
+    /// Ist schon alter Bestand da, aber noch keine Nutzerdatei, wird genommen:
     ///  - Katalogdatei = kompletter alter Bestand minus Nutzer-Tabellen (+ Bild-Zeilen der Coins)
     ///  - Nutzerdatei  = Drei-Welten-Tabellen (+ Bild-Zeilen der 3W-Welt), Katalog-Spuren raus
     /// </summary>
     public static void SplitIfNeeded(string oldDbPath, string catalogDbPath, string userDbPath)
     {
-        // Either new file existing counts as already split, so a half-finished split is never
-        // rerun and a partial store stays as it is.
-        if (File.Exists(catalogDbPath) || File.Exists(userDbPath)) return;   // bereits gesplittet
+        // Only the user file counts as already split: it is moved into place last, so a split that
+        // stopped before it is redone from the legacy file, which is still there.
+        if (File.Exists(userDbPath)) return;                                 // bereits gesplittet
         if (!File.Exists(oldDbPath)) return;                                 // Frischinstallation
 
         // ── Katalogdatei aus dem Vollbestand ──
@@ -38,9 +38,10 @@ public static class DbSplitMigrator
             Exec(cn, "VACUUM;");
         });
 
-        // ── Nutzerdatei ──
-        Copy(oldDbPath, userDbPath);
-        WithConnection(userDbPath, cn =>
+        // ── Nutzerdatei ── (erst unter Zwischennamen, damit eine halbe Datei nie als fertig gilt)
+        var userTmpPath = userDbPath + ".split";
+        Copy(oldDbPath, userTmpPath);
+        WithConnection(userTmpPath, cn =>
         {
             Exec(cn, "PRAGMA foreign_keys=OFF;");
             // Katalog-Bild-Zeilen weg (bleiben im Katalog)
@@ -62,12 +63,13 @@ public static class DbSplitMigrator
             Exec(cn, "VACUUM;");
         });
 
-        // Pooled connections can keep the old file open, which would make the rename below fail on
-        // Windows.
+        // Pooled connections can keep the old and the new file open, which would make the renames
+        // below fail on Windows.
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        File.Move(userTmpPath, userDbPath);
         // The old file is only renamed after both new files exist, so a failed split leaves it in
-        // place; a rename failure is swallowed and the next start returns early because the split
-        // files already exist.
+        // place; a rename failure is swallowed and the next start returns early because the user
+        // file already exists.
         try { File.Move(oldDbPath, oldDbPath + ".pre-split.bak", overwrite: true); } catch { }   // alles Alte bleibt vorerst als Backup
     }
 

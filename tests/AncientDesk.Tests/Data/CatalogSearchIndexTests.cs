@@ -2,6 +2,7 @@ using AncientDesk.Core;
 using AncientDesk.Core.Entities;
 using AncientDesk.Data;
 using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
 using Xunit;
 
 namespace AncientDesk.Tests.Data;
@@ -40,5 +41,26 @@ public class CatalogSearchIndexTests
         db.CoinTypes.Remove(type);
         db.SaveChanges();
         Assert.Equal(0, Count(stores.CatalogPath, "\"leuques\""));
+    }
+
+    [Fact]
+    public void Split_stopped_after_the_catalog_file_is_redone_from_the_legacy_file()
+    {
+        var data = Path.Combine(TestSetup.NewDataRoot(), "data");
+        Directory.CreateDirectory(data);
+        string Db(string name) => Path.Combine(data, name);
+        using (var legacy = new AncientDeskDbContext(new DbContextOptionsBuilder<AncientDeskDbContext>().UseSqlite("Data Source=" + Db("ancientdesk.db")).Options))
+        {
+            legacy.Database.EnsureCreated();
+            legacy.CollectionCoins.Add(new CollectionCoin { InventoryNumber = "AD-0001" });
+            legacy.SaveChanges();
+        }
+        // The earlier start wrote the catalog file, then stopped before the user file.
+        File.Copy(Db("ancientdesk.db"), Db("catalog.db"));
+
+        DbSplitMigrator.SplitIfNeeded(Db("ancientdesk.db"), Db("catalog.db"), Db("user.db"));
+
+        using var user = new UserDbContext(new DbContextOptionsBuilder<UserDbContext>().UseSqlite("Data Source=" + Db("user.db")).Options);
+        Assert.Equal("AD-0001", user.CollectionCoins.Single().InventoryNumber);
     }
 }

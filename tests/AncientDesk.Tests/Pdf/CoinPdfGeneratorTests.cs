@@ -147,5 +147,13 @@ public class CoinPdfGeneratorTests
         var expected = coins.OrderBy(c => Array.IndexOf(["Auguste", "Élagabal", "Zénon", null], c.CoinType!.Authority))
             .ThenBy(c => c.InventoryNumber, StringComparer.Ordinal).Select(c => c.InventoryNumber);
         Assert.Equal(expected, pages.SelectMany(p => p.Words.Where(w => w.StartsWith("AD-"))));
+
+        // Amounts in different currencies are totalled apart, each with its own currency.
+        await Pdf.GenerateCollectionReportAsync([
+            new CollectionCoin { PurchasePrice = 100, PurchaseCurrency = "CHF", EstimatedValue = 150, EstimatedCurrency = "CHF" },
+            new CollectionCoin { PurchasePrice = 40, EstimatedValue = 30 }], path);
+        var text = Assert.Single(Read(path)).Text;
+        foreach (var total in new[] { "100 CHF", "150 CHF", "+50 CHF", "40 €", "30 €", "-10 €" })
+            Assert.Contains(total, text);
     }
 }
