@@ -22,39 +22,39 @@ public class DashboardService : IDashboardService
 
     public async Task<DashboardStats> GetStatsAsync(CancellationToken ct = default)
     {
-        var weapons = await _user.CollectionCoins.AsNoTracking()
+        var owned = await _user.CollectionCoins.AsNoTracking()
             .Where(c => c.Status == CoinStatus.Owned)
             .Include(c => c.Images)
             .ToListAsync(ct);
         // Owned coins must be linked to their catalogue types before any fallback below reads
         // CoinType; unlinked coins keep a null CoinType and drop out of mints, years and
         // catalogue-side values.
-        await _resolver.AttachAsync(weapons, ct);
+        await _resolver.AttachAsync(owned, ct);
 
         int catalogueCount = await _catalog.CoinTypes.AsNoTracking().CountAsync(ct);
         // When nothing is owned the flag marks the dashboard as showing catalogue figures; the
         // catalogue-wide top rulers, periods and featured coin are computed either way.
-        bool basedOnCatalogue = weapons.Count == 0;
+        bool basedOnCatalogue = owned.Count == 0;
         var types = await _catalog.CoinTypes.AsNoTracking().Include(t => t.Images).ToListAsync(ct);
 
         // Rulers use the owner's own entry first, then the catalogue type's; blank results are
         // dropped so they count neither as a ruler nor in the top five.
-        var identities = weapons.Select(c => Coalesce(c.Authority, c.CoinType?.Authority))
-                                .Where(a => !string.IsNullOrWhiteSpace(a)).Select(a => a!).ToList();
-        var mints      = weapons.Select(c => c.CoinType?.Mint)
-                                .Where(m => !string.IsNullOrWhiteSpace(m)).Select(m => m!).ToList();
-        var years      = weapons.SelectMany(c => new[] { c.CoinType?.DateFrom, c.CoinType?.DateTo })
-                                .Where(y => y.HasValue).Select(y => y!.Value).ToList();
+        var authorities = owned.Select(c => Coalesce(c.Authority, c.CoinType?.Authority))
+                               .Where(a => !string.IsNullOrWhiteSpace(a)).Select(a => a!).ToList();
+        var mints       = owned.Select(c => c.CoinType?.Mint)
+                               .Where(m => !string.IsNullOrWhiteSpace(m)).Select(m => m!).ToList();
+        var years       = owned.SelectMany(c => new[] { c.CoinType?.DateFrom, c.CoinType?.DateTo })
+                               .Where(y => y.HasValue).Select(y => y!.Value).ToList();
 
         var topAuthorities    = TopAuthorities(types.Select(t => t.Authority));
-        var topCollectionAuth = TopAuthorities(identities);
+        var topCollectionAuth = TopAuthorities(authorities);
 
         var periodDist    = BuildPeriods(types.Select(t => ClassifyPeriod(t)));
-        var periodDistCol = BuildPeriods(weapons.Select(c => ClassifyPeriod(c.CoinType)));
+        var periodDistCol = BuildPeriods(owned.Select(c => ClassifyPeriod(c.CoinType)));
 
         // The picture falls back in order: owner's obverse, any owner image, catalogue obverse,
         // any catalogue image; null when none exists.
-        var recent = weapons.OrderByDescending(c => c.CreatedAt).Take(24).Select(c => new RecentAcquisition(
+        var recent = owned.OrderByDescending(c => c.CreatedAt).Take(24).Select(c => new RecentAcquisition(
             c.Id,
             CatalogTerms.Authority(Coalesce(c.Authority, c.CoinType?.Authority)),
             CatalogTerms.Denomination(Coalesce(c.Denomination, c.CoinType?.Denomination)),
@@ -67,9 +67,9 @@ public class DashboardService : IDashboardService
 
         return new DashboardStats
         {
-            CollectionCount      = weapons.Count,
-            EstimatedValueTotal  = weapons.Sum(c => c.EstimatedValue ?? 0m),
-            AuthorityCount       = identities.Distinct().Count(),
+            CollectionCount      = owned.Count,
+            EstimatedValueTotal  = owned.Sum(c => c.EstimatedValue ?? 0m),
+            AuthorityCount       = authorities.Distinct().Count(),
             MintCount            = mints.Distinct().Count(),
             PeriodFrom           = years.Count > 0 ? years.Min() : null,
             PeriodTo             = years.Count > 0 ? years.Max() : null,
