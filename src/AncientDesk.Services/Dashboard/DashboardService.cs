@@ -165,8 +165,7 @@ public class DashboardService : IDashboardService
         // 14) gives both years joined by a dash.
         if (from is not null && to is not null && from != to) return Year(from.Value) + " – " + Year(to.Value);
         // Only one end is known here, and whichever it is becomes the single year shown.
-        int y = from ?? to!.Value;
-        return Year(y);
+        return Year(from ?? to!.Value);
 
         static string Year(int y)
             => y >= 0 ? $"{y}" : $"{-y} {CatalogTerms.BcSuffix}";
