@@ -19,9 +19,9 @@ public class CoinPdfGenerator : ICoinPdfGenerator
     private const string Muted = "#6B7688";
 
     /// <summary>
-    /// Despite the name, this is whatever culture the localizer currently holds, read at each use.
+    /// The culture the localizer currently holds, read at each use.
     /// </summary>
-    private static CultureInfo Fr => Localizer.Current.Culture;
+    private static CultureInfo Culture => Localizer.Current.Culture;
 
     private static string T(string key) => Localizer.Current[key];
 
@@ -154,12 +154,12 @@ public class CoinPdfGenerator : ICoinPdfGenerator
                         Info(c, T("PdfMetal"), material);
                         // Weight and diameter use the current culture, so the decimal separator
                         // follows the UI language.
-                        Info(c, T("PdfWeight"), coin.WeightGrams is { } w ? w.ToString(Fr) + " g" : null);
-                        Info(c, T("PdfDiameter"), coin.DiameterMm is { } dm ? dm.ToString(Fr) + " mm" : null);
+                        Info(c, T("PdfWeight"), coin.WeightGrams is { } w ? w.ToString(Culture) + " g" : null);
+                        Info(c, T("PdfDiameter"), coin.DiameterMm is { } dm ? dm.ToString(Culture) + " mm" : null);
                         Info(c, T("PdfAxis"), coin.AxisHours is { } h ? $"{h} h" : null);
                         Info(c, T("PdfGrade"), coin.Grade);
-                        Info(c, T("PdfPricePaid"), coin.PurchasePrice is { } pp ? pp.ToString(Fr) + " " + coin.PurchaseCurrency : null);
-                        Info(c, T("PdfEstimatedValueIndicative"), coin.EstimatedValue is { } ev ? ev.ToString(Fr) + " " + coin.EstimatedCurrency : null);
+                        Info(c, T("PdfPricePaid"), coin.PurchasePrice is { } pp ? pp.ToString(Culture) + " " + coin.PurchaseCurrency : null);
+                        Info(c, T("PdfEstimatedValueIndicative"), coin.EstimatedValue is { } ev ? ev.ToString(Culture) + " " + coin.EstimatedCurrency : null);
                         // The collection sheet falls back to the RIC reference only, while the
                         // type sheet also tries the Crawford reference.
                         Info(c, T("PdfReference"), t?.ReferencePrimary ?? t?.RicReference);
@@ -176,7 +176,7 @@ public class CoinPdfGenerator : ICoinPdfGenerator
                             {
                                 // Only the year of the provenance date is printed. Blank parts are
                                 // dropped so no double separators appear.
-                                var bits = new[] { p.AuctionHouse, p.Collection, p.Seller, p.LotNumber, p.Date?.ToString("yyyy", Fr) }
+                                var bits = new[] { p.AuctionHouse, p.Collection, p.Seller, p.LotNumber, p.Date?.ToString("yyyy", Culture) }
                                     .Where(s => !string.IsNullOrWhiteSpace(s));
                                 c.Item().Text("• " + string.Join(" — ", bits));
                             }
@@ -300,8 +300,8 @@ public class CoinPdfGenerator : ICoinPdfGenerator
         // culture's comparison. Ties are broken by inventory number, with a missing number
         // sorting as empty.
         var ordered = coins.OrderBy(c => Coalesce(c.Authority, c.CoinType?.Authority) is null)
-                           .ThenBy(c => Coalesce(c.Authority, c.CoinType?.Authority) ?? "", StringComparer.Create(Fr, false))
-                           .ThenBy(c => c.InventoryNumber ?? "", StringComparer.Create(Fr, false)).ToList();
+                           .ThenBy(c => Coalesce(c.Authority, c.CoinType?.Authority) ?? "", StringComparer.Create(Culture, false))
+                           .ThenBy(c => c.InventoryNumber ?? "", StringComparer.Create(Culture, false)).ToList();
         // Totals use the unsorted input and are kept apart per currency, as no exchange rates
         // exist; an amount without a currency counts in euros. A missing estimate counts as 0, so
         // a coin with no estimate still lowers the gap of its currency by its purchase price.
@@ -333,7 +333,7 @@ public class CoinPdfGenerator : ICoinPdfGenerator
 
                     col.Item().Row(row =>
                     {
-                        Metric(row, T("PdfCoinsInCollection"), coins.Count.ToString("N0", Fr));
+                        Metric(row, T("PdfCoinsInCollection"), coins.Count.ToString("N0", Culture));
                         // Each currency gets its own line in the metric boxes.
                         Metric(row, T("PdfAcquisitionCost"), string.Join("\n", totals.Select(x => Money(x.Purchase, x.Cur))));
                         Metric(row, T("PdfEstimatedValue"), string.Join("\n", totals.Select(x => Money(x.Estimated, x.Cur))));
@@ -419,7 +419,7 @@ public class CoinPdfGenerator : ICoinPdfGenerator
     /// The N0 format shows no decimals, using the current culture's group separator, and the
     /// currency follows: the euro sign for euros or no currency, else the currency as stored.
     /// </summary>
-    private static string Money(decimal v, string? currency) => v.ToString("N0", Fr) + " " + (Coalesce(currency, "EUR") == "EUR" ? "€" : currency);
+    private static string Money(decimal v, string? currency) => v.ToString("N0", Culture) + " " + (Coalesce(currency, "EUR") == "EUR" ? "€" : currency);
 
     private static void Metric(RowDescriptor row, string label, string value)
     {
@@ -467,7 +467,7 @@ public class CoinPdfGenerator : ICoinPdfGenerator
     {
         // Negative years are shown as positive numbers with the era suffix. For example, -44 gives
         // "44 " plus the suffix, while year 0 prints as plain "0".
-        string Year(int y) => y >= 0 ? y.ToString(Fr) : (-y).ToString(Fr) + " " + CatalogTerms.BcSuffix;
+        string Year(int y) => y >= 0 ? y.ToString(Culture) : (-y).ToString(Culture) + " " + CatalogTerms.BcSuffix;
         // An empty string, not null, lets callers treat it with the same blank checks as other
         // fields.
         if (from == null && to == null) return "";
