@@ -10,7 +10,7 @@ public record AnsNuds(
     string? Denomination,   // drachm, denarius…
     string? Material,       // AR, AV, AE
     string? Authority,      // typeDesc authority persname
-    string? Tribe,          // state/polity corporation name — NOT the numismatic tribe
+    string? State,          // state/polity corporation name
     string? Region,         // geogname role=region
     string? Mint,           // geogname role=mint
     string? ObverseLegend,  // obverse legend

@@ -45,7 +45,7 @@ public static class AnsNudsParser
             Denomination: ChildText(typeDesc, "denomination"),
             Material: ChildText(typeDesc, "material"),
             Authority: authorityName,
-            Tribe: state,
+            State: state,
             Region: region,
             Mint: mint,
             ObverseLegend: ChildText(obverse, "legend"),
