@@ -36,7 +36,7 @@ public static class NomismaUri
     {
         // numéraux romains / codes métal de 4 lettres au plus : ae, ar, av, bi, el, ae3...
         if (w.Length <= 4 && (IsRomanNumeral(w) || IsMetalCode(w)))
-            return w.ToUpperInvariantSafe();
+            return w.ToUpperInvariant();
         // Never called with an empty word, because Label drops empty entries when splitting.
         return char.ToUpper(w[0], System.Globalization.CultureInfo.InvariantCulture) + w.Substring(1);
     }
@@ -56,6 +56,4 @@ public static class NomismaUri
         // uppercased too.
         return w.Length > 0;
     }
-
-    private static string ToUpperInvariantSafe(this string s) => s.ToUpperInvariant();
 }
