@@ -141,7 +141,7 @@ public class AnsCollectionClient
     private static decimal? FirstDecimal(JsonElement node, string prop)
         => decimal.TryParse(
             FirstField(node, prop, "@value"), NumberStyles.Any,
-            CultureInfo.InvariantCulture, out var d) ? d : (decimal?)null;
+            CultureInfo.InvariantCulture, out var d) ? d : null;
 
     private static string? FirstField(JsonElement node, string prop, string field)
     {
