@@ -51,7 +51,7 @@ public partial class WikimediaClient
             var info = imageinfo[0];
 
             // When extmetadata is missing, each GetExt call returns null.
-            var meta = info.TryGetProperty("extmetadata", out var emx) ? emx : (JsonElement?)null;
+            var meta = info.TryGetProperty("extmetadata", out var extmetadata) ? extmetadata : (JsonElement?)null;
             results.Add(new WikimediaImage
             {
                 Title = title,
