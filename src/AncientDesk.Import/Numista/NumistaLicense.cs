@@ -106,8 +106,8 @@ public static class NumistaLicense
                 "https://creativecommons.org/publicdomain/zero/1.0/",
                 CommercialUseAllowed: true, RequiresAttribution: false, IsFreelyReusable: true);
 
-        // Unlike ClassifyByName, any share-alike credit line is not accepted here. Line 105 sends
-        // it to Restricted.
+        // Unlike ClassifyByName, any share-alike credit line is not accepted here: the CC BY test
+        // below sends it to Restricted.
         var isShareAlike = Regex.IsMatch(c, @"by[\s\-]?sa") || c.Contains("share");
 
         bool restrictsCommerce = Regex.IsMatch(c, @"by[\s\-]?nc") || c.Contains("noncommercial") || c.Contains("non-commercial");
@@ -115,7 +115,7 @@ public static class NumistaLicense
 
         // Group 1 is the optional version number. For "© x, cc-by 3.0" it captures "3.0", which
         // gives "CC BY 3.0" with the URL .../licenses/by/3.0/. For "cc by" alone the group fails,
-        // and line 107 falls back to 4.0.
+        // and the version falls back to 4.0.
         var ccMatch = Regex.Match(c, @"cc[\s\-]?by(?:[\s\-]?(\d+(?:\.\d+)?))?");
         if (ccMatch.Success && !isShareAlike && !restrictsCommerce && !restrictsDerivatives)
         {
