@@ -10,7 +10,7 @@ public static class DbSplitMigrator
     /// Einmalige, verlustfreie Aufteilung: alle drei Tabellengruppen standen in EINER Datei.
     /// Ist schon alter Bestand da, aber noch keine Nutzerdatei, wird genommen:
     ///  - Katalogdatei = kompletter alter Bestand minus Nutzer-Tabellen (+ Bild-Zeilen der Coins)
-    ///  - Nutzerdatei  = Drei-Welten-Tabellen (+ Bild-Zeilen der 3W-Welt), Katalog-Spuren raus
+    ///  - Nutzerdatei  = Sammlungs-Tabellen (+ Bild-Zeilen der Sammlung), Katalog-Spuren raus
     /// </summary>
     public static void SplitIfNeeded(string oldDbPath, string catalogDbPath, string userDbPath)
     {
@@ -28,9 +28,9 @@ public static class DbSplitMigrator
             // Foreign keys are switched off so tables can be dropped in any order without
             // referencing rows blocking or cascading.
             Exec(cn, "PRAGMA foreign_keys=OFF;");
-            // 3W-Bild-Zeile aus Katalog-Bildtabelle weg
+            // Bild-Zeilen der Sammlung aus Katalog-Bildtabelle weg
             Exec(cn, "DELETE FROM ImageAssets WHERE CollectionCoinId IS NOT NULL;");
-            // Drei-Welten-Tabellen im Katalog weg (bewusst loeschen)
+            // Sammlungs-Tabellen im Katalog weg (bewusst loeschen)
             foreach (var t in new[] { "ProvenanceEvents", "ValuationEntries", "CollectionCoins", "Trays" })
                 Exec(cn, $"DROP TABLE IF EXISTS \"{t}\";");
             // VACUUM shrinks the file after the drops; it cannot run inside a transaction, so each
@@ -106,7 +106,7 @@ public class DesignTimeDbContextFactory : IDesignTimeDbContextFactory<AncientDes
     }
 }
 
-/// <summary>Eigene Nutzerdatei: nur persoenliche Drei-Welten-Objekte.
+/// <summary>Eigene Nutzerdatei: nur persoenliche Sammlungsobjekte.
 /// Kopie der Objekttabellen aus der Hauptdatei - Motive bleiben Katalogreferenzen.</summary>
 public class UserDbContext : DbContext
 {
