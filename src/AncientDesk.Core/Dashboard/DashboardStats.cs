@@ -25,28 +25,27 @@ public record DashboardStats
     /// </summary>
     public int? PeriodTo { get; init; }
 
-    /// <summary>Number of distinct catalogue types in the Roman reference catalogue (RIC + RPC).</summary>
+    /// <summary>Number of coin types in the reference catalogue.</summary>
     public int CatalogueTypeCount { get; init; }
 
-    /// <summary>Distribution of the shared reference catalogue by period (from ref_catalogue_type).</summary>
+    /// <summary>Distribution of the shared reference catalogue by period.</summary>
     public IReadOnlyList<PeriodSlice> PeriodDistribution { get; init; } = Array.Empty<PeriodSlice>();
 
-    /// <summary>Top authorities in the collection.</summary>
+    /// <summary>Top authorities in the catalogue.</summary>
     public IReadOnlyList<LabeledCount> TopAuthorities { get; init; } = Array.Empty<LabeledCount>();
 
-    /// <summary>Period distribution derived from the collection itself (collection_coin.year_from).</summary>
+    /// <summary>Period distribution derived from the collection itself (each coin's catalogue type).</summary>
     public IReadOnlyList<PeriodSlice> PeriodDistributionCollection { get; init; } = Array.Empty<PeriodSlice>();
 
     /// <summary>Top authorities in the collection (distinct, for the mini list).</summary>
     public IReadOnlyList<LabeledCount> TopAuthoritiesCollection { get; init; } = Array.Empty<LabeledCount>();
 
-    /// <summary>The 4 most recently added coins (home dashboard).</summary>
+    /// <summary>The most recently added coins, newest first (home dashboard).</summary>
     public IReadOnlyList<RecentAcquisition> RecentAcquisitions { get; init; } = Array.Empty<RecentAcquisition>();
 
     /// <summary>
-    /// True when the period distribution comes from the imported reference catalogues — i.e. the
-    /// user has typed catalogue numbers on their coins. The dashboard charts follow the collection,
-    /// so the view needs to know which source it got.
+    /// True when no coin is owned, so the dashboard shows catalogue figures; the view needs to know
+    /// which source it got.
     /// </summary>
     public bool BasedOnCatalogue { get; init; }
 

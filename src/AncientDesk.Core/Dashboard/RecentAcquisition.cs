@@ -1,7 +1,7 @@
 namespace AncientDesk.Core.Dashboard;
 
 /// <summary>
-/// One coin among the 4 most recently added, shown as a chip on the dashboard home.
+/// One of the most recently added coins, shown as a chip on the dashboard home.
 /// Display-ready fields (<see cref="YearText"/>, <see cref="HasYear"/>,
 /// <see cref="HasMint"/>) so the XAML carries no logic.
 /// </summary>
