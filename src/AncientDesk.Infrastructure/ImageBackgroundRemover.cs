@@ -41,9 +41,9 @@ public class ImageBackgroundRemover : IImageBackgroundRemover
             using var bmp = new SKBitmap(new SKImageInfo(w, h, SKColorType.Rgba8888, SKAlphaType.Unpremul));
 
             // Hintergrundfarbe als Mittelwert aller Randpixel.
-            (byte r, byte g, byte b) Corners()
+            (byte r, byte g, byte b) BorderMean()
             {
-                // Despite the name, this samples every border pixel, and the corners are counted
+                // This samples every border pixel, and the corners are counted
                 // twice. n is always greater than 0 because w and h are at least 4.
                 long r = 0, g = 0, b = 0; int n = 0;
                 void Sample(int x, int y) { var c = bmp.GetPixel(x, y); r += c.Red; g += c.Green; b += c.Blue; n++; }
@@ -59,7 +59,7 @@ public class ImageBackgroundRemover : IImageBackgroundRemover
                 cvs.Clear(SKColors.Transparent);
                 cvs.DrawBitmap(src, 0, 0);
             }
-            var (br, bg, bb) = Corners();
+            var (br, bg, bb) = BorderMean();
 
             // The background must be light, using the Rec. 601 luminance weights. For example,
             // pure grey (200,200,200) passes exactly at the threshold.
