@@ -25,7 +25,7 @@ public partial class CoinRecognitionService : ICoinRecognitionService
                 if (hash is null) continue;
                 // The similarity is 1 minus the share of differing bits out of 64. For example, a
                 // distance of 16 gives 0.75.
-                var similarity = 1.0 - (double)HammingDistance(queryHash.Value, hash.Value) / 64.0;
+                var similarity = 1.0 - HammingDistance(queryHash.Value, hash.Value) / 64.0;
                 if (similarity > best) best = similarity;
             }
             // Entries with no readable image, or with all bits different, are dropped. In
@@ -41,8 +41,8 @@ public partial class CoinRecognitionService : ICoinRecognitionService
         IEnumerable<CoinSidedEntry> catalogue, int topN = 5)
     {
         // Either side may be missing. The score is then based only on the sides that are present.
-        var qObv = string.IsNullOrWhiteSpace(obverseImagePath) ? (ulong?)null : ComputeHash(obverseImagePath);
-        var qRev = string.IsNullOrWhiteSpace(reverseImagePath) ? (ulong?)null : ComputeHash(reverseImagePath);
+        var qObv = string.IsNullOrWhiteSpace(obverseImagePath) ? null : ComputeHash(obverseImagePath);
+        var qRev = string.IsNullOrWhiteSpace(reverseImagePath) ? null : ComputeHash(reverseImagePath);
         if (qObv is null && qRev is null) return Array.Empty<CoinMatch>();
 
         var matches = new List<CoinMatch>();
@@ -80,7 +80,7 @@ public partial class CoinRecognitionService : ICoinRecognitionService
         {
             var hash = ComputeHash(Resolve(rel));
             if (hash is null) continue;
-            var similarity = 1.0 - (double)HammingDistance(q, hash.Value) / 64.0;
+            var similarity = 1.0 - HammingDistance(q, hash.Value) / 64.0;
             if (similarity > best) best = similarity;
         }
         return best;
