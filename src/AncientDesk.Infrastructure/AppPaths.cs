@@ -11,7 +11,7 @@ public class AppPaths
     /// </summary>
     public string Root { get; }
     public string DataDir => Path.Combine(Root, "data");
-    public string Database => Path.Combine(DataDir, "ancientdesk.db");
+    public string LegacyDatabase => Path.Combine(DataDir, "ancientdesk.db");
     public string CatalogDatabase => Path.Combine(DataDir, "catalog.db");
     public string UserDatabase => Path.Combine(DataDir, "user.db");
     public string CatalogVersionFile => Path.Combine(DataDir, "catalog.version");

@@ -85,7 +85,7 @@ public class BackupService : IBackupService
                 // Old files for both database names are removed, along with their WAL and SHM side
                 // files. A stale WAL next to the restored file would otherwise be replayed into
                 // it.
-                foreach (var target in new[] { _paths.UserDatabase, _paths.Database })
+                foreach (var target in new[] { _paths.UserDatabase, _paths.LegacyDatabase })
                 {
                     foreach (var suffix in new[] { "", "-wal", "-shm" })
                     {

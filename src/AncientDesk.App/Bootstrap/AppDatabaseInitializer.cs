@@ -24,7 +24,7 @@ public static class AppDatabaseInitializer
         ApplyStagedCatalogIfPresent(paths);
         // Split runs before the reference refresh so a legacy single database is divided first;
         // the refresh then may overwrite the catalog half with the shipped copy.
-        DbSplitMigrator.SplitIfNeeded(paths.Database, paths.CatalogDatabase, paths.UserDatabase);
+        DbSplitMigrator.SplitIfNeeded(paths.LegacyDatabase, paths.CatalogDatabase, paths.UserDatabase);
         RefreshCatalogFromReferenceIfChanged(paths);
         var catalogOptions = new DbContextOptionsBuilder<CatalogDbContext>()
             .UseSqlite($"Data Source={paths.CatalogDatabase}")
