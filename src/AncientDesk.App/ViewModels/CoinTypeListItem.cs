@@ -15,12 +15,12 @@ namespace AncientDesk.App.ViewModels
         public string MintAndDate { get; }
         public string Reference { get; }
         public string Material { get; }
-        /// <summary>v0.2.3: localized "in collection's language" display of the
-        /// stored culture/language value (UC-1/UC-39 item 4).</summary>
+        /// <summary>Localized "in collection's language" display of the
+        /// stored culture/language value.</summary>
         public string CultureLabel { get; }
-        /// <summary>v0.2.0: image_assets.local_path for the obverse (ImageSide.Obverse).</summary>
+        /// <summary>image_assets.local_path for the obverse (ImageSide.Obverse).</summary>
         public string? ObverseImagePath { get; }
-        /// <summary>v0.2.0: Path for the reverse thumbnail (ImageSide.Reverse).</summary>
+        /// <summary>Path for the reverse thumbnail (ImageSide.Reverse).</summary>
         public string? ReverseImagePath { get; }
         /// <summary>The image path the XAML binds to; the obverse image.</summary>
         public string? ImagePath => ObverseImagePath;

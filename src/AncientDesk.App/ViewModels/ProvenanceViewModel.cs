@@ -13,7 +13,7 @@ namespace AncientDesk.App.ViewModels;
 public record ProvenanceCoinItem(string Title, string Subtitle,
     ObservableCollection<string> Events);
 
-/// <summary>Chronologie des ventes des pièces de la collection (24.3).</summary>
+/// <summary>Chronologie des ventes des pièces de la collection.</summary>
 public partial class ProvenanceViewModel : ViewModelBase
 {
     private readonly ICollectionService _collection;

@@ -1,6 +1,6 @@
 namespace AncientDesk.App.ViewModels;
 
-/// <summary>One cell of the loaded tray board (D79): a coin, an empty pocket, or a
+/// <summary>One cell of the loaded tray board: a coin, an empty pocket, or a
 /// placeholder coin without a photo, which shows its name.</summary>
 public class TraySlot(int position, Guid? coinId, string? imagePath, string? backImagePath, string label, bool isEmpty)
 {
