@@ -7,10 +7,10 @@ using AncientDesk.Core;
 /// current localization culture.</summary>
 public static class CoinFormat
 {
-    private static CultureInfo Fr => DeskSuite.Localization.Localizer.Current.Culture;
+    private static CultureInfo UiCulture => DeskSuite.Localization.Localizer.Current.Culture;
 
     public static string Year(int year)
-        => (year >= 0 ? year.ToString(Fr) : (-year).ToString(Fr) + " " + CatalogTerms.BcSuffix);
+        => (year >= 0 ? year.ToString(UiCulture) : (-year).ToString(UiCulture) + " " + CatalogTerms.BcSuffix);
 
     public static string DateRange(int? from, int? to)
     {

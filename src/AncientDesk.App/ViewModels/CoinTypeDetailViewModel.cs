@@ -27,7 +27,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
     private Guid? _myCoinId;
     private CoinType _type = null!;
 
-    private static System.Globalization.CultureInfo Fr => DeskSuite.Localization.Localizer.Current.Culture;
+    private static System.Globalization.CultureInfo UiCulture => DeskSuite.Localization.Localizer.Current.Culture;
 
     [ObservableProperty] private bool _isLoading = true;
     [ObservableProperty] private bool _notFound;
@@ -144,8 +144,8 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
         Material = Dash(t.MaterialLocalized);
         Denomination = Dash(t.DenominationLocalized);
         TypeFormat = Dash(t.TypeFormat);
-        Weight = t.WeightGrams is { } w ? w.ToString(Fr) + " g" : "—";
-        Diameter = t.DiameterMm is { } d ? d.ToString(Fr) + " mm" : "—";
+        Weight = t.WeightGrams is { } w ? w.ToString(UiCulture) + " g" : "—";
+        Diameter = t.DiameterMm is { } d ? d.ToString(UiCulture) + " mm" : "—";
         Axis = t.AxisHours is { } a ? $"{a} h" : "—";
         // The first non-null reference wins: primary, then RIC, then Crawford. An empty but
         // non-null primary still stops the chain and shows a dash.
@@ -269,10 +269,10 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
         HasNotes = !string.IsNullOrWhiteSpace(c.Notes);
         // Amounts are shown with no decimals in the current culture, e.g. 1234.5 → "1 235" plus
         // the currency code; a null price shows a dash and leaves out the currency.
-        PurchasePriceText = c.PurchasePrice is { } p ? p.ToString("N0", Fr) + " " + c.PurchaseCurrency : "—";
-        PurchaseDateText = c.PurchaseDate?.ToString("d", Fr) ?? "—";
+        PurchasePriceText = c.PurchasePrice is { } p ? p.ToString("N0", UiCulture) + " " + c.PurchaseCurrency : "—";
+        PurchaseDateText = c.PurchaseDate?.ToString("d", UiCulture) ?? "—";
         SellerText = Dash(c.Seller);
-        EstimatedValueText = c.EstimatedValue is { } v ? v.ToString("N0", Fr) + " " + c.EstimatedCurrency : "—";
+        EstimatedValueText = c.EstimatedValue is { } v ? v.ToString("N0", UiCulture) + " " + c.EstimatedCurrency : "—";
 
         // Only images flagged as user-owned replace the catalogue ones; when none exist, the
         // catalogue images set earlier stay in place.

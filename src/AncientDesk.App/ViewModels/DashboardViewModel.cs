@@ -24,7 +24,7 @@ public partial class DashboardViewModel : ViewModelBase
     private readonly IServiceProvider _sp;
 
     // Culture de l'interface en cours (suit le sélecteur de langue).
-    private static System.Globalization.CultureInfo Fr => DeskSuite.Localization.Localizer.Current.Culture;
+    private static System.Globalization.CultureInfo UiCulture => DeskSuite.Localization.Localizer.Current.Culture;
 
     [ObservableProperty] private string _collectionCount = "—";
     [ObservableProperty] private string _estimatedValue = "—";
@@ -125,14 +125,14 @@ public partial class DashboardViewModel : ViewModelBase
     private async Task LoadAsync()
     {
         var s = await _dashboard.GetStatsAsync();
-        CollectionCount = s.CollectionCount.ToString("N0", Fr);
+        CollectionCount = s.CollectionCount.ToString("N0", UiCulture);
         // A total of zero or below always reads "0 €", so a negative value is never displayed.
-        EstimatedValue = s.EstimatedValueTotal > 0 ? s.EstimatedValueTotal.ToString("N0", Fr) + " €" : "0 €";
-        AuthorityCount = s.AuthorityCount.ToString("N0", Fr);
-        MintCount = s.MintCount.ToString("N0", Fr);
+        EstimatedValue = s.EstimatedValueTotal > 0 ? s.EstimatedValueTotal.ToString("N0", UiCulture) + " €" : "0 €";
+        AuthorityCount = s.AuthorityCount.ToString("N0", UiCulture);
+        MintCount = s.MintCount.ToString("N0", UiCulture);
         // Both bounds must be present; if either is null the whole period shows "—".
         PeriodCovered = s.PeriodFrom is int _f && s.PeriodTo is int _t ? $"{FormatYear(_f)} – {FormatYear(_t)}" : "—";
-        CatalogueCount = s.CatalogueTypeCount.ToString("N0", Fr);
+        CatalogueCount = s.CatalogueTypeCount.ToString("N0", UiCulture);
         IsCollectionEmpty = s.CollectionCount == 0;
 
         // Must be set before the featured coin is loaded below, because LoadFeaturedFromItemAsync
@@ -430,8 +430,8 @@ public partial class DashboardViewModel : ViewModelBase
         var weight = c.WeightGrams ?? t?.WeightGrams;
         var diameter = c.DiameterMm ?? t?.DiameterMm;
         var axis = c.AxisHours ?? t?.AxisHours;
-        FeaturedWeight = weight is { } w ? w.ToString("N2", Fr) + " g" : "—";
-        FeaturedDiameter = diameter is { } d ? d.ToString("N1", Fr) + " mm" : "—";
+        FeaturedWeight = weight is { } w ? w.ToString("N2", UiCulture) + " g" : "—";
+        FeaturedDiameter = diameter is { } d ? d.ToString("N1", UiCulture) + " mm" : "—";
         // The axis is printed without culture formatting, for example 6 gives "6 h".
         FeaturedAxis = axis is { } a ? a + " h" : "—";
 

@@ -26,7 +26,7 @@ public partial class StatisticsViewModel : ViewModelBase
     private readonly IServiceProvider _sp;
 
     // Les nombres et montants sont formatés selon la culture d'affichage courante.
-    private static CultureInfo Fr => Localizer.Current.Culture;
+    private static CultureInfo UiCulture => Localizer.Current.Culture;
 
     public bool IsFull { get; }
     public bool IsDemo => !IsFull;
@@ -75,19 +75,19 @@ public partial class StatisticsViewModel : ViewModelBase
     {
         var coins = await _collection.GetAllAsync();
         var catalogueTotal = await _catalogue.CountAsync();
-        CatalogueCount = catalogueTotal.ToString("N0", Fr);
+        CatalogueCount = catalogueTotal.ToString("N0", UiCulture);
         IsEmpty = coins.Count == 0;
-        CollectionCount = coins.Count.ToString("N0", Fr);
-        PurchaseTotal = $"{coins.Sum(c => c.PurchasePrice ?? 0).ToString("N0", Fr)} €";
-        EstimatedTotal = $"{coins.Sum(c => c.EstimatedValue ?? 0).ToString("N0", Fr)} €";
+        CollectionCount = coins.Count.ToString("N0", UiCulture);
+        PurchaseTotal = $"{coins.Sum(c => c.PurchasePrice ?? 0).ToString("N0", UiCulture)} €";
+        EstimatedTotal = $"{coins.Sum(c => c.EstimatedValue ?? 0).ToString("N0", UiCulture)} €";
 
         // The coin's own authority wins over its type's; blank values on both sides are dropped,
         // so coins without an authority are not counted.
         var authorities = coins.Select(c => CatalogTerms.Authority(First(c.Authority, c.CoinType?.Authority)))
             .Where(NotEmpty).ToList();
         var mints = coins.Select(c => c.CoinType?.Mint).Where(NotEmpty).ToList();
-        AuthorityCount = authorities.Distinct().Count().ToString("N0", Fr);
-        MintCount = mints.Distinct().Count().ToString("N0", Fr);
+        AuthorityCount = authorities.Distinct().Count().ToString("N0", UiCulture);
+        MintCount = mints.Distinct().Count().ToString("N0", UiCulture);
 
         Fill(TopAuthorities, Bars(authorities, 6));
         Fill(ByMetal, Bars(coins.Select(c => CatalogTerms.Material(First(c.Material, c.CoinType?.Material))).Where(NotEmpty), 6));
@@ -122,7 +122,7 @@ public partial class StatisticsViewModel : ViewModelBase
         {
             ExpensesByYear.Add(new StatBar(
                 year.ToString(),
-                $"{amount.ToString("N0", Fr)} €",
+                $"{amount.ToString("N0", UiCulture)} €",
                 maxAmount == 0 ? 0 : (double)(100m * amount / maxAmount)));
         }
     }
@@ -139,7 +139,7 @@ public partial class StatisticsViewModel : ViewModelBase
         // and 1 only avoids dividing by zero.
         var max = grouped.Count > 0 ? grouped.Max(x => x.Count) : 1;
         // Counts of 6, 3 and 2 give bars of 100, 50 and about 33.3.
-        return grouped.Select(g => new StatBar(g.Label, g.Count.ToString(Fr), max == 0 ? 0 : 100.0 * g.Count / max)).ToList();
+        return grouped.Select(g => new StatBar(g.Label, g.Count.ToString(UiCulture), max == 0 ? 0 : 100.0 * g.Count / max)).ToList();
     }
 
     private static void Fill(ObservableCollection<StatBar> target, List<StatBar> items)
