@@ -334,14 +334,14 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
     [RelayCommand] private void CancelCrop() => CropVisible = false;
 
     [RelayCommand]
-    private void DetourInCrop()
+    private void RemoveBackgroundInCrop()
     {
         // On success the background-removed temp file replaces the crop source, so a following
         // crop or commit works on it. On failure the source is kept and the user is told.
         if (string.IsNullOrWhiteSpace(CropImagePath)) return;
         var remover = _sp.GetRequiredService<IImageBackgroundRemover>();
-        var detoured = remover.RemoveBackgroundToTemp(CropImagePath);
-        if (detoured is not null) CropImagePath = detoured;
+        var cutOut = remover.RemoveBackgroundToTemp(CropImagePath);
+        if (cutOut is not null) CropImagePath = cutOut;
         else _notifications.Notify(L.T("CceBackgroundNotRemoved"));
     }
 

@@ -181,7 +181,7 @@ namespace AncientDesk.App.ViewModels
 
         /// <summary>Kırpma ekranından açılan arka plan silme — paylaşılan servis.</summary>
         [RelayCommand]
-        private void DetourInCrop()
+        private void RemoveBackgroundInCrop()
         {
             if (string.IsNullOrWhiteSpace(CropImagePath)) return;
             var path = _sp.GetRequiredService<AncientDesk.Core.Images.IImageBackgroundRemover>()
