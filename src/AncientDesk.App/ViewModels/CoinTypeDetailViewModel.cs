@@ -307,7 +307,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
         => _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, null, fromCoinTypeId: _id));
 
     [RelayCommand]
-    private async Task AddToFavorites()
+    private async Task AddToWishlist()
     {
         await _wishlist.SetWantedAsync(_id, true);
         _notifications.Notify(L.T("DetAddedToWishlist"));

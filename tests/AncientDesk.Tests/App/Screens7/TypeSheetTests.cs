@@ -42,7 +42,7 @@ public class TypeSheetTests
         ScreenHost.Pump();
         Assert.Contains(host.Page.GetVisualDescendants().OfType<SelectableTextBlock>(), t => t.IsEffectivelyVisible && t.Inlines?.Text?.Contains("207") == true);
 
-        await vm.AddToFavoritesCommand.ExecuteAsync(null);
+        await vm.AddToWishlistCommand.ExecuteAsync(null);
         Assert.Equal(L("fr", "DetAddedToWishlist"), host.Main.LicenseNotice);
         var wishlist = host.Open(host.Get<WishlistViewModel>());
         ScreenHost.Until(() => wishlist.Items.Count == 1, "the wishlist");
