@@ -260,8 +260,8 @@ public partial class DashboardViewModel : ViewModelBase
     {
         HasFeatured = true;
         _featuredId = f.Id;
-        // A reference coin has no collection coin, so Modifier creates a new coin from the type
-        // and Supprimer refuses.
+        // A reference coin has no collection coin, so EditFeatured creates a new coin from the type
+        // and DeleteFeatured refuses.
         _featuredCollectionCoinId = null;
 
         FeaturedTitle = f.Title;
@@ -461,7 +461,7 @@ public partial class DashboardViewModel : ViewModelBase
 
     /// <summary>Modifier : ouvre la fiche d'édition de la pièce — du coin s'il est possédé, sinon du type.</summary>
     [RelayCommand]
-    private void Modifier()
+    private void EditFeatured()
     {
         // An owned coin is edited directly. Otherwise a new collection coin is started from the
         // featured type.
@@ -476,7 +476,7 @@ public partial class DashboardViewModel : ViewModelBase
 
     /// <summary>Supprimer : retire le coin de votre collection (après confirmation). Un type neutre sans coin ne peut pas être supprimé d'ici (donnée de référence).</summary>
     [RelayCommand]
-    private async Task Supprimer()
+    private async Task DeleteFeatured()
     {
         if (_featuredCollectionCoinId is { } coinId)
         {
