@@ -154,7 +154,7 @@ public partial class MainWindowViewModel : ViewModelBase
 
     /// <summary>Switches between the light and the dark theme, as the settings' button does.</summary>
     [RelayCommand]
-    private void OpenPalette() => _sp.GetRequiredService<SettingsViewModel>().ToggleThemeCommand.Execute(null);
+    private void ToggleTheme() => _sp.GetRequiredService<SettingsViewModel>().ToggleThemeCommand.Execute(null);
 
     [RelayCommand]
     private void OpenSettings() => _navigation.Navigate(_sp.GetRequiredService<SettingsViewModel>());
