@@ -594,7 +594,7 @@ public partial class CatalogueViewModel : ViewModelBase
     }
 
     [RelayCommand]
-    private void OpenFullFiche()
+    private void OpenFullSheet()
     {
         if (_detailId is not { } id) return;
         // The id is passed to the detail view model's constructor next to the services it resolves
