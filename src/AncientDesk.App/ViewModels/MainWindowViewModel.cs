@@ -57,8 +57,8 @@ public partial class MainWindowViewModel : ViewModelBase
     [ObservableProperty] private bool _hasCultures;
     [ObservableProperty] private NavItem? _selectedNav;
     [ObservableProperty] private ViewModelBase? _currentPage;
-    [ObservableProperty] private bool _isLicenseNoticeVisible;
-    [ObservableProperty] private string _licenseNotice = "";
+    [ObservableProperty] private bool _isNoticeVisible;
+    [ObservableProperty] private string _notice = "";
 
     public IReadOnlyList<NavItem> NavItems { get; } = Pages.Select(p => new NavItem(p.Key, p.LabelKey, "IconNav" + p.Key)).ToList();
 
@@ -80,7 +80,7 @@ public partial class MainWindowViewModel : ViewModelBase
         _language = language;
         _license = license;
         _backup = backup;
-        _noticeTimer.Tick += (_, _) => { _noticeTimer.Stop(); IsLicenseNoticeVisible = false; };
+        _noticeTimer.Tick += (_, _) => { _noticeTimer.Stop(); IsNoticeVisible = false; };
 
         navigation.Navigated += OnNavigated;
         notifications.Notified += ShowNotice;
@@ -192,8 +192,8 @@ public partial class MainWindowViewModel : ViewModelBase
 
     private void ShowNotice(string message)
     {
-        LicenseNotice = message;
-        IsLicenseNoticeVisible = true;
+        Notice = message;
+        IsNoticeVisible = true;
         _noticeTimer.Stop();
         _noticeTimer.Start();
     }

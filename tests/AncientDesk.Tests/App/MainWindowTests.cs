@@ -95,7 +95,7 @@ public class MainWindowTests
         Assert.True(new FileInfo(zip).Length > 0);
         Assert.StartsWith(Localizer.Current["SettingsLastBackup"], vm.LastBackupText);
         Assert.Contains(DateTime.Now.ToString("d", Localizer.Current.Culture), vm.LastBackupText);
-        Assert.True(vm.IsLicenseNoticeVisible);
-        Assert.EndsWith(Path.GetFileName(zip), vm.LicenseNotice);
+        Assert.True(vm.IsNoticeVisible);
+        Assert.EndsWith(Path.GetFileName(zip), vm.Notice);
     }
 }

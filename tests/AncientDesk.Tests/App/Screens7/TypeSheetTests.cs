@@ -43,7 +43,7 @@ public class TypeSheetTests
         Assert.Contains(host.Page.GetVisualDescendants().OfType<SelectableTextBlock>(), t => t.IsEffectivelyVisible && t.Inlines?.Text?.Contains("207") == true);
 
         await vm.AddToWishlistCommand.ExecuteAsync(null);
-        Assert.Equal(L("fr", "DetAddedToWishlist"), host.Main.LicenseNotice);
+        Assert.Equal(L("fr", "DetAddedToWishlist"), host.Main.Notice);
         var wishlist = host.Open(host.Get<WishlistViewModel>());
         ScreenHost.Until(() => wishlist.Items.Count == 1, "the wishlist");
         Assert.Equal(denarius.Id, wishlist.Items[0].Id);

@@ -173,7 +173,7 @@ public class CollectionScreensTests
         var edit = CollectionCoinEditViewModel.Create(ui.Services, coinId: id);
         Pump();
         await edit.SaveCommand.ExecuteAsync(null);
-        Assert.StartsWith(L("fr", "CceSaveFailed"), ui.Main.LicenseNotice);
+        Assert.StartsWith(L("fr", "CceSaveFailed"), ui.Main.Notice);
         db.ExecuteSqlRaw("ALTER TABLE ValuationEntriesAside RENAME TO ValuationEntries");
         var coin = await ui.Get<ICollectionService>().GetByIdAsync(id);
         Assert.Equal(("Trajan", "TTB"), (coin!.Authority, coin.Grade));
