@@ -276,10 +276,10 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
 
         // Only images flagged as user-owned replace the catalogue ones; when none exist, the
         // catalogue images set earlier stay in place.
-        var my = c.Images.FirstOrDefault(i => i.IsUserOwned && i.Side == ImageSide.Obverse) ?? c.Images.FirstOrDefault(i => i.IsUserOwned);
-        var mr = c.Images.FirstOrDefault(i => i.IsUserOwned && i.Side == ImageSide.Reverse);
-        if (my is not null) { ObverseImagePath = my.LocalPath; HasImage = true; }
-        if (mr is not null) { ReverseImagePath = mr.LocalPath; HasReverse = true; }
+        var myObverse = c.Images.FirstOrDefault(i => i.IsUserOwned && i.Side == ImageSide.Obverse) ?? c.Images.FirstOrDefault(i => i.IsUserOwned);
+        var myReverse = c.Images.FirstOrDefault(i => i.IsUserOwned && i.Side == ImageSide.Reverse);
+        if (myObverse is not null) { ObverseImagePath = myObverse.LocalPath; HasImage = true; }
+        if (myReverse is not null) { ReverseImagePath = myReverse.LocalPath; HasReverse = true; }
 
     }
 

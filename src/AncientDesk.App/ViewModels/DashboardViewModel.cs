@@ -131,7 +131,7 @@ public partial class DashboardViewModel : ViewModelBase
         AuthorityCount = s.AuthorityCount.ToString("N0", UiCulture);
         MintCount = s.MintCount.ToString("N0", UiCulture);
         // Both bounds must be present; if either is null the whole period shows "—".
-        PeriodCovered = s.PeriodFrom is int _f && s.PeriodTo is int _t ? $"{FormatYear(_f)} – {FormatYear(_t)}" : "—";
+        PeriodCovered = s.PeriodFrom is int from && s.PeriodTo is int to ? $"{FormatYear(from)} – {FormatYear(to)}" : "—";
         CatalogueCount = s.CatalogueTypeCount.ToString("N0", UiCulture);
         IsCollectionEmpty = s.CollectionCount == 0;
 
@@ -240,14 +240,14 @@ public partial class DashboardViewModel : ViewModelBase
         PeriodDistribution.Clear();
         foreach (var p in periods) PeriodDistribution.Add(p);
 
-        var authors = fromCollection ? _topCollection : _topCatalogue;
+        var authorities = fromCollection ? _topCollection : _topCatalogue;
         TopAuthorities.Clear();
         // Bars are scaled against the largest count, so the leader is drawn at 100 %. An empty
         // list takes 1 as a placeholder maximum, which avoids calling Max on an empty sequence. A
         // maximum of 0 gives 0 % instead of dividing by zero. Counts 40, 30, 10 give 100, 75 and
         // 25.
-        var maxA = authors.Count > 0 ? authors.Max(a => a.Count) : 1;
-        foreach (var a in authors)
+        var maxA = authorities.Count > 0 ? authorities.Max(a => a.Count) : 1;
+        foreach (var a in authorities)
             TopAuthorities.Add(new TopAuthorityItem(a.Label, a.Count, maxA == 0 ? 0 : 100.0 * a.Count / maxA));
 
         // Reuses the strings already formatted by LoadAsync, so this has to run after
@@ -259,7 +259,7 @@ public partial class DashboardViewModel : ViewModelBase
     private void PopulateFeatured(FeaturedCoin f)
     {
         HasFeatured = true;
-        _featuredId = f.Id;
+        _featuredTypeId = f.Id;
         // A reference coin has no collection coin, so EditFeatured creates a new coin from the type
         // and DeleteFeatured refuses.
         _featuredCollectionCoinId = null;
@@ -335,7 +335,7 @@ public partial class DashboardViewModel : ViewModelBase
     // --- Renseigner les champs de la pièce en vedette + actions rapides ---
 
     private Guid? _featuredCollectionCoinId;
-    private Guid? _featuredId;
+    private Guid? _featuredTypeId;
     private bool _basedOnCatalogue;
 
     [RelayCommand]
@@ -343,7 +343,7 @@ public partial class DashboardViewModel : ViewModelBase
     {
         if (_featuredCollectionCoinId is { } coinId)
             _navigation.Navigate(ActivatorUtilities.CreateInstance<CollectionCoinDetailViewModel>(_sp, coinId));
-        else if (_featuredId is { } typeId)
+        else if (_featuredTypeId is { } typeId)
             _navigation.Navigate(ActivatorUtilities.CreateInstance<CoinTypeDetailViewModel>(_sp, typeId));
     }
 
@@ -363,7 +363,7 @@ public partial class DashboardViewModel : ViewModelBase
         // something while the full record loads. The fields are then overwritten if that record is
         // found. If it is not found, the placeholders stay.
         HasFeatured = true;
-        _featuredId = null;
+        _featuredTypeId = null;
         // En mode catalogue, la vedette n'est pas rattachée à un coin de la collection.
         _featuredCollectionCoinId = _basedOnCatalogue ? null : item.CollectionCoinId;
 
@@ -408,7 +408,7 @@ public partial class DashboardViewModel : ViewModelBase
     {
         var t = c.CoinType;
         HasFeatured = true;
-        _featuredId = c.CoinTypeId;
+        _featuredTypeId = c.CoinTypeId;
         _featuredCollectionCoinId = c.Id;
 
         // The coin's own authority overrides its type's. When neither is set, the localized
@@ -470,7 +470,7 @@ public partial class DashboardViewModel : ViewModelBase
             _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, coinId, null));
             return;
         }
-        if (_featuredId is { } typeId)
+        if (_featuredTypeId is { } typeId)
             _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, null, typeId));
     }
 

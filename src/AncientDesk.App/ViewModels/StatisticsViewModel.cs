@@ -83,15 +83,15 @@ public partial class StatisticsViewModel : ViewModelBase
 
         // The coin's own authority wins over its type's; blank values on both sides are dropped,
         // so coins without an authority are not counted.
-        var authorities = coins.Select(c => CatalogTerms.Authority(First(c.Authority, c.CoinType?.Authority)))
+        var authorities = coins.Select(c => CatalogTerms.Authority(FirstNonEmpty(c.Authority, c.CoinType?.Authority)))
             .Where(NotEmpty).ToList();
         var mints = coins.Select(c => c.CoinType?.Mint).Where(NotEmpty).ToList();
         AuthorityCount = authorities.Distinct().Count().ToString("N0", UiCulture);
         MintCount = mints.Distinct().Count().ToString("N0", UiCulture);
 
         Fill(TopAuthorities, Bars(authorities, 6));
-        Fill(ByMetal, Bars(coins.Select(c => CatalogTerms.Material(First(c.Material, c.CoinType?.Material))).Where(NotEmpty), 6));
-        Fill(ByDenomination, Bars(coins.Select(c => CatalogTerms.Denomination(First(c.Denomination, c.CoinType?.Denomination))).Where(NotEmpty), 6));
+        Fill(ByMetal, Bars(coins.Select(c => CatalogTerms.Material(FirstNonEmpty(c.Material, c.CoinType?.Material))).Where(NotEmpty), 6));
+        Fill(ByDenomination, Bars(coins.Select(c => CatalogTerms.Denomination(FirstNonEmpty(c.Denomination, c.CoinType?.Denomination))).Where(NotEmpty), 6));
 
         // Répartition par période historique.
         var groups = coins
@@ -157,7 +157,7 @@ public partial class StatisticsViewModel : ViewModelBase
     /// Whitespace counts as missing, so the coin type's value is used then, even if it is also
     /// blank.
     /// </summary>
-    private static string? First(string? a, string? b) =>
+    private static string? FirstNonEmpty(string? a, string? b) =>
         string.IsNullOrWhiteSpace(a) ? b : a;
 
     /// <summary>Classe une pièce dans l'une des périodes d'orientation.</summary>
