@@ -599,8 +599,7 @@ public partial class CatalogueViewModel : ViewModelBase
         if (_detailId is not { } id) return;
         // The id is passed to the detail view model's constructor next to the services it resolves
         // from the container.
-        var vm = ActivatorUtilities.CreateInstance<CoinTypeDetailViewModel>(_sp, id);
-        _navigation.Navigate(vm);
+        _navigation.Navigate(ActivatorUtilities.CreateInstance<CoinTypeDetailViewModel>(_sp, id));
     }
 
     [RelayCommand]

@@ -298,8 +298,7 @@ public partial class CoinTypeDetailViewModel : ViewModelBase
     [RelayCommand]
     private void Back()
     {
-        var vm = ActivatorUtilities.CreateInstance<CatalogueViewModel>(_sp);
-        _navigation.Navigate(vm);
+        _navigation.Navigate(ActivatorUtilities.CreateInstance<CatalogueViewModel>(_sp));
     }
 
     [RelayCommand]

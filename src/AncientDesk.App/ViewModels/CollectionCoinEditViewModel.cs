@@ -174,8 +174,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
         }
         else
         {
-            var num = await _collection.SuggestInventoryNumberAsync();
-            InventoryNumber = num;
+            InventoryNumber = await _collection.SuggestInventoryNumberAsync();
             if (_coinTypeId is { } tid)
             {
                 var type = await _catalogue.GetByIdAsync(tid);
@@ -462,9 +461,8 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
                     coin.ProvenanceEvents.Add(ev);
                 }
 
-                var newId = await _collection.AddAsync(coin);
                 // Kept so a later delete or PDF export from this view targets the stored coin.
-                _coinId = newId;
+                _coinId = await _collection.AddAsync(coin);
             }
             else if (_coinId is { } coinId)
             {
@@ -534,7 +532,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
         // An unsaved coin has nothing to delete, so this only leaves the page.
         if (_coinId is not { } id) { NavigateToCollection(); return; }
         if (!await _dialog.ConfirmAsync(L.T("DashDeleteCoinTitle"), L.T("CceDeleteCoinConfirm"))) return;
-        await _collection.DeleteAsync(_coinId!.Value);
+        await _collection.DeleteAsync(id);
         DeleteUserPhotos();
         _notifications.Notify(L.T("CceCoinDeleted"));
         NavigateToCollection();
@@ -546,7 +544,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
         // Reloads from the store, so the PDF shows the last saved state and not unsaved edits. An
         // unsaved coin exports nothing.
         if (_coinId is not { } id) return;
-        var coin = await _collection.GetByIdAsync(_coinId.Value);
+        var coin = await _collection.GetByIdAsync(id);
         if (coin is null) return;
         var suggested = "AncientDesk_" + coin.InventoryNumber;
         var path = await _dialog.SaveFileAsync(suggested, "pdf", L.T("DashPdfDocument"));
@@ -557,8 +555,7 @@ public partial class CollectionCoinEditViewModel : ViewModelBase
 
     private void NavigateToCollection()
     {
-        var coll = _sp.GetRequiredService<CollectionViewModel>();
-        _navigation.Navigate(coll);
+        _navigation.Navigate(_sp.GetRequiredService<CollectionViewModel>());
     }
 
     /// <summary>

@@ -295,8 +295,7 @@ public partial class DashboardViewModel : ViewModelBase
     [RelayCommand]
     private void OpenCatalogue()
     {
-        var vm = _sp.GetRequiredService<CatalogueViewModel>();
-        _navigation.Navigate(vm);
+        _navigation.Navigate(_sp.GetRequiredService<CatalogueViewModel>());
     }
 
     [RelayCommand]

@@ -40,10 +40,9 @@ public partial class ProvenanceViewModel : ViewModelBase
             // number becomes the title.
             var name = AncientDesk.Core.CatalogTerms.Authority(c.Authority ?? c.CoinType?.Authority)
                 ?? c.InventoryNumber;
-            var inv = c.InventoryNumber;
             var evts = new ObservableCollection<string>(
                 c.ProvenanceEvents.OrderBy(e => e.Order).Select(Format));
-            Items.Add(new ProvenanceCoinItem(name, inv, evts));
+            Items.Add(new ProvenanceCoinItem(name, c.InventoryNumber, evts));
         }
         // Set only after the loop, so the empty state cannot show while items are still being
         // added.
