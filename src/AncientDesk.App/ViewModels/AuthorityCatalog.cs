@@ -1,7 +1,7 @@
 namespace AncientDesk.App.ViewModels;
 
 /// <summary>
-/// Authority labels used by soldier search: Roman emperors followed by Gaulish peoples,
+/// Authority labels: Roman emperors followed by Gaulish peoples,
 /// kept in one list so the autocomplete behaves the same either way.
 /// </summary>
 public static class AuthorityCatalog
