@@ -24,7 +24,7 @@ public partial class DashboardViewModel : ViewModelBase
     private readonly IServiceProvider _sp;
 
     // Culture de l'interface en cours (suit le sélecteur de langue).
-    private static System.Globalization.CultureInfo Fr => DeskSuite.Localization.Localizer.Current.Culture;
+    private static System.Globalization.CultureInfo UiCulture => DeskSuite.Localization.Localizer.Current.Culture;
 
     [ObservableProperty] private string _collectionCount = "—";
     [ObservableProperty] private string _estimatedValue = "—";
@@ -125,14 +125,14 @@ public partial class DashboardViewModel : ViewModelBase
     private async Task LoadAsync()
     {
         var s = await _dashboard.GetStatsAsync();
-        CollectionCount = s.CollectionCount.ToString("N0", Fr);
+        CollectionCount = s.CollectionCount.ToString("N0", UiCulture);
         // A total of zero or below always reads "0 €", so a negative value is never displayed.
-        EstimatedValue = s.EstimatedValueTotal > 0 ? s.EstimatedValueTotal.ToString("N0", Fr) + " €" : "0 €";
-        AuthorityCount = s.AuthorityCount.ToString("N0", Fr);
-        MintCount = s.MintCount.ToString("N0", Fr);
+        EstimatedValue = s.EstimatedValueTotal > 0 ? s.EstimatedValueTotal.ToString("N0", UiCulture) + " €" : "0 €";
+        AuthorityCount = s.AuthorityCount.ToString("N0", UiCulture);
+        MintCount = s.MintCount.ToString("N0", UiCulture);
         // Both bounds must be present; if either is null the whole period shows "—".
-        PeriodCovered = s.PeriodFrom is int _f && s.PeriodTo is int _t ? $"{FormatYear(_f)} – {FormatYear(_t)}" : "—";
-        CatalogueCount = s.CatalogueTypeCount.ToString("N0", Fr);
+        PeriodCovered = s.PeriodFrom is int from && s.PeriodTo is int to ? $"{FormatYear(from)} – {FormatYear(to)}" : "—";
+        CatalogueCount = s.CatalogueTypeCount.ToString("N0", UiCulture);
         IsCollectionEmpty = s.CollectionCount == 0;
 
         // Must be set before the featured coin is loaded below, because LoadFeaturedFromItemAsync
@@ -240,14 +240,14 @@ public partial class DashboardViewModel : ViewModelBase
         PeriodDistribution.Clear();
         foreach (var p in periods) PeriodDistribution.Add(p);
 
-        var authors = fromCollection ? _topCollection : _topCatalogue;
+        var authorities = fromCollection ? _topCollection : _topCatalogue;
         TopAuthorities.Clear();
         // Bars are scaled against the largest count, so the leader is drawn at 100 %. An empty
         // list takes 1 as a placeholder maximum, which avoids calling Max on an empty sequence. A
         // maximum of 0 gives 0 % instead of dividing by zero. Counts 40, 30, 10 give 100, 75 and
         // 25.
-        var maxA = authors.Count > 0 ? authors.Max(a => a.Count) : 1;
-        foreach (var a in authors)
+        var maxA = authorities.Count > 0 ? authorities.Max(a => a.Count) : 1;
+        foreach (var a in authorities)
             TopAuthorities.Add(new TopAuthorityItem(a.Label, a.Count, maxA == 0 ? 0 : 100.0 * a.Count / maxA));
 
         // Reuses the strings already formatted by LoadAsync, so this has to run after
@@ -259,9 +259,9 @@ public partial class DashboardViewModel : ViewModelBase
     private void PopulateFeatured(FeaturedCoin f)
     {
         HasFeatured = true;
-        _featuredId = f.Id;
-        // A reference coin has no collection coin, so Modifier creates a new coin from the type
-        // and Supprimer refuses.
+        _featuredTypeId = f.Id;
+        // A reference coin has no collection coin, so EditFeatured creates a new coin from the type
+        // and DeleteFeatured refuses.
         _featuredCollectionCoinId = null;
 
         FeaturedTitle = f.Title;
@@ -295,8 +295,7 @@ public partial class DashboardViewModel : ViewModelBase
     [RelayCommand]
     private void OpenCatalogue()
     {
-        var vm = _sp.GetRequiredService<CatalogueViewModel>();
-        _navigation.Navigate(vm);
+        _navigation.Navigate(_sp.GetRequiredService<CatalogueViewModel>());
     }
 
     [RelayCommand]
@@ -335,7 +334,7 @@ public partial class DashboardViewModel : ViewModelBase
     // --- Renseigner les champs de la pièce en vedette + actions rapides ---
 
     private Guid? _featuredCollectionCoinId;
-    private Guid? _featuredId;
+    private Guid? _featuredTypeId;
     private bool _basedOnCatalogue;
 
     [RelayCommand]
@@ -343,7 +342,7 @@ public partial class DashboardViewModel : ViewModelBase
     {
         if (_featuredCollectionCoinId is { } coinId)
             _navigation.Navigate(ActivatorUtilities.CreateInstance<CollectionCoinDetailViewModel>(_sp, coinId));
-        else if (_featuredId is { } typeId)
+        else if (_featuredTypeId is { } typeId)
             _navigation.Navigate(ActivatorUtilities.CreateInstance<CoinTypeDetailViewModel>(_sp, typeId));
     }
 
@@ -363,7 +362,7 @@ public partial class DashboardViewModel : ViewModelBase
         // something while the full record loads. The fields are then overwritten if that record is
         // found. If it is not found, the placeholders stay.
         HasFeatured = true;
-        _featuredId = null;
+        _featuredTypeId = null;
         // En mode catalogue, la vedette n'est pas rattachée à un coin de la collection.
         _featuredCollectionCoinId = _basedOnCatalogue ? null : item.CollectionCoinId;
 
@@ -408,7 +407,7 @@ public partial class DashboardViewModel : ViewModelBase
     {
         var t = c.CoinType;
         HasFeatured = true;
-        _featuredId = c.CoinTypeId;
+        _featuredTypeId = c.CoinTypeId;
         _featuredCollectionCoinId = c.Id;
 
         // The coin's own authority overrides its type's. When neither is set, the localized
@@ -430,8 +429,8 @@ public partial class DashboardViewModel : ViewModelBase
         var weight = c.WeightGrams ?? t?.WeightGrams;
         var diameter = c.DiameterMm ?? t?.DiameterMm;
         var axis = c.AxisHours ?? t?.AxisHours;
-        FeaturedWeight = weight is { } w ? w.ToString("N2", Fr) + " g" : "—";
-        FeaturedDiameter = diameter is { } d ? d.ToString("N1", Fr) + " mm" : "—";
+        FeaturedWeight = weight is { } w ? w.ToString("N2", UiCulture) + " g" : "—";
+        FeaturedDiameter = diameter is { } d ? d.ToString("N1", UiCulture) + " mm" : "—";
         // The axis is printed without culture formatting, for example 6 gives "6 h".
         FeaturedAxis = axis is { } a ? a + " h" : "—";
 
@@ -461,7 +460,7 @@ public partial class DashboardViewModel : ViewModelBase
 
     /// <summary>Modifier : ouvre la fiche d'édition de la pièce — du coin s'il est possédé, sinon du type.</summary>
     [RelayCommand]
-    private void Modifier()
+    private void EditFeatured()
     {
         // An owned coin is edited directly. Otherwise a new collection coin is started from the
         // featured type.
@@ -470,13 +469,13 @@ public partial class DashboardViewModel : ViewModelBase
             _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, coinId, null));
             return;
         }
-        if (_featuredId is { } typeId)
+        if (_featuredTypeId is { } typeId)
             _navigation.Navigate(CollectionCoinEditViewModel.Create(_sp, null, typeId));
     }
 
     /// <summary>Supprimer : retire le coin de votre collection (après confirmation). Un type neutre sans coin ne peut pas être supprimé d'ici (donnée de référence).</summary>
     [RelayCommand]
-    private async Task Supprimer()
+    private async Task DeleteFeatured()
     {
         if (_featuredCollectionCoinId is { } coinId)
         {

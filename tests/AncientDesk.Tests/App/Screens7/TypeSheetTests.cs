@@ -42,8 +42,8 @@ public class TypeSheetTests
         ScreenHost.Pump();
         Assert.Contains(host.Page.GetVisualDescendants().OfType<SelectableTextBlock>(), t => t.IsEffectivelyVisible && t.Inlines?.Text?.Contains("207") == true);
 
-        await vm.AddToFavoritesCommand.ExecuteAsync(null);
-        Assert.Equal(L("fr", "DetAddedToWishlist"), host.Main.LicenseNotice);
+        await vm.AddToWishlistCommand.ExecuteAsync(null);
+        Assert.Equal(L("fr", "DetAddedToWishlist"), host.Main.Notice);
         var wishlist = host.Open(host.Get<WishlistViewModel>());
         ScreenHost.Until(() => wishlist.Items.Count == 1, "the wishlist");
         Assert.Equal(denarius.Id, wishlist.Items[0].Id);
