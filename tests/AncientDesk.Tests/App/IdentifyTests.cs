@@ -8,7 +8,7 @@ using SkiaSharp;
 using Xunit;
 using static AncientDesk.Tests.App.ScreenHost;
 
-namespace AncientDesk.Tests.App.Screens9;
+namespace AncientDesk.Tests.App;
 
 public class IdentifyTests : IDisposable
 {

@@ -10,7 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using static AncientDesk.Tests.App.ScreenHost;
 
-namespace AncientDesk.Tests.App.Screens7;
+namespace AncientDesk.Tests.App;
 
 public class TypeSheetTests
 {

@@ -6,7 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using static AncientDesk.Tests.App.ScreenHost;
 
-namespace AncientDesk.Tests.App.Screens9;
+namespace AncientDesk.Tests.App;
 
 public class ImportExportTests : IDisposable
 {

@@ -15,7 +15,7 @@ using UglyToad.PdfPig;
 using Xunit;
 using static AncientDesk.Tests.App.ScreenHost;
 
-namespace AncientDesk.Tests.App.Screens8;
+namespace AncientDesk.Tests.App;
 
 /// <summary>Collection, coin sheet, coin editor, trays, coins for sale and statistics, behind the gate: the
 /// main window as start-up builds it (its dialog owner set), on a fresh data folder with the seed catalogue.</summary>

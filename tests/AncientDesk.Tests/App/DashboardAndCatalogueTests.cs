@@ -9,7 +9,7 @@ using Avalonia.VisualTree;
 using Xunit;
 using static AncientDesk.Tests.App.ScreenHost;
 
-namespace AncientDesk.Tests.App.Screens7;
+namespace AncientDesk.Tests.App;
 
 public class DashboardAndCatalogueTests
 {
