@@ -4,7 +4,7 @@ using Avalonia.Controls.ApplicationLifetimes;
 namespace AncientDesk.App.Services;
 
 /// <summary>Launches the downloaded installer in <c>/UPDATE=1</c> (Inno restarts the app)
-/// then lets the caller shut down (ARCHITECTURE §12).</summary>
+/// then lets the caller shut down.</summary>
 public sealed class AppUpdateInstaller
 {
     /// <summary>Inno update mode arguments:
@@ -12,7 +12,7 @@ public sealed class AppUpdateInstaller
     public const string Arguments = "/SILENT /SP- /NORESTART /CLOSEAPPLICATIONS /NOFORCECLOSEAPPLICATIONS /UPDATE=1";
 
     /// <summary>Starts the installer with <see cref="Arguments"/> and shuts the app
-    /// down cleanly — no forced process kill (ARCHITECTURE §12).</summary>
+    /// down cleanly — no forced process kill.</summary>
     public void InstallAndExit(string installerPath)
     {
         // Fail before starting anything, so a missing download never shuts the app down.
@@ -38,7 +38,7 @@ public sealed class AppUpdateInstaller
     }
 
     /// <summary>Destination folder of the update download
-    /// (user AppData, no elevation, ARCHITECTURE §12).</summary>
+    /// (user AppData, no elevation).</summary>
     public static string DownloadDirectory => Path.Combine(Environment.GetFolderPath(
         Environment.SpecialFolder.LocalApplicationData), "AncientDesk", "updates");
 }

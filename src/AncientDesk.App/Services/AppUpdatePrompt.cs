@@ -4,7 +4,7 @@ using AncientDesk.App.Views;
 
 namespace AncientDesk.App.Services;
 
-/// <summary>Shows the "new version" offer window (ARCHITECTURE §12). One window at a time:
+/// <summary>Shows the "new version" offer window. One window at a time:
 /// the startup auto-check and a manual check both funnel here.</summary>
 public sealed class AppUpdatePrompt(IUpdateService update, AppUpdateInstaller installer)
 {

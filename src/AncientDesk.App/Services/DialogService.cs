@@ -6,8 +6,7 @@ using Avalonia.Platform.Storage;
 
 namespace AncientDesk.App.Services;
 
-/// <summary>Native dialogs wrapper. View-side only (never in the ViewModels).
-/// Closes F21 (ARCHITECTURE §5.1): file pickers and a confirm modal helper.</summary>
+/// <summary>Native dialogs wrapper: file pickers and a confirm modal helper.</summary>
 public class DialogService
 {
     /// <summary>

@@ -2,7 +2,7 @@ namespace AncientDesk.App.Services;
 
 /// <summary>
 /// Turns DB-relative image paths into absolute file-system paths.
-/// The DB stores paths relative to the *legacy* app root (ARCHITECTURE §4/§11.1):
+/// The DB stores paths relative to the *legacy* app root:
 /// <c>AppData\Roaming\AncientDesk (MAUI) Beta\…</c>.
 /// Relative paths are combined with <see cref="ImagesRoot"/> when it is set.
 /// </summary>

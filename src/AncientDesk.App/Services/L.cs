@@ -4,9 +4,9 @@ namespace AncientDesk.App.Services;
 
 /// <summary>UI translation helpers (Avalonia). Keys are the keys of each locale
 /// file, e.g. Locales/fr.json — see <c>LanguageService</c>.
-/// Agnostic from the data: these are the interface strings (ARCHITECTURE §6).
-/// <para>Since I306 (D77), every lookup goes through the shared
-/// <see cref="DeskSuite.Localization.Localizer"/> (ADR-0009): one local source,
+/// Agnostic from the data: these are the interface strings.
+/// <para>Every lookup goes through the shared
+/// <see cref="DeskSuite.Localization.Localizer"/>: one local source,
 /// and a live switch via <see cref="Localizer.LanguageChanged"/>.</para></summary>
 public static class L
 {

@@ -5,8 +5,8 @@ using DeskSuite.Localization;
 namespace AncientDesk.App.Services;
 
 /// <summary>UI language selection, backed by the shared
-/// <see cref="DeskSuite.Localization.Localizer"/> (ADR-0009).
-/// Persistence (D-Settings): LANG key of settings.ini via <see cref="ISettingsStore"/>.</summary>
+/// <see cref="DeskSuite.Localization.Localizer"/>.
+/// Persistence: LANG key of settings.ini via <see cref="ISettingsStore"/>.</summary>
 public sealed class LanguageService
 {
     private readonly ISettingsStore _store;
@@ -20,7 +20,7 @@ public sealed class LanguageService
     public bool IsEnglish => _localizer.Is("en");
 
     /// <summary>Languages offered by the UI switcher: the App only offers what it
-    /// can translate (ADR-0009).</summary>
+    /// can translate.</summary>
     public IReadOnlyList<LanguageInfo> Available => _localizer.Languages;
 
     /// <summary>Compatibility surface: <see cref="Localizer.LanguageChanged"/>.</summary>
@@ -73,7 +73,7 @@ public sealed class LanguageService
         _store.Save(s);
     }
 
-    /// <summary>First run without a saved choice: pick fr or en from the system culture (F42).</summary>
+    /// <summary>First run without a saved choice: pick fr or en from the system culture.</summary>
     public void ApplyFirstRunDetection()
     {
         var s = _store.Load();
