@@ -55,7 +55,7 @@ public class App : Application
                 catch (Exception ex)
                 {
                     // Startup failures must be recorded and surfaced rather than crashing with no trace.
-                    var logged = GlobalExceptionHandler.LogFatal(ex, "Startup");
+                    var logPath = GlobalExceptionHandler.LogFatal(ex, "Startup");
                     // A failure after the main window is shown, such as in the base download, is
                     // only logged and the app keeps running.
                     if (desktop.MainWindow is { IsVisible: true })
@@ -65,7 +65,7 @@ public class App : Application
 
                     // The error window is awaited until it closes, and explicit shutdown mode
                     // keeps the app alive until then.
-                    await ShowStartupErrorAsync(ex, logged);
+                    await ShowStartupErrorAsync(ex, logPath);
                     desktop.Shutdown(1);
                 }
             });

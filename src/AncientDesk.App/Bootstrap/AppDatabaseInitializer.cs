@@ -48,10 +48,10 @@ public static class AppDatabaseInitializer
         RepairDanglingCoinTypeFkIfNeeded(paths.UserDatabase);
         AddMissingCollectionCoinColumnsIfNeeded(paths.UserDatabase);
         ClearFrozenCatalogDescriptionsOnce(paths.UserDatabase);
-        RebuildWishlistIfNeeded(paths, catalogOptions, userOptions);
+        SeedWishlistOnce(paths, catalogOptions, userOptions);
     }
 
-    private static void RebuildWishlistIfNeeded(AppPaths paths,
+    private static void SeedWishlistOnce(AppPaths paths,
         DbContextOptions<CatalogDbContext> catalogOptions, DbContextOptions<UserDbContext> userOptions)
     {
         if (!File.Exists(paths.CatalogDatabase)) return;

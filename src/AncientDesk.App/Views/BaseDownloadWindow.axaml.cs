@@ -1,5 +1,5 @@
 using Avalonia.Controls;
-using AppDownloadViewModel = AncientDesk.App.ViewModels.BaseDownloadViewModel;
+using AncientDesk.App.ViewModels;
 
 namespace AncientDesk.App.Views;
 
@@ -12,7 +12,7 @@ public partial class BaseDownloadWindow : Window
         // model raises CloseRequested.
         DataContextChanged += (_, _) =>
         {
-            if (DataContext is AppDownloadViewModel vm)
+            if (DataContext is BaseDownloadViewModel vm)
                 vm.CloseRequested += () => Close();
         };
     }

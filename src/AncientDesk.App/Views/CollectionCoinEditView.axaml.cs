@@ -23,13 +23,13 @@ public partial class CollectionCoinEditView : UserControl
     /// <summary>
     /// Each row gets its own freshly built control tree.
     /// </summary>
-    private static readonly FuncDataTemplate<object> CoinItemTemplate =
-        new FuncDataTemplate<object>((_, _) => BuildCoinItem());
+    private static readonly FuncDataTemplate<object> ProvenanceItemTemplate =
+        new FuncDataTemplate<object>((_, _) => BuildProvenanceItem());
 
     public CollectionCoinEditView()
     {
         InitializeComponent();
-        ProvenanceList.ItemTemplate = CoinItemTemplate;
+        ProvenanceList.ItemTemplate = ProvenanceItemTemplate;
     }
 
     private void OnCropPressed(object? sender, PointerPressedEventArgs e)
@@ -132,7 +132,7 @@ public partial class CollectionCoinEditView : UserControl
         CropRect.Height = 0;
     }
 
-    private static Control BuildCoinItem()
+    private static Control BuildProvenanceItem()
     {
         var border = new Border
         {
