@@ -6,7 +6,7 @@ namespace AncientDesk.App.Services;
 
 /// <summary>UI language selection, backed by the shared
 /// <see cref="DeskSuite.Localization.Localizer"/>.
-/// Persistence: LANG key of settings.ini via <see cref="ISettingsStore"/>.</summary>
+/// Persistence: the Language setting in settings.json, via <see cref="ISettingsStore"/>.</summary>
 public sealed class LanguageService
 {
     private readonly ISettingsStore _store;
